@@ -1,0 +1,1527 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Numerics;
+using System.Threading;
+using System.Windows.Forms;
+using Triple;
+
+namespace Fractal
+{
+    public partial class MainForm : Form
+    {
+        /// <summary>
+        /// Starts the grid pass for the current equation and prec. It shows a new bitmap, builds
+        /// the list of off-grid coordinates, then creates and starts threads workers. Nothing is
+        /// awaited, so the method returns as soon as the last Start call is made. Workers report
+        /// completion only through threadfinish2 and threadfinish.
+        /// </summary>
+        private async void PlotMe_part2()
+        {
+            // smax and smay set only the bitmap size. The points computed below are bounded by
+            // winsizex and winsizey.
+            Bitmap mandelbrot = new Bitmap(smax, smay);  //holds it
+
+
+            replot_small();
+
+
+            // The new, empty bitmap replaces whatever pictureBox1 showed after replot_small.
+            // Update paints it immediately instead of waiting for the message loop.
+            pictureBox1.Image = mandelbrot;
+            pictureBox1.Update();
+
+            // The division by 9 happens first, so the result is a multiple of 8: 900 and 905 both
+            // give 800. grid values grow by about 8/7 per entry, so 8/9 of the width in entries is
+            // a bit more than the 7/8 needed to reach the far edge. Entry 799 already gives 914,
+            // past column 899.
+            gridxl = (ushort)(8 * (winsizex / 9));
+            gridyl = (ushort)(8 * (winsizey / 9));
+
+            // Only the first 500 entries are reset. Any of them that the loop below does not
+            // overwrite reads as 0, and a worker treats 0 as row or column 0.
+            Array.Clear(grid, 0, 500);
+            // Fills grid with every coordinate that is not a multiple of 8, in rising order.
+            // i*8/7+1 truncated gives 1,2,3,4,5,6,7 for i = 0..6, then 9 for i = 7, 10 for i = 8,
+            // 11 for i = 9, and so on. When i is a multiple of 7, i*8.0/7.0 is exact (56/7 = 8),
+            // and every other value is at least 1/7 away from an integer, so truncation never lets
+            // a multiple of 8 in. Lines at multiples of 8 are walked directly by the outer loops
+            // below. A point whose x and y are both multiples of 8 is computed by neither pass.
+            // The same list also serves rows, which holds while gridyl + threads stays below
+            // 2*gridxl - 1.
+            for (int i = 0; i < gridxl * 2 - 1; i++)
+            {
+                grid[i] = (ushort)(((Double)(i) * 8.0 / 7.0 + 1.0));
+            }
+
+            #region mandelbrot
+            // equation selects the formula, and prec selects the number type: 0 float, 1 double, 2
+            // Trip, 3 Quadruple, 4 BigRat. Each number type reads its own center fields
+            // (xcen/ycen, xcend/ycend, globals.xcent/ycent, globals.xcenq/ycenq,
+            // xcentera/ycentera), so only the pair for the current prec must be up to date. For
+            // this equation and for Burning Ship, any prec outside 0 to 4 starts no worker.
+            if (equation == 0)
+            {
+                if (prec == 0)
+                {
+                    // All threads are created first and started afterwards. Plain Thread objects
+                    // are foreground threads, so the process keeps running until each one returns.
+                    // cancel_all is the only way to end them early.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        // This copy is required. A for loop has a single yo variable that every
+                        // lambda shares, so without it each thread would read whatever yo holds
+                        // when it runs, usually threads.
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            // Each worker writes only its own threadfinish2 slot: 0 while running,
+                            // 1 once both passes are done or cancelled.
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp3; float cr, ci;
+                            ushort i, j;
+                            // The second pass starts from the opposite offset, so worker 0 takes
+                            // offset threads-1. Each offset from 0 to threads-1 still belongs to
+                            // exactly one worker, so every column is still covered once.
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            // Pass 1 covers every column at a multiple of 8, for this worker's
+                            // share of the off-grid rows. The i <= winsizex/8 bound plus the j <
+                            // winsizex check handle a width that is an exact multiple of 8: for
+                            // winsizex 800 the loop reaches i = 100 and skips column 800.
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                // j first holds the column, and the inner loop reuses it as the
+                                // row. So cr must be computed before that loop, and the store has
+                                // to rebuild the column from i * 8.
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    // Column 0 maps to xcen, and x rises by scl per pixel.
+                                    cr = scl * j + xcen;
+
+                                    // Worker proc2 takes grid entries proc2, proc2 + threads,
+                                    // proc2 + 2*threads, and so on. With 4 threads, worker 1 reads
+                                    // entries 1, 5 and 9, which are rows 2, 6 and 11. The shares
+                                    // are disjoint, so no two workers write the same bgarr cell.
+                                    // The inclusive bound can run past gridyl, and the j <
+                                    // winsizey check drops rows beyond the window.
+                                    for (ushort k = 0; k <= (gridyl / threads); k++)
+                                    {
+                                        j = grid[(k * threads) + proc2];
+                                        if (j < winsizey)
+                                        {
+                                            // Pixel rows grow downward while ci grows upward,
+                                            // which is why scl is negated here.
+                                            ci = -scl * j + ycen;
+                                            // Nothing in the worker catches exceptions. If this
+                                            // call throws, .NET ends the process, and threadfinish
+                                            // is never raised for this worker.
+                                            temp3 = checkpoint(cr, ci, escape_iter, escape_value_sq);
+
+                                            // bgarr is indexed as [x, y].
+                                            bgarr[i * 8, j] = temp3;
+                                        }
+                                    }
+                                }
+                                // Cancelling pushes i past the bound, so the loop ends after the
+                                // column in progress, which always completes. The second pass
+                                // still computes its first row before it checks cancel_all.
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+                            // Pass 2 covers every row at a multiple of 8, for this worker's share
+                            // of the off-grid columns. Here i holds the row and k the column.
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                i = (ushort)(j * 8);
+                                if (i < winsizey)
+                                {
+                                    ci = -scl * i + ycen;
+
+
+                                    for (int w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        int k = grid[(w * threads) + threadproc];
+                                        if (k < winsizex)
+                                        {
+                                            cr = scl * k + xcen;
+
+                                            temp3 = checkpoint(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[k, i] = temp3;
+                                        }
+                                    }
+                                }
+                                // Same cancellation as pass 1: the current row finishes, then the
+                                // loop ends.
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            // Every worker, finished or cancelled, adds exactly one. Several
+                            // workers can add at the same moment, hence Interlocked.
+                            Interlocked.Increment(ref threadfinish);
+
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 1)
+                {
+
+                    // Same two passes in double, reading xcend and ycend. Here j keeps the column
+                    // and k the row, so the store uses j directly.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp4; double cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + xcend;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        // Same disjoint stride split as in the float branch.
+                                        k = grid[(w * threads) + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + ycend;
+                                            temp4 = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[j, k] = temp4;
+                                        }
+                                    }
+                                }
+                                // Cancelling ends this pass after the current column; pass 2 still
+                                // runs its first row.
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+
+
+                            // In pass 2 of this branch, i is the column and k the row.
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + ycend;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[(w * threads) + threadproc];
+                                        if (i < winsizex)
+                                        {
+
+                                            cr = scl * i + xcend;
+
+                                            temp4 = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[i, k] = temp4;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+
+
+
+
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 2)
+                {
+                    // Same layout using Trip values, with globals.xcent and globals.ycent as the
+                    // coordinates of pixel (0, 0).
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp5; Trip cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcent;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycent;
+                                            temp5 = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[j, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycent;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+
+                                            cr = scl * i + globals.xcent;
+
+                                            temp5 = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[i, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 3)
+                {
+                    // Same layout using Quadruple values, with globals.xcenq and globals.ycenq as
+                    // the coordinates of pixel (0, 0).
+                    List<Thread> threads1 = new List<Thread>(threads);
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        threads1.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp11;
+                            Quadruple cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcenq;
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycenq;
+                                            temp11 = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
+                                            bgarr[j, k] = temp11;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycenq;
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + globals.xcenq;
+                                            temp11 = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
+                                            bgarr[i, k] = temp11;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+                    foreach (var runit in threads1)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 4)
+                {
+                    // The BigRat path converts the view to fixed-point integers once. Each point
+                    // then costs one BigInteger multiply and one add, plus building two BigRat
+                    // values.
+                    aprec = globals.aprec;
+                    // tempm is the per-pixel step, built from scl with aprec.
+                    BigRat tempm = BigRat.DoubleToBigRat(scl, aprec);
+                    // Moves from the view center to pixel (0, 0): left by half the width, and up
+                    // by half the height, which adds to y because ci runs opposite to screen rows.
+                    // With scl 0.005 and an 800 by 600 window, xcena is xcentera - 2.0 and ycena
+                    // is ycentera + 1.5.
+                    tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec);
+                    // xcena and ycena are fields that workers read at every point. Reassigning
+                    // them while workers run would shift the points that have not been computed
+                    // yet.
+                    xcena = BigRat.Add(tempa, xcentera);
+                    tempa = BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec);
+                    ycena = BigRat.Add(tempa, ycentera);
+                    //  alignment
+                    if (xcena.dp != ycena.dp)
+                    {
+                        // Treats a BigRat as n / 2^dp. The value with fewer fraction bits is
+                        // multiplied up to the larger dp without changing its value: 5 at dp 2
+                        // (1.25) becomes 20 at dp 4 (20/16). Only multiplication is used, so this
+                        // step is exact.
+                        if (xcena.dp > ycena.dp)
+                        {
+                            ycena.n = BigInteger.Multiply(ycena.n, BigInteger.Pow(2, xcena.dp - ycena.dp));
+                            ycena.dp = xcena.dp;
+                        }
+                        else
+                        {
+                            xcena.n = BigInteger.Multiply(xcena.n, BigInteger.Pow(2, ycena.dp - xcena.dp));
+                            xcena.dp = ycena.dp;
+                        }
+                    }
+                    //  end alignment
+                    int tempi = xcena.dp;
+                    // Moves the step to the same dp, so that cr and ci below are plain integers on
+                    // one scale. Raising dp multiplies, which is exact. Lowering it divides, and
+                    // BigInteger.Divide truncates toward zero, dropping step bits finer than the
+                    // corner's precision: 3 at dp 4 (3/16) becomes 12 at dp 6, but 0 at dp 2.
+                    // After this step, xcena.dp, ycena.dp and tempm.dp are all equal.
+                    int tempa5 = tempm.dp;
+                    tempm.dp = tempi;
+                    if (tempi > tempa5)
+                    {
+                        tempm.n = BigInteger.Multiply(tempm.n, BigInteger.Pow(2, tempi - tempa5));
+                    }
+                    else
+                    {
+                        tempm.n = BigInteger.Divide(tempm.n, BigInteger.Pow(2, tempa5 - tempi));
+                    }
+                    // Workers for this path are created only after all three values share one dp.
+                    List<Thread> testos1 = new List<Thread>(threads);
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos1.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 tempab;
+                            BigInteger cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    // Computes column × step + left edge, all on the shared dp.
+                                    // The ushort column is widened to BigInteger before the
+                                    // multiply.
+                                    cr = BigInteger.Add(BigInteger.Multiply((BigInteger)j, tempm.n), xcena.n);
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            // -k is an int, so the negation stays signed rather
+                                            // than wrapping as a ushort. ci falls as the row moves
+                                            // down.
+                                            ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                            // Each point gets new BigRat values built from the
+                                            // integer and the shared dp.
+                                            tempab = checkpointBigRat(new BigRat(cr, xcena.dp), new BigRat(ci, ycena.dp), escape_iter, escape_value_sq);
+                                            bgarr[j, k] = tempab;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    // The row value is computed once per row and reused for every
+                                    // column in this worker's share.
+                                    ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xcena.n);
+                                            tempab = checkpointBigRat(new BigRat(cr, xcena.dp), new BigRat(ci, ycena.dp), escape_iter, escape_value_sq);
+                                            bgarr[i, k] = tempab;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+                    foreach (var runit in testos1)
+                    {
+                        runit.Start();
+                    }
+                }
+
+            }
+            #endregion
+
+            #region burningship
+            else if (equation == 1)
+            {
+                // Burning Ship follows the same structure, using the checkpoint*2 functions with
+                // power. power is a field read at every call, so a change while workers run
+                // applies to the points computed after it.
+                if (prec == 0)
+                {
+
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp3; float cr, ci;
+                            ushort i, j;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + xcen;
+
+                                    for (ushort k = 0; k <= (gridyl / threads); k++)
+                                    {
+                                        // As in the Mandelbrot float branch, j is reused as the
+                                        // row here, so the column is taken from i * 8 when
+                                        // storing.
+                                        j = grid[(k * threads) + proc2];
+                                        if (j < winsizey)
+                                        {
+                                            ci = -scl * j + ycen;
+
+                                            temp3 = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
+
+                                            // The column comes from i * 8 because j now holds the
+                                            // row.
+                                            bgarr[i * 8, j] = temp3;
+                                        }
+                                    }
+                                }
+                                // Cancelling finishes the current column, then ends pass 1.
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                i = (ushort)(j * 8);
+                                if (i < winsizey)
+                                {
+                                    ci = -scl * i + ycen;
+
+
+                                    for (int w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        // In this pass i is the row and k the column.
+                                        int k = grid[(w * threads) + threadproc];
+                                        if (k < winsizex)
+                                        {
+                                            cr = scl * k + xcen;
+
+                                            temp3 = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
+
+                                            bgarr[k, i] = temp3;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+
+                }
+                else if (prec == 1)
+                {
+
+                    // Double version: j keeps the column and k the row throughout.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp4; double cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + xcend;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[(w * threads) + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + ycend;
+
+                                            temp4 = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
+
+                                            bgarr[j, k] = temp4;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + ycend;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[(w * threads) + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + xcend;
+
+                                            temp4 = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
+
+                                            bgarr[i, k] = temp4;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 2)
+                {
+                    // Trip version, using globals.xcent and globals.ycent.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp5; Trip cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcent;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycent;
+                                            temp5 = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
+
+                                            bgarr[j, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycent;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + globals.xcent;
+
+                                            temp5 = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
+
+                                            bgarr[i, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 3)
+                {
+                    // Quadruple version, using globals.xcenq and globals.ycenq.
+                    List<Thread> threads1 = new List<Thread>(threads);
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        threads1.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp5;
+                            Quadruple cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcenq;
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycenq;
+                                            temp5 = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
+                                            bgarr[j, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycenq;
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + globals.xcenq;
+                                            temp5 = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
+                                            bgarr[i, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            Interlocked.Increment(ref threadfinish);
+                            threadfinish2[proc2] = 1;
+                        }));
+                    }
+                    foreach (var runit in threads1)
+                    {
+                        runit.Start();
+                    }
+
+                }
+                else if (prec == 4)
+                {
+                    // Same BigRat preparation as the Mandelbrot path: move to the top-left corner,
+                    // align the dp values, then rescale the step.
+                    aprec = globals.aprec;
+                    BigRat tempm = BigRat.DoubleToBigRat(scl, aprec);
+                    tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec);
+                    xcena = BigRat.Add(tempa, xcentera);
+                    tempa = BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec);
+                    ycena = BigRat.Add(tempa, ycentera);
+                    //  alignment
+                    if (xcena.dp != ycena.dp)
+                    {
+                        if (xcena.dp > ycena.dp)
+                        {
+                            ycena.n = BigInteger.Multiply(ycena.n, BigInteger.Pow(2, xcena.dp - ycena.dp));
+                            ycena.dp = xcena.dp;
+                        }
+                        else
+                        {
+                            xcena.n = BigInteger.Multiply(xcena.n, BigInteger.Pow(2, ycena.dp - xcena.dp));
+                            xcena.dp = ycena.dp;
+                        }
+                    }
+                    //  end alignment
+                    int tempi = xcena.dp;
+                    int tempa5 = tempm.dp;
+                    tempm.dp = tempi;
+                    if (tempi > tempa5)
+                    {
+                        tempm.n = BigInteger.Multiply(tempm.n, BigInteger.Pow(2, tempi - tempa5));
+                    }
+                    else
+                    {
+                        tempm.n = BigInteger.Divide(tempm.n, BigInteger.Pow(2, tempa5 - tempi));
+                    }
+                    List<Thread> testos1 = new List<Thread>(threads);
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos1.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 tempab = 0;
+                            BigInteger cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = BigInteger.Add(BigInteger.Multiply((BigInteger)j, tempm.n), xcena.n);
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                            // tempm.dp is passed for both parts. After the
+                                            // alignment above it equals xcena.dp and ycena.dp.
+                                            tempab = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
+                                            bgarr[j, k] = tempab;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xcena.n);
+                                            tempab = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
+                                            bgarr[i, k] = tempab;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+                    foreach (var runit in testos1)
+                    {
+                        runit.Start();
+                    }
+                }
+            }
+            #endregion
+
+            #region newton
+            else if (equation == 2)
+            {
+                // Newton uses the checkpoint*3 functions, which take no power argument.
+                if (prec == 0)
+                {
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp3; float cr, ci;
+                            ushort i, j;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + xcen;
+
+                                    for (ushort k = 0; k <= (gridyl / threads); k++)
+                                    {
+                                        // j is reused as the row here, so the store rebuilds the
+                                        // column from i * 8.
+                                        j = grid[(k * threads) + proc2];
+                                        if (j < winsizey)
+                                        {
+                                            ci = -scl * j + ycen;
+
+                                            temp3 = checkpoint3(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[i * 8, j] = temp3;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                i = (ushort)(j * 8);
+                                if (i < winsizey)
+                                {
+                                    ci = -scl * i + ycen;
+
+
+                                    for (int w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        int k = grid[(w * threads) + threadproc];
+                                        if (k < winsizex)
+                                        {
+                                            cr = scl * k + xcen;
+
+                                            temp3 = checkpoint3(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[k, i] = temp3;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+
+                }
+                else if (prec == 1)
+                {
+                    // Double version: j keeps the column and k the row.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp4; double cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + xcend;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[(w * threads) + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + ycend;
+
+                                            temp4 = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[j, k] = temp4;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + ycend;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[(w * threads) + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + xcend;
+
+                                            temp4 = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[i, k] = temp4;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 2)
+                {
+                    // Trip version, using globals.xcent and globals.ycent.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp5; Trip cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcent;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycent;
+                                            temp5 = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[j, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycent;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+
+                                            cr = scl * i + globals.xcent;
+
+                                            temp5 = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
+
+                                            bgarr[i, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec >= 3)
+                {
+                    // Every prec from 3 up, including 4, runs in Quadruple here. This branch has
+                    // no BigRat path.
+                    List<Thread> threads1 = new List<Thread>(threads);
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        threads1.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp11;
+                            Quadruple cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcenq;
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycenq;
+                                            temp11 = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
+                                            bgarr[j, k] = temp11;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycenq;
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + globals.xcenq;
+                                            temp11 = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
+                                            bgarr[i, k] = temp11;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+                    foreach (var runit in threads1)
+                    {
+                        runit.Start();
+                    }
+                }
+            }
+            #endregion
+
+            #region multi
+            else if (equation > 2)
+            {
+                // multis sizes variables for the equations that fill it in place: 9 needs cx and
+                // cy, and 4 and 6 need a single power. Any other equation gets one entry left at
+                // 0. For 5 and 7 the array is replaced below, so its length comes from polynomial
+                // or globals.lambdas rather than from multis.
+                int multis = 1;
+                if (equation == 5) multis = 4;
+                if (equation == 7) multis = 5;
+                if (equation == 9) multis = 2;
+                float[] variables = new float[multis];
+                if (equation == 4)
+                {
+                    // power is copied once here, so unlike Burning Ship, a change during the run
+                    // does not reach the workers.
+                    variables[0] = power;
+                }
+                if (equation == 6)
+                {
+                    variables[0] = power;
+                }
+                if (equation == 5)
+                {
+                    // Array assignment shares the reference. Workers read polynomial itself, so
+                    // edits to it during the run reach the points computed after them.
+                    variables = polynomial;
+                }
+                if (equation == 7)
+                {
+                    // Like polynomial, globals.lambdas is shared by reference.
+                    variables = globals.lambdas;
+                }
+                if (equation == 9)
+                {
+                    // cx and cy are copied once before any worker starts.
+                    variables[0] = globals.cx;
+                    variables[1] = globals.cy;
+                }
+
+                // All workers share the same variables array and equation value. The
+                // checkpointmulti functions receive equation to select the formula.
+                if (prec == 0)
+                {
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp3; float cr, ci;
+                            ushort i, j;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + xcen;
+
+                                    for (ushort k = 0; k <= (gridyl / threads); k++)
+                                    {
+                                        // j is reused as the row here, so the store rebuilds the
+                                        // column from i * 8.
+                                        j = grid[(k * threads) + proc2];
+                                        if (j < winsizey)
+                                        {
+                                            ci = -scl * j + ycen;
+
+                                            temp3 = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
+
+                                            bgarr[i * 8, j] = temp3;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                i = (ushort)(j * 8);
+                                if (i < winsizey)
+                                {
+                                    ci = -scl * i + ycen;
+
+
+                                    for (int w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        int k = grid[(w * threads) + threadproc];
+                                        if (k < winsizex)
+                                        {
+                                            cr = scl * k + xcen;
+
+                                            temp3 = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
+
+                                            bgarr[k, i] = temp3;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 1)
+                {
+                    // Double version: j keeps the column and k the row.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp4; double cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + xcend;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[(w * threads) + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + ycend;
+
+                                            temp4 = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
+
+                                            bgarr[j, k] = temp4;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + ycend;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[(w * threads) + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + xcend;
+
+                                            temp4 = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
+
+                                            bgarr[i, k] = temp4;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec == 2)
+                {
+                    // Trip version, using globals.xcent and globals.ycent.
+                    List<Thread> testos0 = new List<Thread>(threads);
+
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        testos0.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp5; Trip cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcent;
+
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycent;
+                                            temp5 = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
+
+                                            bgarr[j, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+
+
+
+
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycent;
+
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+
+                                            cr = scl * i + globals.xcent;
+
+                                            temp5 = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
+
+                                            bgarr[i, k] = temp5;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+
+                    foreach (var runit in testos0)
+                    {
+                        runit.Start();
+                    }
+                }
+                else if (prec > 2)
+                {
+                    // prec 3 and above, 4 included, use Quadruple here. This branch has no BigRat
+                    // path.
+                    List<Thread> threads1 = new List<Thread>(threads);
+                    for (int yo = 0; yo < threads; yo++)
+                    {
+                        var proc2 = yo;
+                        threads1.Add(new Thread(() =>
+                        {
+                            threadfinish2[proc2] = 0;
+                            UInt32 temp11;
+                            Quadruple cr, ci;
+                            ushort i, j, k;
+                            ushort threadproc = (ushort)(threads - proc2 - 1);
+                            for (i = 0; i <= winsizex / 8; i++)
+                            {
+                                j = (ushort)(i * 8);
+                                if (j < winsizex)
+                                {
+                                    cr = scl * j + globals.xcenq;
+                                    for (ushort w = 0; w <= (gridyl / threads); w++)
+                                    {
+                                        k = grid[w * threads + proc2];
+                                        if (k < winsizey)
+                                        {
+                                            ci = -scl * k + globals.ycenq;
+                                            temp11 = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
+                                            bgarr[j, k] = temp11;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) i = (ushort)(winsizex / 8 + 1);
+                            }
+                            for (j = 0; j <= winsizey / 8; j++)
+                            {
+                                k = (ushort)(j * 8);
+                                if (k < winsizey)
+                                {
+                                    ci = -scl * k + globals.ycenq;
+                                    for (ushort w = 0; w <= (gridxl / threads); w++)
+                                    {
+                                        i = grid[w * threads + threadproc];
+                                        if (i < winsizex)
+                                        {
+                                            cr = scl * i + globals.xcenq;
+                                            temp11 = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
+                                            bgarr[i, k] = temp11;
+                                        }
+                                    }
+                                }
+                                if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
+                            }
+                            threadfinish2[proc2] = 1;
+                            Interlocked.Increment(ref threadfinish);
+                        }));
+                    }
+                    foreach (var runit in threads1)
+                    {
+                        runit.Start();
+                    }
+                }
+            }
+            #endregion
+
+        }
+    }
+}
