@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Numerics;
 using System.Runtime.InteropServices;
-using QPFloat;
 using Triple;
 namespace Fractal
 {
@@ -36,6 +35,35 @@ namespace Fractal
 		private float[] minvalue_override;
 		private float minvalf;
 		private double contrast;
+		// The largest render, supersampling included; bgarr rows are yres_max + 1 apart.
+		private const int xres_max = 3840, yres_max = 2160;
+		/// <summary>1 / ln 2, for the smoothing term of the power-2 formulas.</summary>
+		private static readonly double rln2 = 1 / Math.Log(2);
+		private float scl, xrange, xcenter, ycenter, xcen, ycen, aspectratio, aspectratio2, power, temp3, binsize2, pxrange, itermodifier, rlnks;
+		private double xcenterd, ycenterd, xcend, ycend, rlnk;
+		private int prec, aprec, cancel_all, frame, totalframes, subframe, subframeint, keyframe, lastkeyframe, pframe, mousedraw, pointclick, xres, yres, temp4;
+		private UInt16 escape_value_sq, equation, gridxl, gridyl, smaxt, winsizex8;
+		private UInt32 escape_iter;
+		private Int16 xp2, yp2, xp3, yp3, sgn, ofsx, ofsy;
+		private BigRat xcentera, ycentera, xcena, ycena, tempa;
+		private UInt16[] grid;
+		private UInt32[] medarr;
+		private int[,] colarrlo, colarrhi, colarrlo3, colarrhi3;
+		private byte[,] colarr2A, colarr2B, colarr3A, colarr3B;
+		private float[] polynomial;
+		// Stitch runs keep the values of the two keyframes of the current pair.
+		private float[] stitch_r, stitch_range_kf, stitch_x, stitch_y, stitch_power, stitch_bright;
+		private double[] stitch_xd, stitch_yd, stitch_contrast;
+		private BigRat[] stitch_xa, stitch_ya;
+		private uint[] stitch_iter;
+		private int[] stitch_equation, stitch_color, stitch_stripes;
+		private double[] stitch_escape_vs;
+		private string temps;
+		private Graphics g;
+		private Pen myPen;
+		private Bitmap bmarr;
+		private bool doreplot;
+		private FormProgress pfrm;
 		#endregion window handling
 		/// <summary>
 		/// Renders bgarr into a new bitmap of winsizex by winsizey. Each worker thread fills its

@@ -10,6 +10,33 @@ public partial class MainForm : System.Windows.Forms.Form{
 
     private static Trip[] factorial = new Trip[82];
 
+    static MainForm() {
+        factorial[0] = 1;
+        for (int n = 1; n < 82; n++) { factorial[n] = factorial[n - 1] * n; }
+    }
+
+    /// <summary>
+    /// cos, sin and exp of a Trip by their Taylor series on the factorial table. The callers'
+    /// arguments stay within the escape radius, where the 81 terms reach full precision.
+    /// </summary>
+    private static Trip qcos(Trip x) {
+        Trip x2 = x * x, pow = 1, sum = 1;
+        for (int n = 2; n < 82; n += 2) { pow = -pow * x2; sum = sum + pow / factorial[n]; }
+        return sum;
+    }
+    private static Trip qsin(Trip x) {
+        Trip x2 = x * x, pow = x, sum = x;
+        for (int n = 3; n < 82; n += 2) { pow = -pow * x2; sum = sum + pow / factorial[n]; }
+        return sum;
+    }
+    private static Trip qexp(Trip x) {
+        // A negative argument is taken as 1 / e^-x, so the series never cancels.
+        if (x < 0) { return (Trip)1 / qexp(-x); }
+        Trip pow = 1, sum = 1;
+        for (int n = 1; n < 82; n++) { pow = pow * x; sum = sum + pow / factorial[n]; }
+        return sum;
+    }
+
     public struct BigRat {
         internal BigInteger n { get; set; }
         internal int dp { get; set; }

@@ -721,6 +721,38 @@ namespace Fractal
             }
         }
 
+        /// <summary>
+        /// Sets minval to the lowest non-zero count among part 1's coarse samples in medarr, and
+        /// bscl2 so that their median non-zero count lands in the middle of the palette at the
+        /// starting brightness of 100. During a stitch run brighten * bscl2 and minval are kept
+        /// in the override slots: 0 for frame 0, 1 for the end frame and 4 for an anchor frame.
+        /// </summary>
+        private void compbright()
+        {
+            UInt32[] counts = new UInt32[smax * smay];
+            int found = 0;
+            for (int i = 0; i < counts.Length; i++)
+            {
+                if (medarr[i] > 0) { counts[found++] = medarr[i]; }
+            }
+            minval = 0;
+            bscl2 = 1;
+            if (found > 0)
+            {
+                Array.Sort(counts, 0, found);
+                minval = counts[0];
+                // level = (count - minval) * brighten * bscl2 * 10 + 1, with brighten 100 * 4.5.
+                bscl2 = 3834f / (Math.Max(counts[found / 2] - minval, 1u) * 4500f);
+            }
+            brighten = Convert.ToSingle(textBright.Text) * 4.5f;
+            int slot = globals.stitchme == 1 ? 0 : globals.stitchme == 2 ? 1 : globals.stitchme == 5 ? 4 : -1;
+            if (slot >= 0)
+            {
+                brightness_override[slot] = brighten * bscl2;
+                minvalue_override[slot] = minval;
+            }
+        }
+
         private void timer1_Tick(object sender, EventArgs e)
         {
             timer1.Stop();

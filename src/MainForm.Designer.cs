@@ -1,3 +1,8 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+
 namespace Fractal
 {
     public partial class MainForm : System.Windows.Forms.Form
@@ -14,6 +19,150 @@ namespace Fractal
         }
 
         #region Windows Form Designer generated code
+        /// <summary>
+        /// Builds the window: the picture box at the top left with a render area of 800 x 600,
+        /// and the controls in a column on its right. The window is 196 px wider and 63 px taller
+        /// than the render area, the margins MainForm_Resize keeps.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            timer1 = new System.Windows.Forms.Timer(components);
+            timer2 = new System.Windows.Forms.Timer(components);
+            timer1.Tick += timer1_Tick;
+            timer2.Tick += timer2_Tick;
+            SuspendLayout();
+
+            pictureBox1 = new PictureBox { Location = new Point(0, 0), Size = new Size(804, 604), BorderStyle = BorderStyle.Fixed3D, BackColor = Color.Black };
+            pictureBox1.MouseDown += pictureBox1_MouseDown;
+            pictureBox1.MouseMove += pictureBox1_MouseMove;
+            pictureBox1.MouseUp += pictureBox1_MouseUp;
+            pictureBox1.MouseWheel += pictureBox1_MouseWheel;
+            pictureBox1.Click += pictureBox1_Click;
+            Controls.Add(pictureBox1);
+            winsizex = (UInt16)(pictureBox1.Width - 4);
+            winsizey = (UInt16)(pictureBox1.Height - 4);
+
+            const int x0 = 810, x1 = 894;
+            PlotMe = AddButton("Plot", x0, 4, 80, PlotMe_Click);
+            buttonCancel = AddButton("Cancel", x0, 4, 80, null);
+            buttonCancel.Visible = false;
+            buttonInit = AddButton("Init", x1, 4, 80, buttonInit_Click);
+            button1 = AddButton("Settings", x0, 32, 80, button1_Click);
+            buttonLoad = AddButton("Load", x1, 32, 38, buttonLoad_Click);
+            buttonSave = AddButton("Save", x1 + 42, 32, 38, buttonSave_Click);
+
+            comboEquation = new ComboBox { Location = new Point(x0, 62), Width = 164, DropDownStyle = ComboBoxStyle.DropDownList };
+            comboEquation.Items.AddRange(new object[] { "z² + c", "zᴺ + c", "sin(z) + c", "conj(z)² + c", "conj(z)ᴺ + c",
+                "az^b + dz^g + c", "(zᴺ - Nz)c", "(zᵃ - bz)c", "eᶻ + c", "Julia z² + c" });
+            Controls.Add(comboEquation);
+            richTextEquation = new RichTextBox { Location = new Point(x0, 88), Size = new Size(164, 28), ReadOnly = true,
+                BorderStyle = BorderStyle.None, ScrollBars = RichTextBoxScrollBars.None, Font = new Font("Microsoft Sans Serif", 12) };
+            labelOverline = new Label { Text = "_", Location = new Point(x0 + 28, 78), AutoSize = true, Visible = false };
+            labelOverline2 = new Label { Text = "_", Location = new Point(x0 + 40, 78), AutoSize = true, Visible = false };
+            Controls.Add(labelOverline);
+            Controls.Add(labelOverline2);
+            Controls.Add(richTextEquation);
+
+            textX = AddBox("X", "-0.7", 122);
+            textY = AddBox("Y", "0.0", 148);
+            textR = AddBox("R", "3.0", 174);
+            // 1585 * R^-0.27397738, the count buttonInit_Click gives R 3.
+            textIter = AddBox("Iterations", "1173", 200);
+            textIter.TextChanged += textIter_TextChanged;
+            textN = AddBox("N", "2", 226);
+            textN.TextChanged += textN_TextChanged;
+            labelN = (Label)Controls[Controls.Count - 2];
+            labelN.Visible = false;
+            textN.Visible = false;
+            textBright = AddBox("Brightness", "100", 252);
+            textBright.TextChanged += textBright_TextChanged;
+            AddCaption("Precision", 278);
+            labelPrec = new Label { Text = "1", Location = new Point(x0 + 70, 278), AutoSize = true };
+            Controls.Add(labelPrec);
+            checkBoxStripes = new CheckBox { Text = "Stripes", Location = new Point(x0, 298), AutoSize = true };
+            Controls.Add(checkBoxStripes);
+
+            AddCaption("Brightness", 324);
+            trackBright = AddTrack(340, 0, 100, 50, trackBright_Scroll);
+            AddCaption("Iterations", 376);
+            trackIter = AddTrack(392, 0, 10, 5, trackIter_Scroll);
+            AddCaption("Contrast", 428);
+            trackContrast = AddTrack(444, 0, 10, 0, null);
+
+            buttonC1 = AddButton("1", x0, 482, 52, buttonC1_Click);
+            buttonC2 = AddButton("2", x0 + 56, 482, 52, buttonC2_Click);
+            buttonC3 = AddButton("3", x0 + 112, 482, 52, buttonC3_Click);
+            // The image palettes 14 to 32, in the order colorpalette() reads them.
+            Button[] images = new Button[19];
+            for (int i = 0; i < images.Length; i++)
+            {
+                images[i] = AddButton("", x0 + (i % 8) * 21, 512 + (i / 8) * 21, 20, null);
+                images[i].Height = 20;
+                images[i].BackgroundImage = new Bitmap(7671, 1, PixelFormat.Format24bppRgb);
+                images[i].BackgroundImageLayout = ImageLayout.Stretch;
+            }
+            button12 = images[0]; button13 = images[1]; button14 = images[2]; button15 = images[3];
+            button16 = images[4]; button17 = images[5]; button18 = images[6]; button19 = images[7];
+            button20 = images[8]; button3 = images[9]; button6 = images[10]; button2 = images[11];
+            button8 = images[12]; button5 = images[13]; button21 = images[14]; button22 = images[15];
+            button23 = images[16]; button24 = images[17]; button25 = images[18];
+
+            comboEquation.SelectedIndexChanged += comboEquation_SelectedIndexChanged;
+            comboEquation.SelectedIndex = 0;
+
+            AutoScaleMode = AutoScaleMode.None;
+            ClientSize = new Size(980, 624);
+            Size = new Size(996, 663);
+            Text = "Fractal";
+            AllowDrop = true;
+            Resize += MainForm_Resize;
+            SizeChanged += MainForm_SizeChanged;
+            DragEnter += MainForm_DragEnter;
+            DragDrop += MainForm_DragDrop;
+            ResumeLayout(false);
+        }
+
+        private Button AddButton(string text, int x, int y, int width, EventHandler click)
+        {
+            Button button = new Button { Text = text, Location = new Point(x, y), Size = new Size(width, 24) };
+            if (click != null) { button.Click += click; }
+            Controls.Add(button);
+            return button;
+        }
+
+        private void AddCaption(string text, int y)
+        {
+            Controls.Add(new Label { Text = text, Location = new Point(810, y + 3), AutoSize = true });
+        }
+
+        private TextBox AddBox(string caption, string text, int y)
+        {
+            AddCaption(caption, y);
+            TextBox box = new TextBox { Text = text, Location = new Point(880, y), Width = 94 };
+            Controls.Add(box);
+            return box;
+        }
+
+        private TrackBar AddTrack(int y, int min, int max, int value, EventHandler scroll)
+        {
+            TrackBar track = new TrackBar { Location = new Point(806, y), Size = new Size(172, 32), Minimum = min, Maximum = max,
+                Value = value, TickStyle = TickStyle.None, AutoSize = false };
+            if (scroll != null) { track.Scroll += scroll; }
+            Controls.Add(track);
+            return track;
+        }
         #endregion
+
+        private System.Windows.Forms.Timer timer1, timer2;
+        private Button PlotMe, buttonCancel, buttonInit, button1, buttonLoad, buttonSave, buttonC1, buttonC2, buttonC3;
+        private Button button12, button13, button14, button15, button16, button17, button18, button19, button20;
+        private Button button3, button6, button2, button8, button5, button21, button22, button23, button24, button25;
+        private ComboBox comboEquation;
+        private TextBox textX, textY, textR, textIter, textN, textBright;
+        private Label labelN, labelPrec, labelOverline, labelOverline2;
+        private RichTextBox richTextEquation;
+        private CheckBox checkBoxStripes;
+        private TrackBar trackBright, trackIter, trackContrast;
     }
 }

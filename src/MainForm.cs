@@ -10,6 +10,41 @@ namespace Fractal
 {
     public partial class MainForm : Form
     {
+        public MainForm()
+        {
+            InitializeComponent();
+            bgarr = new UInt32[xres_max + 1, yres_max + 1];
+            // The 8x8 sample grid of the largest render.
+            smarr = new int[xres_max / 8 + 1, yres_max / 8 + 1];
+            medarr = new UInt32[(xres_max / 8 + 1) * (yres_max / 8 + 1)];
+            grid = new UInt16[2 * 8 * (xres_max / 9)];
+            threadfinish2 = new UInt16[Environment.ProcessorCount];
+            colarr2 = new byte[7671, 4]; colarr3 = new byte[7671, 4];
+            colarr2A = new byte[7671, 4]; colarr2B = new byte[7671, 4]; colarr2C = new byte[7671, 4];
+            colarr3A = new byte[7671, 4]; colarr3B = new byte[7671, 4]; colarr3C = new byte[7671, 4];
+            colarrlo = new int[7671, 4]; colarrhi = new int[7671, 4];
+            colarrlo3 = new int[7671, 4]; colarrhi3 = new int[7671, 4];
+            brightness_override = new float[5];
+            minvalue_override = new float[5];
+            stitch_r = new float[2]; stitch_range_kf = new float[2]; stitch_x = new float[2];
+            stitch_y = new float[2]; stitch_power = new float[2]; stitch_bright = new float[2];
+            stitch_xd = new double[2]; stitch_yd = new double[2]; stitch_contrast = new double[2];
+            stitch_xa = new BigRat[2]; stitch_ya = new BigRat[2];
+            stitch_iter = new uint[2];
+            stitch_equation = new int[2]; stitch_color = new int[2]; stitch_stripes = new int[2];
+            stitch_escape_vs = new double[2];
+            polynomial = globals.polynomial;
+            // The starting view of the boxes, and the neutral iteration and contrast sliders.
+            xcenterd = -0.7;
+            xrange = 3f;
+            itermodifier = 1;
+            contrast = 1;
+            colpal = 0;
+            colorpalette();
+            pfrm = new FormProgress();
+            myPen = new Pen(Color.White);
+        }
+
         private void LoadFile(string fln) //for loading things dropped in
         {
             // The extension is the last four characters, compared case-sensitively. Only ".stc",

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Xunit;
+
+namespace Fractal.Tests
+{
+    public class PlotTests
+    {
+        static bool Black(Color c) { return c.R == 0 && c.G == 0 && c.B == 0; }
+
+        [Fact]
+        public void PlotDrawsTheMandelbrotSet()
+        {
+            using (var t = new TestForm())
+            {
+                Bitmap picture = t.Plot("-0.7", "0.0", "3.0", "500");
+                int w = picture.Width, h = picture.Height;
+                Assert.True(Black(picture.GetPixel(w * 60 / 100, h / 2)), "-0.25 + 0i lies inside the set");
+                Assert.False(Black(picture.GetPixel(w / 20, h / 10)), "-2.05 + 0.9i lies outside");
+            }
+        }
+
+        [Fact]
+        public void DeepViewIsTheSameInTripQuadrupleAndBigRat()
+        {
+            Bitmap[] pictures = new Bitmap[3];
+            using (var t = new TestForm())
+            {
+                // A custom 48 x 36 render, as FormRes leaves it through button1_Click. Trip keeps
+                // 62 bits of the centre (StringToTriple), well under a pixel at R 1e-15.
+                t.Set("xres", 48);
+                t.Set("yres", 36);
+                for (int level = 3; level <= 5; level++)
+                {
+                    Globals.Set("precision", level);
+                    pictures[level - 3] = t.Plot("-0.743643887037158704752191506114774", "0.131825904205311970493132056385139", "1e-15", "8000");
+                }
+                Globals.Set("precision", 0);
+            }
+            Assert.True(Colours(pictures[0]) > 20, "the deep view shows detail");
+            for (int i = 1; i < 3; i++)
+            {
+                int differ = 0;
+                for (int x = 0; x < 48; x++)
+                {
+                    for (int y = 0; y < 36; y++)
+                    {
+                        Color a = pictures[0].GetPixel(x, y), b = pictures[i].GetPixel(x, y);
+                        if (Black(a) != Black(b)) { differ++; }
+                    }
+                }
+                Assert.True(differ < 48 * 36 / 50, differ + " pixels differ");
+            }
+        }
+
+        static int Colours(Bitmap picture)
+        {
+            var colours = new HashSet<int>();
+            for (int x = 0; x < picture.Width; x++)
+            {
+                for (int y = 0; y < picture.Height; y++) { colours.Add(picture.GetPixel(x, y).ToArgb()); }
+            }
+            return colours.Count;
+        }
+    }
+}
