@@ -172,6 +172,21 @@ namespace Fractal
             return null;
         }
 
+        /// <summary>
+        /// Puts the view text into the picture where the platform can. libgdiplus takes no
+        /// property item on an in-memory bitmap, and there the picture is saved without it.
+        /// </summary>
+        private static void SetViewText(Image image, PropertyItem item)
+        {
+            try
+            {
+                image.SetPropertyItem(item);
+            }
+            catch (Exception e) when (e is NotSupportedException || e is ArgumentException)
+            {
+            }
+        }
+
         private void buttonSave_Click(object sender, EventArgs e)
         {
             SaveFileDialog saveFile1 = new SaveFileDialog();
@@ -327,12 +342,12 @@ namespace Fractal
                         var myEncoderParameter = new EncoderParameter(myEncoder, 100L);
                         myEncoderParameters.Param[0] = myEncoderParameter;
 
-                        temp.SetPropertyItem(propItem);
+                        SetViewText(temp, propItem);
                         temp.Save(fs, jpgEncoder, myEncoderParameters);
                         break;
                     case 3:
                         propItem.Id = 0x0320;
-                        temp.SetPropertyItem(propItem);
+                        SetViewText(temp, propItem);
                         temp.Save(fs, ImageFormat.Bmp);
 
                         // we can't imbed this into a BMP file, so it is saved as a separate .meta file
@@ -346,16 +361,16 @@ namespace Fractal
                         }
                         break;
                     case 4:
-                        temp.SetPropertyItem(propItem);
+                        SetViewText(temp, propItem);
                         temp.Save(fs, ImageFormat.Gif);
                         break;
                     case 1:
-                        temp.SetPropertyItem(propItem);
+                        SetViewText(temp, propItem);
                         temp.Save(fs, ImageFormat.Png);
                         break;
                     case 5:
                         propItem.Id = 0x0320;
-                        temp.SetPropertyItem(propItem);
+                        SetViewText(temp, propItem);
                         temp.Save(fs, ImageFormat.Tiff);
                         break;
                 }
@@ -626,6 +641,36 @@ namespace Fractal
             }
         }
 
+        // The image palettes 14 to 32: each button's Tag holds its number.
+        private void buttonImage_Click(object sender, EventArgs e)
+        {
+            colpal = (int)((Button)sender).Tag;
+            colorpalette();
+            if (plotting == 0)
+            {
+                replot();
+            }
+        }
+
+        private void buttonCancel_Click(object sender, EventArgs e)
+        {
+            cancel_all = 1;
+        }
+
+        // The renderers read stripes; the next redraw shows the change.
+        private void checkBoxStripes_CheckedChanged(object sender, EventArgs e)
+        {
+            stripes = checkBoxStripes.Checked;
+        }
+
+        private void trackContrast_Scroll(object sender, EventArgs e)
+        {
+            contrast = 1 / (0.09 * trackContrast.Value + 1);
+            if (plotting == 0)
+            {
+                replot();
+            }
+        }
 
         private void textBright_TextChanged(object sender, EventArgs e)
         {

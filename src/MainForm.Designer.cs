@@ -45,7 +45,7 @@ namespace Fractal
 
             const int x0 = 810, x1 = 894;
             PlotMe = AddButton("Plot", x0, 4, 80, PlotMe_Click);
-            buttonCancel = AddButton("Cancel", x0, 4, 80, null);
+            buttonCancel = AddButton("Cancel", x0, 4, 80, buttonCancel_Click);
             buttonCancel.Visible = false;
             buttonInit = AddButton("Init", x1, 4, 80, buttonInit_Click);
             button1 = AddButton("Settings", x0, 32, 80, button1_Click);
@@ -81,6 +81,7 @@ namespace Fractal
             labelPrec = new Label { Text = "1", Location = new Point(x0 + 70, 278), AutoSize = true };
             Controls.Add(labelPrec);
             checkBoxStripes = new CheckBox { Text = "Stripes", Location = new Point(x0, 298), AutoSize = true };
+            checkBoxStripes.CheckedChanged += checkBoxStripes_CheckedChanged;
             Controls.Add(checkBoxStripes);
 
             AddCaption("Brightness", 324);
@@ -88,16 +89,18 @@ namespace Fractal
             AddCaption("Iterations", 376);
             trackIter = AddTrack(392, 0, 10, 5, trackIter_Scroll);
             AddCaption("Contrast", 428);
-            trackContrast = AddTrack(444, 0, 10, 0, null);
+            trackContrast = AddTrack(444, 0, 10, 0, trackContrast_Scroll);
 
             buttonC1 = AddButton("1", x0, 482, 52, buttonC1_Click);
             buttonC2 = AddButton("2", x0 + 56, 482, 52, buttonC2_Click);
             buttonC3 = AddButton("3", x0 + 112, 482, 52, buttonC3_Click);
-            // The image palettes 14 to 32, in the order colorpalette() reads them.
+            // The image palettes 14 to 32, in the order colorpalette() reads them. Their art is
+            // missing: each holds a blank picture of the size colorpalette() reads.
             Button[] images = new Button[19];
             for (int i = 0; i < images.Length; i++)
             {
-                images[i] = AddButton("", x0 + (i % 8) * 21, 512 + (i / 8) * 21, 20, null);
+                images[i] = AddButton("", x0 + (i % 8) * 21, 512 + (i / 8) * 21, 20, buttonImage_Click);
+                images[i].Tag = 14 + i;
                 images[i].Height = 20;
                 images[i].BackgroundImage = new Bitmap(7671, 1, PixelFormat.Format24bppRgb);
                 images[i].BackgroundImageLayout = ImageLayout.Stretch;

@@ -43,6 +43,9 @@ namespace Fractal
             colorpalette();
             pfrm = new FormProgress();
             myPen = new Pen(Color.White);
+            // Frame 0 of a stitch run is drawn with the choice left from before, so a run starts
+            // by drawing.
+            doreplot = true;
         }
 
         private void LoadFile(string fln) //for loading things dropped in
@@ -686,12 +689,12 @@ namespace Fractal
                             EncoderParameters encoderParams = new EncoderParameters(1);
                             EncoderParameter encParam = new EncoderParameter(encoder, 100L);
                             encoderParams.Param[0] = encParam;
-                            storeimage.SetPropertyItem(property_inst);
+                            SetViewText(storeimage, property_inst);
                             storeimage.Save(fs, codec, encoderParams);
                             break;
                         case 2:
                             property_inst.Id = 800;
-                            storeimage.SetPropertyItem(property_inst);
+                            SetViewText(storeimage, property_inst);
                             storeimage.Save(fs, ImageFormat.Bmp);
                             // The loader reads BMP parameters only from this sidecar.
                             using (BinaryWriter writeit = new BinaryWriter(
@@ -701,16 +704,16 @@ namespace Fractal
                             }
                             break;
                         case 3:
-                            storeimage.SetPropertyItem(property_inst);
+                            SetViewText(storeimage, property_inst);
                             storeimage.Save(fs, ImageFormat.Gif);
                             break;
                         case 0:
-                            storeimage.SetPropertyItem(property_inst);
+                            SetViewText(storeimage, property_inst);
                             storeimage.Save(fs, ImageFormat.Png);
                             break;
                         case 4:
                             property_inst.Id = 800;
-                            storeimage.SetPropertyItem(property_inst);
+                            SetViewText(storeimage, property_inst);
                             storeimage.Save(fs, ImageFormat.Tiff);
                             break;
 
@@ -983,11 +986,11 @@ namespace Fractal
                 }
                 // t runs from 0 at frame 0 to 1 at the end frame.
                 globals.mixing = (Quadruple)(frame) / (Quadruple)(totalframes - 1);
-                globals.mixing2 = -(Quadruple.Cos((globals.mixing) * Quadruple.Pi) + 1) / 2;
+                globals.mixing2 = -(Quadruple.Cos((globals.mixing) * Quadruple.Pi) - 1) / 2;
 
                 if (globals.linkers[keyframe] == 0)
                 {
-                    globals.mixing = -(Quadruple.Cos((globals.mixing) * Quadruple.Pi) + 1) / 2;
+                    globals.mixing = -(Quadruple.Cos((globals.mixing) * Quadruple.Pi) - 1) / 2;
                 }
                 else if (globals.linkers[keyframe] == 2)
                 {
@@ -1192,7 +1195,7 @@ namespace Fractal
                     }
                 }
 
-                escape_value_sq = Convert.ToUInt16(stitch_escape_vs[0] * (double)((double)(globals.mixing)) + stitch_escape_vs[1] * (1.0 - (double)((double)(globals.mixing))));
+                escape_value_sq = Convert.ToUInt16(stitch_escape_vs[1] * (double)((double)(globals.mixing)) + stitch_escape_vs[0] * (1.0 - (double)((double)(globals.mixing))));
                 if (prec < 4)
                 {
                     textX.Text = Convert.ToString(globals.xcenterq);
