@@ -123,6 +123,9 @@ namespace Fractal
             SizeChanged += MainForm_SizeChanged;
             DragEnter += MainForm_DragEnter;
             DragDrop += MainForm_DragDrop;
+            // Under Mono the wheel goes to the focused control and on to the form, never to the
+            // picture box, which takes no focus.
+            MouseWheel += pictureBox1_MouseWheel;
             ResumeLayout(false);
         }
 
