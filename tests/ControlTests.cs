@@ -18,15 +18,6 @@ namespace Fractal.Tests
             return true;
         }
 
-        static TestForm Small()
-        {
-            var t = new TestForm();
-            t.Set("xres", 48);
-            t.Set("yres", 36);
-            t.Plot("-0.7", "0.0", "3.0", "300");
-            return t;
-        }
-
         [Fact]
         public void CancelStopsARunningPlot()
         {
@@ -45,7 +36,7 @@ namespace Fractal.Tests
         [Fact]
         public void StripesShowOnTheNextRedrawAndGoAgain()
         {
-            using (var t = Small())
+            using (var t = TestForm.Small())
             {
                 Bitmap plain = t.Picture;
                 t.Get<CheckBox>("checkBoxStripes").Checked = true;
@@ -61,7 +52,7 @@ namespace Fractal.Tests
         [Fact]
         public void ContrastSliderRedraws()
         {
-            using (var t = Small())
+            using (var t = TestForm.Small())
             {
                 Bitmap before = t.Picture;
                 t.Get<TrackBar>("trackContrast").Value = 10;
@@ -74,7 +65,7 @@ namespace Fractal.Tests
         [Fact]
         public void ImagePaletteButtonsSelectTheirPalette()
         {
-            using (var t = Small())
+            using (var t = TestForm.Small())
             {
                 t.Click("button5");
                 Assert.Equal(27, t.Get<int>("colpal"));

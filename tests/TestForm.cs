@@ -34,6 +34,16 @@ namespace Fractal.Tests
             Application.DoEvents();
         }
 
+        /// <summary>A form with a 48 x 36 render of the starting view plotted.</summary>
+        internal static TestForm Small()
+        {
+            var t = new TestForm();
+            t.Set("xres", 48);
+            t.Set("yres", 36);
+            t.Plot("-0.7", "0.0", "3.0", "300");
+            return t;
+        }
+
         internal T Get<T>(string name)
         {
             return (T)Field(name).GetValue(Form);

@@ -9,18 +9,18 @@ namespace Fractal.Tests
 {
     public class ZoomTests
     {
-        static TestForm Small()
-        {
-            var t = new TestForm();
-            t.Set("xres", 48);
-            t.Set("yres", 36);
-            t.Plot("-0.7", "0.0", "3.0", "300");
-            return t;
-        }
-
         static void Mouse(TestForm t, string handler, MouseButtons button, int x, int y)
         {
             t.Call("pictureBox1_" + handler, t.Get<PictureBox>("pictureBox1"), new MouseEventArgs(button, 1, x, y, 0));
+        }
+
+        // A drag from (100, 102) to (300, 200), held to the view's 4:3 shape: 200 x 150, centred
+        // at (200, 177).
+        static void DragBox(TestForm t)
+        {
+            Mouse(t, "MouseDown", MouseButtons.Left, 100, 102);
+            Mouse(t, "MouseMove", MouseButtons.Left, 300, 200);
+            Mouse(t, "MouseUp", MouseButtons.Left, 300, 200);
         }
 
         static void Wheel(TestForm t, int delta)
@@ -37,14 +37,10 @@ namespace Fractal.Tests
         [Fact]
         public void DraggedBoxIsPlottedByAClickInsideIt()
         {
-            using (var t = Small())
+            using (var t = TestForm.Small())
             {
                 // The picture box is 804 x 604 with its centre at (399, 299), and 800 px span R 3.
-                // A drag from (100, 102) to (300, 200) is held to the view's 4:3 shape: 200 x 150,
-                // centred at (200, 177).
-                Mouse(t, "MouseDown", MouseButtons.Left, 100, 102);
-                Mouse(t, "MouseMove", MouseButtons.Left, 300, 200);
-                Mouse(t, "MouseUp", MouseButtons.Left, 300, 200);
+                DragBox(t);
                 Assert.Equal(0.75, Number(t, "textR"), 4);
                 Assert.Equal(-0.7 + (200 - 399) * 3.0 / 800, Number(t, "textX"), 4);
                 Assert.Equal((299 - 177) * 3.0 / 800, Number(t, "textY"), 4);
@@ -58,11 +54,9 @@ namespace Fractal.Tests
         [Fact]
         public void WheelGrowsAndShrinksTheBox()
         {
-            using (var t = Small())
+            using (var t = TestForm.Small())
             {
-                Mouse(t, "MouseDown", MouseButtons.Left, 100, 102);
-                Mouse(t, "MouseMove", MouseButtons.Left, 300, 200);
-                Mouse(t, "MouseUp", MouseButtons.Left, 300, 200);
+                DragBox(t);
                 double r = Number(t, "textR");
                 // Under Mono the wheel reaches the form, not the picture box.
                 Wheel(t, 120);
@@ -76,7 +70,7 @@ namespace Fractal.Tests
         [Fact]
         public void InitBringsBackTheDefaultView()
         {
-            using (var t = Small())
+            using (var t = TestForm.Small())
             {
                 t.Plot("0.3", "0.2", "0.01", "300");
                 t.Click("buttonInit");
@@ -91,7 +85,7 @@ namespace Fractal.Tests
         [Fact]
         public void BrightnessSliderRedrawsWithoutAPlot()
         {
-            using (var t = Small())
+            using (var t = TestForm.Small())
             {
                 Bitmap before = t.Picture;
                 t.Get<TrackBar>("trackBright").Value = 20;
