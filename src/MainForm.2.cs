@@ -45,7 +45,7 @@ namespace Fractal
             OpenFileDialog openFile1 = new OpenFileDialog
             {
                 // Set filter options and filter index.
-                Filter = "All Graphics types(*.png,*.jpg,*.gif,*.bmp,*.tif,*.stc)|*.png;*.jpg;*.jpeg;*.gif;*.bmp;*.tif;*.tiff,*.stc|Portable Network Graphics(*.png)|*.png|JPEG Compressed Image (*.jpg)|*.jpg;*.jpeg|GIF Image(*.gif)|*.gif|Bitmap Image(*.bmp)|*.bmp|Tagged Image File Format(*.tif)|*.tif;*.tiff|Stitcher data file(*.stc)|*.stc",
+                Filter = "All Graphics types(*.png,*.jpg,*.gif,*.bmp,*.tif,*.stc)|*.png;*.jpg;*.jpeg;*.gif;*.bmp;*.tif;*.tiff;*.stc|Portable Network Graphics(*.png)|*.png|JPEG Compressed Image (*.jpg)|*.jpg;*.jpeg|GIF Image(*.gif)|*.gif|Bitmap Image(*.bmp)|*.bmp|Tagged Image File Format(*.tif)|*.tif;*.tiff|Stitcher data file(*.stc)|*.stc",
 
                 Multiselect = false,
 

@@ -638,9 +638,9 @@ namespace Fractal
                 float temp3 = 2;
                 ushort eqn;
 
-                // Power is taken from textN only for equations 1 and 4. Other equations record 2.
+                // Power is taken from textN only for equations 1, 4 and 6. Other equations record 2.
                 eqn = Convert.ToUInt16(comboEquation.SelectedIndex);
-                if ((eqn == 1) | (eqn == 4))
+                if ((eqn == 1) | (eqn == 4) | (eqn == 6))
                 {
                     temp3 = Convert.ToSingle(textN.Text);
                 }
