@@ -209,7 +209,7 @@ namespace Fractal
                 }
                 else if (prec == 1)
                 {
-                    metadata = "x" + Convert.ToString(xcenterd);
+                    metadata = "x" + xcenterd.ToString("R");
                 }
                 else if (prec == 3)
                 {
@@ -230,7 +230,7 @@ namespace Fractal
                 }
                 else if (prec == 1)
                 {
-                    metadata = metadata + "y" + Convert.ToString(ycenterd);
+                    metadata = metadata + "y" + ycenterd.ToString("R");
                 }
                 else if (prec == 2)
                 {

@@ -101,7 +101,7 @@ namespace Fractal
                             {
                                 property_inst = srcimg.GetPropertyItem(37510);
                             }
-                            catch (ArgumentException)
+                            catch (Exception)
                             {
                                 nometa = 1;
                             }
@@ -113,7 +113,7 @@ namespace Fractal
                             {
                                 property_inst = srcimg.GetPropertyItem(37510);
                             }
-                            catch (ArgumentException)
+                            catch (Exception)
                             {
                                 nometa = 1;
                             }
@@ -143,7 +143,7 @@ namespace Fractal
                             {
                                 property_inst = srcimg.GetPropertyItem(37510);
                             }
-                            catch (ArgumentException)
+                            catch (Exception)
                             {
                                 nometa = 1;
                             }
@@ -153,7 +153,7 @@ namespace Fractal
                             {
                                 property_inst = srcimg.GetPropertyItem(800);
                             }
-                            catch (ArgumentException)
+                            catch (Exception)
                             {
                                 nometa = 1;
                             }
@@ -233,6 +233,9 @@ namespace Fractal
                                     readone = 0;
                                     // Setting i to Len ends the loop after this pass.
                                     i = property_inst.Len;
+                                    // Clearing the choice first runs the change handler even for the same
+                                    // formula, so a Julia window is made again with the loaded constant.
+                                    comboEquation.SelectedIndex = -1;
                                     comboEquation.SelectedIndex = eqn;
                                     textR.Text = Convert.ToString(xrange);
                                     textIter.Text = Convert.ToString(escape_iter);
@@ -755,7 +758,7 @@ namespace Fractal
                                 {
                                     property_inst = srcimage.GetPropertyItem(37510);
                                 }
-                                catch (ArgumentException)
+                                catch (Exception)
                                 {
                                     nometa = 1;
                                 }
@@ -766,7 +769,7 @@ namespace Fractal
                                 {
                                     property_inst = srcimage.GetPropertyItem(37510);
                                 }
-                                catch (ArgumentException)
+                                catch (Exception)
                                 {
                                     nometa = 1;
                                 }
@@ -793,7 +796,7 @@ namespace Fractal
                                 {
                                     property_inst = srcimage.GetPropertyItem(37510);
                                 }
-                                catch (ArgumentException)
+                                catch (Exception)
                                 {
                                     nometa = 1;
                                 }
@@ -803,7 +806,7 @@ namespace Fractal
                                 {
                                     property_inst = srcimage.GetPropertyItem(800);
                                 }
-                                catch (ArgumentException)
+                                catch (Exception)
                                 {
                                     nometa = 1;
                                 }
