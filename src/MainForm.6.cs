@@ -385,8 +385,7 @@ namespace Fractal
             return rf;
         }
         /// <summary>
-        /// Same formulas and packing as checkpointmultit, in System.Quadruple. The paired loops
-        /// here count from 0, so a pair escaping in the first pass restarts at single step 0.
+        /// Same formulas and packing as checkpointmultit, in System.Quadruple.
         /// </summary>
         private static uint checkpointmultiq(int equation, System.Quadruple x, System.Quadruple y, uint escape_iter, uint escape_value_sq, float[] variables)
         {
@@ -394,7 +393,7 @@ namespace Fractal
             int et = 0;
             if (equation == 3)
             {
-                uint k = 0;
+                uint k = 1;
                 System.Quadruple zx = x;
                 System.Quadruple zy = y;
                 var itmax2 = escape_iter / 2;
@@ -630,7 +629,7 @@ namespace Fractal
             }
             else if (equation == 9)
             {
-                uint k = 0;
+                uint k = 1;
                 System.Quadruple zx = x;
                 System.Quadruple zy = y;
                 System.Quadruple nx = (float)variables[0];

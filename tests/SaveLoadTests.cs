@@ -10,14 +10,10 @@ namespace Fractal.Tests
 {
     public class SaveLoadTests
     {
-        // Mono's Save and Open dialogs are forms of their own: a file type list, a file name box
-        // and Save/Open and Cancel buttons.
-        const string SaveTitle = "Save an Image File", LoadTitle = "Load an Image File";
-
         [Fact]
         public void BmpRoundTripRestoresTheViewThroughLoadAndDrop()
         {
-            string dir = NewFolder();
+            string dir = TestForm.NewFolder();
             using (var t = new TestForm())
             {
                 t.Set("xres", 48);
@@ -34,17 +30,17 @@ namespace Fractal.Tests
                 t.Call("trackContrast_Scroll", t.Form, EventArgs.Empty);
                 string[] saved = View(t);
                 string bmp = Path.Combine(dir, "view.bmp");
-                Save(t, bmp, 3);
+                t.Save(bmp, 3);
                 Assert.True(File.Exists(Path.Combine(dir, "view.meta")), "the view goes beside the BMP");
                 Bitmap picture = Read(bmp);
 
                 Scramble(t);
-                Open(t, bmp);
+                t.Open(bmp);
                 Assert.Equal(saved, View(t));
                 AssertShows(t, picture);
 
                 Scramble(t);
-                Drop(t, bmp);
+                t.Drop(bmp);
                 Assert.Equal(saved, View(t));
                 AssertShows(t, picture);
             }
@@ -54,25 +50,24 @@ namespace Fractal.Tests
         [Fact]
         public void BmpKeepsThePolynomialAndTheJuliaConstant()
         {
-            string dir = NewFolder();
+            string dir = TestForm.NewFolder();
             float[] before = (float[])Globals.Get<float[]>("polynomial").Clone();
             using (var t = new TestForm())
             {
                 t.Set("xres", 48);
                 t.Set("yres", 36);
                 // Formula 5 asks for its coefficients in the Polynomial dialog.
-                OnDialog("Polynomial", f =>
+                TestForm.Answer("Polynomial", f =>
                 {
                     string[] a = { "1.5", "3", "-0.25", "0.00002" };
                     var boxes = f.Controls.OfType<TextBox>().ToArray();
                     for (int i = 0; i < 4; i++) { boxes[i].Text = a[i]; }
-                    Button(f, "OK").PerformClick();
-                });
-                t.Get<ComboBox>("comboEquation").SelectedIndex = 5;
+                    TestForm.Button(f, "OK").PerformClick();
+                }, () => t.Get<ComboBox>("comboEquation").SelectedIndex = 5);
                 t.Plot("0.0", "0.0", "5.0", "50");
-                Save(t, Path.Combine(dir, "poly.bmp"), 3);
+                t.Save(Path.Combine(dir, "poly.bmp"), 3);
                 Array.Clear(Globals.Get<float[]>("polynomial"), 0, 4);
-                Drop(t, Path.Combine(dir, "poly.bmp"));
+                t.Drop(Path.Combine(dir, "poly.bmp"));
                 Assert.Equal(new[] { 1.5f, 3f, -0.25f, 0.00002f }, Globals.Get<float[]>("polynomial"));
 
                 // Choosing formula 9 from formula 0 takes the Julia constant from the centre, and
@@ -82,11 +77,11 @@ namespace Fractal.Tests
                 t.Type("textY", "0.000156");
                 t.Get<ComboBox>("comboEquation").SelectedIndex = 9;
                 t.Plot("0.0", "0.0", "4.0", "50");
-                Save(t, Path.Combine(dir, "julia.bmp"), 3);
+                t.Save(Path.Combine(dir, "julia.bmp"), 3);
                 TextBox[] julia = Application.OpenForms.Cast<Form>().Single(f => f.Text == "Julia constant").Controls.OfType<TextBox>().ToArray();
                 julia[0].Text = "0.3";
                 julia[1].Text = "0.4";
-                Drop(t, Path.Combine(dir, "julia.bmp"));
+                t.Drop(Path.Combine(dir, "julia.bmp"));
                 Assert.Equal(9, t.Get<ComboBox>("comboEquation").SelectedIndex);
                 Assert.Equal(-0.8f, Globals.Get<float>("cx"));
                 Assert.Equal(0.000156f, Globals.Get<float>("cy"));
@@ -101,7 +96,7 @@ namespace Fractal.Tests
         [Fact]
         public void EveryOtherFormatWritesAPictureThatLoads()
         {
-            string dir = NewFolder();
+            string dir = TestForm.NewFolder();
             using (var t = new TestForm())
             {
                 t.Set("xres", 48);
@@ -113,13 +108,13 @@ namespace Fractal.Tests
                     if (names[index - 1] == null) { continue; }
                     string file = Path.Combine(dir, names[index - 1]);
                     Bitmap shown = t.Picture;
-                    Save(t, file, index);
+                    t.Save(file, index);
                     Bitmap picture = Read(file);
                     Assert.Equal(new Size(48, 36), picture.Size);
                     // PNG and TIFF keep every pixel.
                     if (index == 1 || index == 5) { AssertSame(shown, picture); }
                     Image before = t.Get<PictureBox>("pictureBox1").BackgroundImage;
-                    Open(t, file);
+                    t.Open(file);
                     Assert.NotSame(before, t.Get<PictureBox>("pictureBox1").BackgroundImage);
                     AssertShows(t, picture);
                 }
@@ -130,7 +125,7 @@ namespace Fractal.Tests
         [Fact]
         public void PictureWithoutParametersLoadsAndLeavesTheView()
         {
-            string dir = NewFolder();
+            string dir = TestForm.NewFolder();
             using (var t = new TestForm())
             {
                 t.Set("xres", 48);
@@ -144,7 +139,7 @@ namespace Fractal.Tests
                 picture.Save(Path.Combine(dir, "plain.bmp"), ImageFormat.Bmp);
                 foreach (string name in new[] { "plain.png", "plain.bmp" })
                 {
-                    Drop(t, Path.Combine(dir, name));
+                    t.Drop(Path.Combine(dir, name));
                     AssertShows(t, Read(Path.Combine(dir, name)));
                     Assert.Equal(view, View(t));
                 }
@@ -155,7 +150,7 @@ namespace Fractal.Tests
         [Fact]
         public void OtherFilesAndCancelledDialogsChangeNothing()
         {
-            string dir = NewFolder();
+            string dir = TestForm.NewFolder();
             using (var t = new TestForm())
             {
                 t.Set("xres", 48);
@@ -165,14 +160,14 @@ namespace Fractal.Tests
                 Image shown = t.Get<PictureBox>("pictureBox1").BackgroundImage;
                 string text = Path.Combine(dir, "notes.txt");
                 File.WriteAllText(text, "x1y2r3m4i5e0p2b100n0c0s0x");
-                Drop(t, text);
-                Open(t, text);
+                t.Drop(text);
+                t.Open(text);
 
                 // A name typed and then cancelled writes nothing.
-                OnDialog(SaveTitle, f => { NameBox(f).Text = Path.Combine(dir, "no.bmp"); Button(f, "Cancel").PerformClick(); });
-                t.Click("buttonSave");
-                OnDialog(LoadTitle, f => { NameBox(f).Text = text; Button(f, "Cancel").PerformClick(); });
-                t.Click("buttonLoad");
+                TestForm.Answer("Save an Image File", f => { TestForm.NameBox(f).Text = Path.Combine(dir, "no.bmp"); TestForm.Button(f, "Cancel").PerformClick(); },
+                    () => t.Click("buttonSave"));
+                TestForm.Answer("Load an Image File", f => { TestForm.NameBox(f).Text = text; TestForm.Button(f, "Cancel").PerformClick(); },
+                    () => t.Click("buttonLoad"));
 
                 Assert.Equal(new[] { "notes.txt" }, Directory.GetFiles(dir).Select(Path.GetFileName));
                 Assert.Equal(view, View(t));
@@ -220,68 +215,9 @@ namespace Fractal.Tests
             }
         }
 
-        /// <summary>Picks the file type and name in the Save dialog, then clicks Save.</summary>
-        static void Save(TestForm t, string file, int filterIndex)
-        {
-            OnDialog(SaveTitle, f =>
-            {
-                f.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDownList).SelectedIndex = filterIndex - 1;
-                NameBox(f).Text = file;
-                Button(f, "Save").PerformClick();
-            });
-            t.Click("buttonSave");
-            Assert.True(File.Exists(file), file + " was written");
-        }
-
-        static void Open(TestForm t, string file)
-        {
-            OnDialog(LoadTitle, f => { NameBox(f).Text = file; Button(f, "Open").PerformClick(); });
-            t.Click("buttonLoad");
-        }
-
-        static void Drop(TestForm t, string file)
-        {
-            var data = new DataObject(DataFormats.FileDrop, new[] { file });
-            t.Call("MainForm_DragDrop", t.Form, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
-        }
-
-        static ComboBox NameBox(Form f)
-        {
-            return f.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown);
-        }
-
-        static Button Button(Form f, string text)
-        {
-            return f.Controls.OfType<Button>().Single(b => b.Text == text);
-        }
-
-        /// <summary>Acts on the modal form with this title once it is shown.</summary>
-        static void OnDialog(string title, Action<Form> act)
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(o => o.Visible && o.Text == title);
-                if (f != null)
-                {
-                    timer.Stop();
-                    act(f);
-                    timer.Dispose();
-                }
-            };
-            timer.Start();
-        }
-
         static Bitmap Read(string file)
         {
             using (var b = new Bitmap(file)) { return new Bitmap(b); }
-        }
-
-        static string NewFolder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "fractal-saveload-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
         }
     }
 }

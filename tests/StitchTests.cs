@@ -10,54 +10,6 @@ namespace Fractal.Tests
 {
     public class StitchTests
     {
-        static object Private(object o, string name)
-        {
-            for (Type type = o.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null) { return field.GetValue(o); }
-            }
-            throw new MissingFieldException(name);
-        }
-
-        /// <summary>Runs a handler that opens a modal dialog, answering it with act once it shows.</summary>
-        static void Answer(Action open, string dialog, Action<Form> act)
-        {
-            using (var timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms)
-                    {
-                        if (f.Visible && f.GetType().Name == dialog)
-                        {
-                            timer.Stop();
-                            act(f);
-                            return;
-                        }
-                    }
-                };
-                timer.Start();
-                open();
-            }
-        }
-
-        /// <summary>
-        /// Plots a view and saves it as BMP through Save. Mono shows the SaveFileDialog as a
-        /// CommonDialog.DialogForm whose owner is the dialog: type 2 is "Bitmap Image".
-        /// </summary>
-        static void Keyframe(TestForm t, string file, string x, string y, string r)
-        {
-            t.Plot(x, y, r, "100");
-            Answer(() => t.Click("buttonSave"), "DialogForm", f =>
-            {
-                object save = Private(f, "owner");
-                ((ComboBox)Private(save, "fileTypeComboBox")).SelectedIndex = 2;
-                ((ComboBox)Private(save, "fileNameComboBox")).Text = file;
-                ((Button)Private(save, "openSaveButton")).PerformClick();
-            });
-        }
-
         static string Meta(string file)
         {
             using (var reader = new BinaryReader(File.OpenRead(file))) { return reader.ReadString(); }
@@ -69,17 +21,10 @@ namespace Fractal.Tests
             return float.Parse(meta.Substring(r + 1, m - r - 1), CultureInfo.InvariantCulture);
         }
 
-        static string Folder()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "stitch" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         [Fact]
         public void StitchSavesEveryFrameBetweenTwoKeyframes()
         {
-            string dir = Folder();
+            string dir = TestForm.NewFolder();
             using (var t = new TestForm())
             {
                 t.Set("xres", 48);
@@ -87,13 +32,16 @@ namespace Fractal.Tests
                 // (z^N - Nz)c with N 3: the frames' .meta must keep the power, as Save does.
                 t.Get<ComboBox>("comboEquation").SelectedIndex = 6;
                 t.Type("textN", "3");
-                Keyframe(t, Path.Combine(dir, "a.bmp"), "0", "0", "3");
-                Keyframe(t, Path.Combine(dir, "b.bmp"), "0.2", "0.1", "0.3");
+                // Two keyframes saved as BMP through Save.
+                t.Plot("0", "0", "3", "100");
+                t.Save(Path.Combine(dir, "a.bmp"), 3);
+                t.Plot("0.2", "0.1", "0.3", "100");
+                t.Save(Path.Combine(dir, "b.bmp"), 3);
                 File.WriteAllLines(Path.Combine(dir, "zoom.stc"), new[] {
                     "folder out", "name f", "format bmp", "fps 5", "keyframe a.bmp", "move 2 1", "keyframe b.bmp" });
 
-                Answer(() => t.Call("LoadFile", Path.Combine(dir, "zoom.stc")), "FormStitcher",
-                       f => ((FormStitcher)f).buttonStart.PerformClick());
+                TestForm.Answer("FormStitcher", f => ((FormStitcher)f).buttonStart.PerformClick(),
+                    () => t.Call("LoadFile", Path.Combine(dir, "zoom.stc")));
                 Form progress = t.Get<Form>("pfrm");
                 bool shown = false;
                 Stopwatch watch = Stopwatch.StartNew();
@@ -127,20 +75,20 @@ namespace Fractal.Tests
         [Fact]
         public void StitchFileThatDoesNotParseKeepsStartOff()
         {
-            string dir = Folder();
+            string dir = TestForm.NewFolder();
             string stc = Path.Combine(dir, "bad.stc");
             File.WriteAllLines(stc, new[] { "folder out", "fps five" });
             using (var t = new TestForm())
             {
                 bool start = true;
                 string error = null;
-                Answer(() => t.Call("LoadFile", stc), "FormStitcher", f =>
+                TestForm.Answer("FormStitcher", f =>
                 {
                     var stitcher = (FormStitcher)f;
                     start = stitcher.buttonStart.Enabled;
                     error = stitcher.labelError.Text;
                     stitcher.buttonCancel.PerformClick();
-                });
+                }, () => t.Call("LoadFile", stc));
                 Assert.False(start, "Start stays off");
                 Assert.Contains("line 2", error);
                 Assert.Equal(0, Globals.Get<int>("stitchme"));

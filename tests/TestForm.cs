@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -62,6 +64,84 @@ namespace Fractal.Tests
         static FieldInfo Field(string name)
         {
             return typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Static);
+        }
+
+        /// <summary>
+        /// Runs open, which shows a modal dialog, and answers the dialog with act once a visible
+        /// form of that title or class name is up. An error in act closes the dialog and fails.
+        /// </summary>
+        internal static void Answer(string dialog, Action<Form> act, Action open)
+        {
+            Exception error = null;
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(o => o.Visible && (o.Text == dialog || o.GetType().Name == dialog));
+                    if (f == null) { return; }
+                    timer.Stop();
+                    try { act(f); }
+                    catch (Exception ex) { error = ex; f.Close(); }
+                };
+                timer.Start();
+                open();
+            }
+            if (error != null) { throw new Exception("answering " + dialog + " failed", error); }
+        }
+
+        /// <summary>A private field of a dialog, its base classes included.</summary>
+        internal static T Private<T>(object o, string name)
+        {
+            for (Type type = o.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null) { return (T)field.GetValue(o); }
+            }
+            throw new MissingFieldException(name);
+        }
+
+        // Mono's Save and Open dialogs are forms of their own: a file type list, a file name box
+        // and Save/Open and Cancel buttons.
+        internal static ComboBox NameBox(Form f)
+        {
+            return f.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+        }
+
+        internal static Button Button(Form f, string text)
+        {
+            return f.Controls.OfType<Button>().Single(b => b.Text == text);
+        }
+
+        /// <summary>Saves through Save, picking the file type (from 1) and name in the dialog.</summary>
+        internal void Save(string file, int filterIndex)
+        {
+            Answer("Save an Image File", f =>
+            {
+                f.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDownList).SelectedIndex = filterIndex - 1;
+                NameBox(f).Text = file;
+                Button(f, "Save").PerformClick();
+            }, () => Click("buttonSave"));
+            Assert.True(File.Exists(file), file + " was written");
+        }
+
+        /// <summary>Loads through Load, typing the name in the dialog.</summary>
+        internal void Open(string file)
+        {
+            Answer("Load an Image File", f => { NameBox(f).Text = file; Button(f, "Open").PerformClick(); }, () => Click("buttonLoad"));
+        }
+
+        internal void Drop(string file)
+        {
+            var data = new DataObject(DataFormats.FileDrop, new[] { file });
+            Call("MainForm_DragDrop", Form, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+        }
+
+        /// <summary>A new empty folder for the files a test writes.</summary>
+        internal static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fractal-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
         }
 
         internal string Text(string box) { return Get<Control>(box).Text; }
