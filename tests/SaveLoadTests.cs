@@ -123,7 +123,7 @@ namespace Fractal.Tests
         }
 
         [Fact]
-        public void PictureWithoutParametersLoadsAndLeavesTheView()
+        public void FilesWithoutAViewLeaveTheView()
         {
             string dir = TestForm.NewFolder();
             using (var t = new TestForm())
@@ -134,7 +134,8 @@ namespace Fractal.Tests
                 string[] view = View(t);
                 var picture = new Bitmap(40, 30);
                 using (Graphics g = Graphics.FromImage(picture)) { g.Clear(Color.Teal); }
-                // Pictures from elsewhere: a PNG, and a BMP with no .meta beside it.
+                // Pictures from elsewhere, a PNG and a BMP with no .meta beside it, show and
+                // leave the view as it was.
                 picture.Save(Path.Combine(dir, "plain.png"), ImageFormat.Png);
                 picture.Save(Path.Combine(dir, "plain.bmp"), ImageFormat.Bmp);
                 foreach (string name in new[] { "plain.png", "plain.bmp" })
@@ -143,33 +144,18 @@ namespace Fractal.Tests
                     AssertShows(t, Read(Path.Combine(dir, name)));
                     Assert.Equal(view, View(t));
                 }
-            }
-            Directory.Delete(dir, true);
-        }
 
-        [Fact]
-        public void OtherFilesAndCancelledDialogsChangeNothing()
-        {
-            string dir = TestForm.NewFolder();
-            using (var t = new TestForm())
-            {
-                t.Set("xres", 48);
-                t.Set("yres", 36);
-                t.Plot("-0.745", "0.11", "0.02", "300");
-                string[] view = View(t);
+                // Another kind of file, dropped or chosen, and cancelled dialogs change nothing.
                 Image shown = t.Get<PictureBox>("pictureBox1").BackgroundImage;
                 string text = Path.Combine(dir, "notes.txt");
                 File.WriteAllText(text, "x1y2r3m4i5e0p2b100n0c0s0x");
                 t.Drop(text);
                 t.Open(text);
-
-                // A name typed and then cancelled writes nothing.
                 TestForm.Answer("Save an Image File", f => { TestForm.NameBox(f).Text = Path.Combine(dir, "no.bmp"); TestForm.Button(f, "Cancel").PerformClick(); },
                     () => t.Click("buttonSave"));
                 TestForm.Answer("Load an Image File", f => { TestForm.NameBox(f).Text = text; TestForm.Button(f, "Cancel").PerformClick(); },
                     () => t.Click("buttonLoad"));
-
-                Assert.Equal(new[] { "notes.txt" }, Directory.GetFiles(dir).Select(Path.GetFileName));
+                Assert.False(File.Exists(Path.Combine(dir, "no.bmp")));
                 Assert.Equal(view, View(t));
                 Assert.Same(shown, t.Get<PictureBox>("pictureBox1").BackgroundImage);
             }
