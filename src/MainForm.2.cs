@@ -893,7 +893,8 @@ namespace Fractal
             // FormRes is modal, so the chosen resolution is read back only after it closes.
             xres = globals.xres;
             yres = globals.yres;
-
+            // Rebuilds the palette tables, in CMYK if that is now chosen.
+            colorpalette();
         }
 
         private void buttonInit_Click(object sender, EventArgs e)
