@@ -7,8 +7,6 @@ namespace Fractal.Tests
 {
     public class FormulaTests
     {
-        static bool Black(Color c) { return c.R == 0 && c.G == 0 && c.B == 0; }
-
         /// <summary>The pixel of the point x + yi in a picture of the view in the form's boxes.</summary>
         static Color At(TestForm t, Bitmap picture, double x, double y)
         {
@@ -65,14 +63,14 @@ namespace Fractal.Tests
                     // a z^b + d z^g + c as z² + c: -1 + 0i is inside, 0.5 + 0i outside.
                     Choose(t, 5, "1", "2", "0", "3");
                     Bitmap picture = Init(t);
-                    Assert.True(Black(At(t, picture, -1, 0)), "z² + c: -1 lies inside");
-                    Assert.False(Black(At(t, picture, 0.5, 0)), "z² + c: 0.5 lies outside");
+                    Assert.True(TestForm.Black(At(t, picture, -1, 0)), "z² + c: -1 lies inside");
+                    Assert.False(TestForm.Black(At(t, picture, 0.5, 0)), "z² + c: 0.5 lies outside");
 
                     // As z³ + c, through d and g: -1 escapes (-1, -2, -9).
                     Choose(t, 0);
                     Choose(t, 5, "0", null, "1", null);
                     picture = Init(t);
-                    Assert.False(Black(At(t, picture, -1, 0)), "z³ + c: -1 lies outside");
+                    Assert.False(TestForm.Black(At(t, picture, -1, 0)), "z³ + c: -1 lies outside");
                 }
             }
             finally
@@ -91,14 +89,14 @@ namespace Fractal.Tests
                     // (z² - z)c from the critical point 0.5: -1.5 is inside, 1 + i outside.
                     Choose(t, 7, "2", "-1", "1", "0.5", "0");
                     Bitmap picture = Init(t);
-                    Assert.True(Black(At(t, picture, -1.5, 0)), "(z² - z)c: -1.5 lies inside");
-                    Assert.False(Black(At(t, picture, 1, 1)), "(z² - z)c: 1 + i lies outside");
+                    Assert.True(TestForm.Black(At(t, picture, -1.5, 0)), "(z² - z)c: -1.5 lies inside");
+                    Assert.False(TestForm.Black(At(t, picture, 1, 1)), "(z² - z)c: 1 + i lies outside");
 
                     // (z³ - 3z)c from 1: -1.5 escapes.
                     Choose(t, 0);
                     Choose(t, 7, "3", "-3", null, "1", null);
                     picture = Init(t);
-                    Assert.False(Black(At(t, picture, -1.5, 0)), "(z³ - 3z)c: -1.5 lies outside");
+                    Assert.False(TestForm.Black(At(t, picture, -1.5, 0)), "(z³ - 3z)c: -1.5 lies outside");
                 }
             }
             finally
@@ -124,14 +122,14 @@ namespace Fractal.Tests
                     Assert.Equal(-0.7, double.Parse(cx.Text), 6);
                     Assert.Equal(0.0, double.Parse(cy.Text));
                     Bitmap picture = Init(t);
-                    Assert.True(Black(At(t, picture, 0, 0)), "c = -0.7: 0 lies in the Julia set");
-                    Assert.False(Black(At(t, picture, 2, 0)), "c = -0.7: 2 lies outside");
+                    Assert.True(TestForm.Black(At(t, picture, 0, 0)), "c = -0.7: 0 lies in the Julia set");
+                    Assert.False(TestForm.Black(At(t, picture, 2, 0)), "c = -0.7: 2 lies outside");
 
                     // c = 0.285 + 0.01i lies outside the Mandelbrot set: 0 escapes.
                     cx.Text = "0.285";
                     cy.Text = "0.01";
                     picture = Init(t);
-                    Assert.False(Black(At(t, picture, 0, 0)), "c = 0.285 + 0.01i: 0 escapes");
+                    Assert.False(TestForm.Black(At(t, picture, 0, 0)), "c = 0.285 + 0.01i: 0 escapes");
 
                     Choose(t, 0);
                     Assert.Null(Globals.Get<Form>("fJulia"));
@@ -158,13 +156,13 @@ namespace Fractal.Tests
                     int black = 0;
                     for (int x = 0; x < picture.Width; x++)
                     {
-                        for (int y = 0; y < picture.Height; y++) { if (Black(picture.GetPixel(x, y))) { black++; } }
+                        for (int y = 0; y < picture.Height; y++) { if (TestForm.Black(picture.GetPixel(x, y))) { black++; } }
                     }
                     Assert.True(black > 20 && black < picture.Width * picture.Height - 20, "formula " + equation + ": " + black + " black pixels");
                     if (equation == 1)
                     {
                         // z³ + c holds 0.9i, which z² + c does not.
-                        Assert.True(Black(At(t, picture, 0, 0.9)), "zᴺ + c with N 3: 0.9i lies inside");
+                        Assert.True(TestForm.Black(At(t, picture, 0, 0.9)), "zᴺ + c with N 3: 0.9i lies inside");
                     }
                 }
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using Xunit;
 
@@ -7,8 +6,6 @@ namespace Fractal.Tests
 {
     public class PlotTests
     {
-        static bool Black(Color c) { return c.R == 0 && c.G == 0 && c.B == 0; }
-
         [Fact]
         public void PlotDrawsTheMandelbrotSet()
         {
@@ -16,8 +13,8 @@ namespace Fractal.Tests
             {
                 Bitmap picture = t.Plot("-0.7", "0.0", "3.0", "500");
                 int w = picture.Width, h = picture.Height;
-                Assert.True(Black(picture.GetPixel(w * 60 / 100, h / 2)), "-0.25 + 0i lies inside the set");
-                Assert.False(Black(picture.GetPixel(w / 20, h / 10)), "-2.05 + 0.9i lies outside");
+                Assert.True(TestForm.Black(picture.GetPixel(w * 60 / 100, h / 2)), "-0.25 + 0i lies inside the set");
+                Assert.False(TestForm.Black(picture.GetPixel(w / 20, h / 10)), "-2.05 + 0.9i lies outside");
             }
         }
 
@@ -38,7 +35,7 @@ namespace Fractal.Tests
                 }
                 Globals.Set("precision", 0);
             }
-            Assert.True(Colours(pictures[0]) > 20, "the deep view shows detail");
+            Assert.True(TestForm.Colours(pictures[0]) > 20, "the deep view shows detail");
             for (int i = 1; i < 3; i++)
             {
                 int differ = 0;
@@ -47,21 +44,11 @@ namespace Fractal.Tests
                     for (int y = 0; y < 36; y++)
                     {
                         Color a = pictures[0].GetPixel(x, y), b = pictures[i].GetPixel(x, y);
-                        if (Black(a) != Black(b)) { differ++; }
+                        if (TestForm.Black(a) != TestForm.Black(b)) { differ++; }
                     }
                 }
                 Assert.True(differ < 48 * 36 / 50, differ + " pixels differ");
             }
-        }
-
-        static int Colours(Bitmap picture)
-        {
-            var colours = new HashSet<int>();
-            for (int x = 0; x < picture.Width; x++)
-            {
-                for (int y = 0; y < picture.Height; y++) { colours.Add(picture.GetPixel(x, y).ToArgb()); }
-            }
-            return colours.Count;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Xunit;
@@ -10,8 +9,6 @@ namespace Fractal.Tests
     public class SettingsTests : IDisposable
     {
         const string X = "-0.7", Y = "0.0", R = "3.0", Iter = "300";
-
-        static bool Black(Color c) { return c.R == 0 && c.G == 0 && c.B == 0; }
 
         /// <summary>Opens Settings (button1), lets set change FormRes's controls, then presses OK
         /// or Cancel.</summary>
@@ -77,7 +74,7 @@ namespace Fractal.Tests
             int n = 0;
             for (int x = 0; x < p.Width; x++)
             {
-                for (int y = 0; y < p.Height; y++) { if (Black(p.GetPixel(x, y))) { n++; } }
+                for (int y = 0; y < p.Height; y++) { if (TestForm.Black(p.GetPixel(x, y))) { n++; } }
             }
             return n;
         }
@@ -94,9 +91,9 @@ namespace Fractal.Tests
                     int edge = 0, lit = 0, sum = 0;
                     foreach (Color d in new[] { p.GetPixel(x - 1, y), p.GetPixel(x + 1, y), p.GetPixel(x, y - 1), p.GetPixel(x, y + 1) })
                     {
-                        if (Black(d)) { edge++; } else { lit++; sum += d.R + d.G + d.B; }
+                        if (TestForm.Black(d)) { edge++; } else { lit++; sum += d.R + d.G + d.B; }
                     }
-                    if (!Black(c) && edge > 0 && lit > 0 && c.R + c.G + c.B < sum / lit - 100) { n++; }
+                    if (!TestForm.Black(c) && edge > 0 && lit > 0 && c.R + c.G + c.B < sum / lit - 100) { n++; }
                 }
             }
             return n;
@@ -110,21 +107,11 @@ namespace Fractal.Tests
                 t.Set("xres", 48);
                 t.Set("yres", 36);
                 const string x = "-0.743643887037158704752191506114774", y = "0.131825904205311970493132056385139";
-                Assert.True(Colours(t.Plot(x, y, "1e-12", "6000")) > 100, "automatic (level 2, double) shows detail");
+                Assert.True(TestForm.Colours(t.Plot(x, y, "1e-12", "6000")) > 100, "automatic (level 2, double) shows detail");
                 // Level 1 is float: at R 1e-12 every pixel rounds to the same point.
                 Globals.Set("precision", 1);
-                Assert.Equal(1, Colours(t.Plot(x, y, "1e-12", "6000")));
+                Assert.Equal(1, TestForm.Colours(t.Plot(x, y, "1e-12", "6000")));
             }
-        }
-
-        static int Colours(Bitmap picture)
-        {
-            var colours = new HashSet<int>();
-            for (int x = 0; x < picture.Width; x++)
-            {
-                for (int y = 0; y < picture.Height; y++) { colours.Add(picture.GetPixel(x, y).ToArgb()); }
-            }
-            return colours.Count;
         }
 
         [Fact]
@@ -178,7 +165,7 @@ namespace Fractal.Tests
                 Bitmap dithered = t.Plot(X, Y, "30", Iter);
                 Globals.Set("dither", false);
                 Bitmap banded = t.Plot(X, Y, "30", Iter);
-                Assert.True(Colours(banded) * 3 / 2 < Colours(dithered), Colours(banded) + " colours, dithered " + Colours(dithered));
+                Assert.True(TestForm.Colours(banded) * 3 / 2 < TestForm.Colours(dithered), TestForm.Colours(banded) + " colours, dithered " + TestForm.Colours(dithered));
                 Assert.True(Runs(banded) > Runs(dithered) * 11 / 10, Runs(banded) + " flat steps, dithered " + Runs(dithered));
             }
         }
@@ -191,7 +178,7 @@ namespace Fractal.Tests
             {
                 for (int y = 0; y < p.Height; y++)
                 {
-                    if (!Black(p.GetPixel(x, y)) && p.GetPixel(x, y) == p.GetPixel(x + 1, y)) { n++; }
+                    if (!TestForm.Black(p.GetPixel(x, y)) && p.GetPixel(x, y) == p.GetPixel(x + 1, y)) { n++; }
                 }
             }
             return n;

@@ -36,6 +36,18 @@ namespace Fractal.Tests
             Application.DoEvents();
         }
 
+        internal static bool Black(Color c) { return c.R == 0 && c.G == 0 && c.B == 0; }
+
+        internal static int Colours(Bitmap picture)
+        {
+            var colours = new System.Collections.Generic.HashSet<int>();
+            for (int x = 0; x < picture.Width; x++)
+            {
+                for (int y = 0; y < picture.Height; y++) { colours.Add(picture.GetPixel(x, y).ToArgb()); }
+            }
+            return colours.Count;
+        }
+
         /// <summary>A form with a 48 x 36 render of the starting view plotted.</summary>
         internal static TestForm Small()
         {
