@@ -64,18 +64,23 @@ namespace Fractal
             Controls.Add(labelOverline2);
             Controls.Add(richTextEquation);
 
-            textX = AddBox("X", "-0.7", 122);
-            textY = AddBox("Y", "0.0", 148);
-            textR = AddBox("R", "3.0", 174);
+            AddCaption("X", 122);
+            textX = AddBox("-0.7", 122);
+            AddCaption("Y", 148);
+            textY = AddBox("0.0", 148);
+            AddCaption("R", 174);
+            textR = AddBox("3.0", 174);
+            AddCaption("Iterations", 200);
             // 1585 * R^-0.27397738, the count buttonInit_Click gives R 3.
-            textIter = AddBox("Iterations", "1173", 200);
+            textIter = AddBox("1173", 200);
             textIter.TextChanged += textIter_TextChanged;
-            textN = AddBox("N", "2", 226);
+            labelN = AddCaption("N", 226);
+            textN = AddBox("2", 226);
             textN.TextChanged += textN_TextChanged;
-            labelN = (Label)Controls[Controls.Count - 2];
             labelN.Visible = false;
             textN.Visible = false;
-            textBright = AddBox("Brightness", "100", 252);
+            AddCaption("Brightness", 252);
+            textBright = AddBox("100", 252);
             textBright.TextChanged += textBright_TextChanged;
             AddCaption("Precision", 278);
             labelPrec = new Label { Text = "1", Location = new Point(x0 + 70, 278), AutoSize = true };
@@ -115,7 +120,6 @@ namespace Fractal
             comboEquation.SelectedIndex = 0;
 
             AutoScaleMode = AutoScaleMode.None;
-            ClientSize = new Size(980, 624);
             Size = new Size(996, 663);
             Text = "Fractal";
             AllowDrop = true;
@@ -137,14 +141,15 @@ namespace Fractal
             return button;
         }
 
-        private void AddCaption(string text, int y)
+        private Label AddCaption(string text, int y)
         {
-            Controls.Add(new Label { Text = text, Location = new Point(810, y + 3), AutoSize = true });
+            Label label = new Label { Text = text, Location = new Point(810, y + 3), AutoSize = true };
+            Controls.Add(label);
+            return label;
         }
 
-        private TextBox AddBox(string caption, string text, int y)
+        private TextBox AddBox(string text, int y)
         {
-            AddCaption(caption, y);
             TextBox box = new TextBox { Text = text, Location = new Point(880, y), Width = 94 };
             Controls.Add(box);
             return box;
