@@ -31,12 +31,12 @@ namespace Fractal
             pictureBox1.Image = mandelbrot;
             pictureBox1.Update();
 
-            // The division by 9 happens first, so the result is a multiple of 8: 900 and 905 both
-            // give 800. grid values grow by about 8/7 per entry, so 8/9 of the width in entries is
-            // a bit more than the 7/8 needed to reach the far edge. Entry 799 already gives 914,
-            // past column 899.
-            gridxl = (ushort)(8 * (winsizex / 9));
-            gridyl = (ushort)(8 * (winsizey / 9));
+            // grid values grow by about 8/7 per entry, so 8/9 of the width in entries is a bit
+            // more than the 7/8 needed to reach the far edge: 900 gives 800, and entry 799 already
+            // gives 914, past column 899. The product comes first, as 8 * (50 / 9) = 40 entries
+            // would stop short of column 49.
+            gridxl = (ushort)(8 * winsizex / 9);
+            gridyl = (ushort)(8 * winsizey / 9);
 
             // Only the first 500 entries are reset. Any of them that the loop below does not
             // overwrite reads as 0, and a worker treats 0 as row or column 0.

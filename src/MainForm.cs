@@ -17,7 +17,7 @@ namespace Fractal
             // The 8x8 sample grid of the largest render.
             smarr = new int[xres_max / 8 + 1, yres_max / 8 + 1];
             medarr = new UInt32[(xres_max / 8 + 1) * (yres_max / 8 + 1)];
-            grid = new UInt16[2 * 8 * (xres_max / 9)];
+            grid = new UInt16[2 * 8 * xres_max / 9];
             threadfinish2 = new UInt16[Environment.ProcessorCount];
             colarr2 = new byte[7671, 4]; colarr3 = new byte[7671, 4];
             colarr2A = new byte[7671, 4]; colarr2B = new byte[7671, 4]; colarr2C = new byte[7671, 4];

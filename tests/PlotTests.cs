@@ -19,6 +19,22 @@ namespace Fractal.Tests
         }
 
         [Fact]
+        public void EveryPixelOfTheRenderIsComputed()
+        {
+            using (var t = new TestForm())
+            {
+                // A width just above a multiple of 9 once left its last columns out.
+                t.Set("xres", 50);
+                t.Set("yres", 36);
+                Bitmap picture = t.Plot("3.0", "0.0", "1.0", "100");
+                for (int x = 0; x < 50; x++)
+                {
+                    for (int y = 0; y < 36; y++) { Assert.False(TestForm.Black(picture.GetPixel(x, y)), "every point escapes, " + x + ", " + y); }
+                }
+            }
+        }
+
+        [Fact]
         public void DeepViewIsTheSameInTripQuadrupleAndBigRat()
         {
             Bitmap[] pictures = new Bitmap[3];
