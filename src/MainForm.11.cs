@@ -62,7 +62,7 @@ public partial class MainForm : System.Windows.Forms.Form{
             return new BigRat(N, delta2);
             }
         public static BigRat StringToBigRat(string s,int aprec){
-            BigRat w = new BigRat(0, aprec);
+            BigRat w = new BigRat(0, (int)(aprec/Math.Log10(2))+1);
             string si;
             int radix = 0; BigInteger sum = 0; BigInteger pow = 0; int sign = 1; int e = 0; short num;
             int j = s.Length;
@@ -87,7 +87,8 @@ public partial class MainForm : System.Windows.Forms.Form{
             // multiplied into sum so radix never goes below zero.
             radix += -e;
             if (radix < 0) { sum *= BigInteger.Pow(10, -radix); radix = 0; }
-            // Zero input returns n = 0 with dp = aprec.
+            // Zero input returns n = 0 with the dp a number near 1 gets, so adding to it keeps
+            // as many binary places as adding to any other centre.
             if (sum !=0L) {
                 int dp2 = (int)BigInteger.Log10(sum);
                 // Brings sum to aprec+1 significant digits and moves radix by the same power of
@@ -133,6 +134,13 @@ public partial class MainForm : System.Windows.Forms.Form{
             radix += -e;
             if (sum !=0L) {
                 var dp2 = BigInteger.Log10(sum);
+                // As in StringToBigRat, a short sum is brought to 20 digits (about 66 bits) and
+                // radix moved by the same power of ten, so the division keeps enough bits.
+                if (dp2 < 19) {
+                    int splash2 = 19 - (int)dp2;
+                    sum = BigInteger.Multiply(sum, BigInteger.Pow(10, splash2));
+                    radix += splash2;
+                }
                 pow = BigInteger.Pow(10, radix);
                 int dp3 = (int)(radix/Math.Log10(2));
                 // pow ends up as the binary denominator, so sum / pow approximates the parsed

@@ -801,7 +801,8 @@ namespace Fractal
             }
             try
             {
-                xcenter = float.Parse(textX.Text);
+                xcenterd = double.Parse(textX.Text);
+                xcenter = (float)xcenterd;
             }
             catch (FormatException)
             {
@@ -809,7 +810,8 @@ namespace Fractal
             }
             try
             {
-                ycenter = float.Parse(textY.Text);
+                ycenterd = double.Parse(textY.Text);
+                ycenter = (float)ycenterd;
             }
             catch (FormatException)
             {
@@ -825,10 +827,10 @@ namespace Fractal
 
             var binsdiff = binwd - binsd;
 
-            // aprec is roughly the decimal digits needed to tell neighbouring pixels apart at this
-            // centre. With centre 0.5, xrange 1e-6 and width 800, binsdiff is 1.56e-12, giving
-            // (int)(-0.30 + 11.81) + 1 = 12 and level 1.
-            aprec = (int)(Math.Log10(Math.Abs(xcenterd)) - Math.Log10(binsdiff)) + 1;
+            // aprec is roughly the decimal digits needed to tell neighbouring pixels apart at the
+            // larger of the centre's coordinates. With centre 0.5, xrange 1e-6 and width 800,
+            // binsdiff is 1.56e-12, giving (int)(-0.30 + 11.81) + 1 = 12 and level 1.
+            aprec = (int)(Math.Log10(Math.Max(Math.Abs(xcenterd), Math.Abs(ycenterd))) - Math.Log10(binsdiff)) + 1;
 
             // The thresholds run in rising order, so the highest one passed sets prec.
             if (aprec > 9)

@@ -1,0 +1,82 @@
+using System;
+using System.Drawing;
+using Xunit;
+
+namespace Fractal.Tests
+{
+    /// <summary>Typed centres at the deep levels, plotted through Plot at 48 x 36.</summary>
+    public class PrecisionTests
+    {
+        static Bitmap PlotAt(TestForm t, int level, string x, string y, string r, string iterations)
+        {
+            Globals.Set("precision", level);
+            try { return t.Plot(x, y, r, iterations); }
+            finally { Globals.Set("precision", 0); }
+        }
+
+        /// <summary>Pixels whose colours are further apart than a palette step or two.</summary>
+        static int Differ(Bitmap a, Bitmap b)
+        {
+            int differ = 0;
+            for (int x = 0; x < a.Width; x++)
+            {
+                for (int y = 0; y < a.Height; y++)
+                {
+                    Color p = a.GetPixel(x, y), q = b.GetPixel(x, y);
+                    if (Math.Abs(p.R - q.R) + Math.Abs(p.G - q.G) + Math.Abs(p.B - q.B) > 24) { differ++; }
+                }
+            }
+            return differ;
+        }
+
+        [Fact]
+        public void ShortCentreAtLevel3IsReadAsItsLongForm()
+        {
+            using (var t = TestForm.Small())
+            {
+                Bitmap shortForm = PlotAt(t, 3, "-2", "0", "1e-15", "3000");
+                Bitmap longForm = PlotAt(t, 3, "-2.00000000000000000000", "0", "1e-15", "3000");
+                Assert.True(TestForm.Colours(longForm) > 5, "the tip of the set shows a gradient");
+                for (int x = 0; x < 48; x++)
+                {
+                    for (int y = 0; y < 36; y++) { Assert.Equal(longForm.GetPixel(x, y), shortForm.GetPixel(x, y)); }
+                }
+            }
+        }
+
+        [Fact]
+        public void ForcedApWithYZeroDrawsTheLevel4Picture()
+        {
+            using (var t = TestForm.Small())
+            {
+                Bitmap level4 = PlotAt(t, 4, "-1.5", "0", "1e-20", "3000");
+                Bitmap ap = PlotAt(t, 5, "-1.5", "0", "1e-20", "3000");
+                // Level 4 lets the points of the real axis (the middle row) escape, AP keeps them.
+                Assert.True(Differ(level4, ap) < 48 * 36 / 20, "AP matches level 4");
+            }
+        }
+
+        [Fact]
+        public void ForcedApWithXZeroDrawsTheLevel4Picture()
+        {
+            using (var t = TestForm.Small())
+            {
+                Bitmap level4 = PlotAt(t, 4, "0", "1", "1e-20", "3000");
+                Bitmap ap = PlotAt(t, 5, "0", "1", "1e-20", "3000");
+                Assert.True(TestForm.Colours(level4) > 5, "the filament at i shows");
+                Assert.True(Differ(level4, ap) < 48 * 36 / 20, "AP matches level 4");
+            }
+        }
+
+        [Fact]
+        public void LevelIsPickedFromTheNewCentre()
+        {
+            using (var t = TestForm.Small())
+            {
+                t.Plot("0.0000000000000000000000001", "1", "1e-20", "100");
+                t.Plot("-1.5", "0.1", "1e-20", "100");
+                Assert.Equal("4", t.Text("labelPrec"));
+            }
+        }
+    }
+}
