@@ -668,6 +668,12 @@ namespace Fractal
                     temp2 = 0;
                 }
                 wrt = wrt + "s" + Convert.ToString(temp2);
+                // As Save does, equation 9 keeps its Julia constant, which its readers expect.
+                if (eqn == 9)
+                {
+                    wrt = wrt + "j" + Convert.ToString(globals.cx);
+                    wrt = wrt + "k" + Convert.ToString(globals.cy);
+                }
 
                 wrt = wrt + "x";
 
@@ -833,7 +839,10 @@ namespace Fractal
                                     {
                                         globals.loading = 1;
                                         readone = 0;
-                                        temp2 = Convert.ToInt32(wrt);
+                                        // As in LoadFile, equation 9 ends on cy; its stripes
+                                        // came before j.
+                                        if (eqn != 9) { temp2 = Convert.ToInt32(wrt); }
+                                        else { globals.cy = Convert.ToSingle(wrt); }
                                         i = property_inst.Len;
 
                                         stitch_stripes[j] = temp2;
@@ -956,6 +965,16 @@ namespace Fractal
                                 else if (stb == "s")
                                 {
                                     colpal = Convert.ToInt32(wrt);
+                                    wrt = "";
+                                }
+                                else if (stb == "j")
+                                {
+                                    temp2 = Convert.ToInt32(wrt);
+                                    wrt = "";
+                                }
+                                else if (stb == "k")
+                                {
+                                    globals.cx = Convert.ToSingle(wrt);
                                     wrt = "";
                                 }
                                 else

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
@@ -18,6 +19,35 @@ namespace Fractal.Tests
         {
             int r = meta.IndexOf('r'), m = meta.IndexOf('m');
             return float.Parse(meta.Substring(r + 1, m - r - 1), CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Starts the .stc in the Stitcher and pumps messages until the run is over.</summary>
+        static void Run(TestForm t, string stc)
+        {
+            TestForm.Answer("FormStitcher", f => ((FormStitcher)f).buttonStart.PerformClick(), () => t.Call("LoadFile", stc));
+            Form progress = t.Get<Form>("pfrm");
+            bool shown = false;
+            Stopwatch watch = Stopwatch.StartNew();
+            while (Globals.Get<int>("stitchme") != 0)
+            {
+                shown |= progress.Visible;
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(5);
+                Assert.True(watch.Elapsed.TotalSeconds < 120, "the stitch run did not finish");
+            }
+            Assert.True(shown, "the progress window shows while stitching");
+            Assert.False(progress.Visible);
+        }
+
+        static void AssertSamePicture(string expected, string actual)
+        {
+            using (Bitmap a = new Bitmap(expected), b = new Bitmap(actual))
+            {
+                for (int x = 0; x < a.Width; x++)
+                {
+                    for (int y = 0; y < a.Height; y++) { Assert.Equal(a.GetPixel(x, y), b.GetPixel(x, y)); }
+                }
+            }
         }
 
         [Fact]
@@ -39,20 +69,7 @@ namespace Fractal.Tests
                 File.WriteAllLines(Path.Combine(dir, "zoom.stc"), new[] {
                     "folder out", "name f", "format bmp", "fps 5", "keyframe a.bmp", "move 2 1", "keyframe b.bmp" });
 
-                TestForm.Answer("FormStitcher", f => ((FormStitcher)f).buttonStart.PerformClick(),
-                    () => t.Call("LoadFile", Path.Combine(dir, "zoom.stc")));
-                Form progress = t.Get<Form>("pfrm");
-                bool shown = false;
-                Stopwatch watch = Stopwatch.StartNew();
-                while (Globals.Get<int>("stitchme") != 0)
-                {
-                    shown |= progress.Visible;
-                    Application.DoEvents();
-                    System.Threading.Thread.Sleep(5);
-                    Assert.True(watch.Elapsed.TotalSeconds < 120, "the stitch run did not finish");
-                }
-                Assert.True(shown, "the progress window shows while stitching");
-                Assert.False(progress.Visible);
+                Run(t, Path.Combine(dir, "zoom.stc"));
 
                 string output = Path.Combine(dir, "out");
                 for (int i = 10000; i <= 10010; i++)
@@ -68,6 +85,42 @@ namespace Fractal.Tests
                 // The main window plots again afterwards.
                 t.Plot("0", "0", "3", "100");
             }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void JuliaKeyframesStitchWithTheirConstant()
+        {
+            string dir = TestForm.NewFolder();
+            using (var t = new TestForm())
+            {
+                t.Set("xres", 48);
+                t.Set("yres", 36);
+                // Choosing formula 9 from formula 0 takes the constant from the centre.
+                t.Type("textX", "-0.123");
+                t.Type("textY", "0.745");
+                t.Get<ComboBox>("comboEquation").SelectedIndex = 9;
+                t.Plot("0", "0", "4", "100");
+                t.Save(Path.Combine(dir, "a.bmp"), 3);
+                t.Plot("0.2", "0.1", "1", "100");
+                t.Save(Path.Combine(dir, "b.bmp"), 3);
+                File.WriteAllLines(Path.Combine(dir, "julia.stc"), new[] {
+                    "folder out", "name f", "format bmp", "fps 4", "keyframe a.bmp", "move 1 1", "keyframe b.bmp" });
+                Globals.Set("cx", 0f);
+                Globals.Set("cy", 0f);
+
+                Run(t, Path.Combine(dir, "julia.stc"));
+                string output = Path.Combine(dir, "out");
+                Assert.Equal(10, Directory.GetFiles(output).Length);
+                AssertSamePicture(Path.Combine(dir, "a.bmp"), Path.Combine(output, "f10000.bmp"));
+                AssertSamePicture(Path.Combine(dir, "b.bmp"), Path.Combine(output, "f10004.bmp"));
+                Assert.Equal(Meta(Path.Combine(dir, "b.meta")), Meta(Path.Combine(output, "f10004.meta")));
+
+                t.Plot("0", "0", "4", "100");
+                t.Get<ComboBox>("comboEquation").SelectedIndex = 0;
+            }
+            Globals.Set("cx", 0f);
+            Globals.Set("cy", 0f);
             Directory.Delete(dir, true);
         }
 
