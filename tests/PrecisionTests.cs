@@ -45,26 +45,19 @@ namespace Fractal.Tests
         }
 
         [Fact]
-        public void ForcedApWithYZeroDrawsTheLevel4Picture()
+        public void ForcedApWithAZeroCoordinateDrawsTheLevel4Picture()
         {
             using (var t = TestForm.Small())
             {
-                Bitmap level4 = PlotAt(t, 4, "-1.5", "0", "1e-20", "3000");
-                Bitmap ap = PlotAt(t, 5, "-1.5", "0", "1e-20", "3000");
-                // Level 4 lets the points of the real axis (the middle row) escape, AP keeps them.
-                Assert.True(Differ(level4, ap) < 48 * 36 / 20, "AP matches level 4");
-            }
-        }
-
-        [Fact]
-        public void ForcedApWithXZeroDrawsTheLevel4Picture()
-        {
-            using (var t = TestForm.Small())
-            {
-                Bitmap level4 = PlotAt(t, 4, "0", "1", "1e-20", "3000");
-                Bitmap ap = PlotAt(t, 5, "0", "1", "1e-20", "3000");
-                Assert.True(TestForm.Colours(level4) > 5, "the filament at i shows");
-                Assert.True(Differ(level4, ap) < 48 * 36 / 20, "AP matches level 4");
+                // Y 0 once lost the corner's offset at AP; X 0 once counted no digits at all.
+                foreach (string[] centre in new[] { new[] { "-1.5", "0" }, new[] { "0", "1" } })
+                {
+                    Bitmap level4 = PlotAt(t, 4, centre[0], centre[1], "1e-20", "3000");
+                    Bitmap ap = PlotAt(t, 5, centre[0], centre[1], "1e-20", "3000");
+                    Assert.True(TestForm.Colours(level4) > 5, "the view shows detail");
+                    // Level 4 lets the points of the real axis escape, AP keeps them in the set.
+                    Assert.True(Differ(level4, ap) < 48 * 36 / 20, "AP matches level 4 at " + centre[0] + ", " + centre[1]);
+                }
             }
         }
 

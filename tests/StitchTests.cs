@@ -21,6 +21,23 @@ namespace Fractal.Tests
             return float.Parse(meta.Substring(r + 1, m - r - 1), CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Saves two BMP keyframes of the current formula through Save, at 48 x 36, and writes a
+        /// .stc between them with the given fps and move lines.
+        /// </summary>
+        static string Keyframes(TestForm t, string dir, string fps, string move)
+        {
+            t.Set("xres", 48);
+            t.Set("yres", 36);
+            t.Plot("0", "0", "3", "100");
+            t.Save(Path.Combine(dir, "a.bmp"), 3);
+            t.Plot("0.2", "0.1", "0.3", "100");
+            t.Save(Path.Combine(dir, "b.bmp"), 3);
+            string stc = Path.Combine(dir, "keys.stc");
+            File.WriteAllLines(stc, new[] { "folder out", "name f", "format bmp", fps, "keyframe a.bmp", move, "keyframe b.bmp" });
+            return stc;
+        }
+
         /// <summary>Starts the .stc in the Stitcher and pumps messages until the run is over.</summary>
         static void Run(TestForm t, string stc)
         {
@@ -56,20 +73,10 @@ namespace Fractal.Tests
             string dir = TestForm.NewFolder();
             using (var t = new TestForm())
             {
-                t.Set("xres", 48);
-                t.Set("yres", 36);
                 // (z^N - Nz)c with N 3: the frames' .meta must keep the power, as Save does.
                 t.Get<ComboBox>("comboEquation").SelectedIndex = 6;
                 t.Type("textN", "3");
-                // Two keyframes saved as BMP through Save.
-                t.Plot("0", "0", "3", "100");
-                t.Save(Path.Combine(dir, "a.bmp"), 3);
-                t.Plot("0.2", "0.1", "0.3", "100");
-                t.Save(Path.Combine(dir, "b.bmp"), 3);
-                File.WriteAllLines(Path.Combine(dir, "zoom.stc"), new[] {
-                    "folder out", "name f", "format bmp", "fps 5", "keyframe a.bmp", "move 2 1", "keyframe b.bmp" });
-
-                Run(t, Path.Combine(dir, "zoom.stc"));
+                Run(t, Keyframes(t, dir, "fps 5", "move 2 1"));
 
                 string output = Path.Combine(dir, "out");
                 for (int i = 10000; i <= 10010; i++)
@@ -94,29 +101,23 @@ namespace Fractal.Tests
             string dir = TestForm.NewFolder();
             using (var t = new TestForm())
             {
-                t.Set("xres", 48);
-                t.Set("yres", 36);
                 // Choosing formula 9 from formula 0 takes the constant from the centre.
                 t.Type("textX", "-0.123");
                 t.Type("textY", "0.745");
                 t.Get<ComboBox>("comboEquation").SelectedIndex = 9;
-                t.Plot("0", "0", "4", "100");
-                t.Save(Path.Combine(dir, "a.bmp"), 3);
-                t.Plot("0.2", "0.1", "1", "100");
-                t.Save(Path.Combine(dir, "b.bmp"), 3);
-                File.WriteAllLines(Path.Combine(dir, "julia.stc"), new[] {
-                    "folder out", "name f", "format bmp", "fps 4", "keyframe a.bmp", "move 1 1", "keyframe b.bmp" });
+                string stc = Keyframes(t, dir, "fps 4", "move 1 1");
+                // The frames take the constant from the keyframes.
                 Globals.Set("cx", 0f);
                 Globals.Set("cy", 0f);
 
-                Run(t, Path.Combine(dir, "julia.stc"));
+                Run(t, stc);
                 string output = Path.Combine(dir, "out");
                 Assert.Equal(10, Directory.GetFiles(output).Length);
                 AssertSamePicture(Path.Combine(dir, "a.bmp"), Path.Combine(output, "f10000.bmp"));
                 AssertSamePicture(Path.Combine(dir, "b.bmp"), Path.Combine(output, "f10004.bmp"));
                 Assert.Equal(Meta(Path.Combine(dir, "b.meta")), Meta(Path.Combine(output, "f10004.meta")));
 
-                t.Plot("0", "0", "4", "100");
+                t.Plot("0", "0", "3", "100");
                 t.Get<ComboBox>("comboEquation").SelectedIndex = 0;
             }
             Globals.Set("cx", 0f);
