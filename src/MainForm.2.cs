@@ -575,7 +575,7 @@ namespace Fractal
 
                 // The Julia constant is seeded from the current centre only when switching by hand
                 // from equation 0. previous was read before globals.equate is updated at the end.
-                if (globals.loading == 0 && previous == 0)
+                if (globals.stitchme == 0 & globals.loading == 0 && previous == 0)
                 {
                     globals.cx = Convert.ToSingle(textX.Text);
                     globals.cy = Convert.ToSingle(textY.Text);

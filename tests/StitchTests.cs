@@ -106,7 +106,8 @@ namespace Fractal.Tests
                 t.Type("textY", "0.745");
                 t.Get<ComboBox>("comboEquation").SelectedIndex = 9;
                 string stc = Keyframes(t, dir, "fps 4", "move 1 1");
-                // The frames take the constant from the keyframes.
+                // The frames take the constant from the keyframes, also from formula 0 as at start.
+                t.Get<ComboBox>("comboEquation").SelectedIndex = 0;
                 Globals.Set("cx", 0f);
                 Globals.Set("cy", 0f);
 
