@@ -94,10 +94,10 @@ namespace Fractal
                 // Algebraically this equals xrange / (winsizex * (winsizex + 1)).
                 double xrange4 = xrange2 - xrange3; //pixel smallest difference in decimal value
                 // Working precision in decimal digits: enough to separate positions xrange4 apart
-                // at the magnitude of the center, plus 3 spare. Example: xrange 4 and winsizex
-                // 1000 give xrange4 = 4/(1000*1001) ≈ 4.0e-6. With center 0.5, log10(0.5) = -0.30
-                // and -log10(4.0e-6) = 5.40, so aprec = (int)5.10 + 3 = 8.
-                aprec = (int)(Math.Log10(Math.Max(Math.Abs(xcenterd), Math.Abs(ycenterd))) - Math.Log10(xrange4)) + 3;
+                // at the magnitude of the center, or of the width if that is larger, plus 3 spare.
+                // Example: xrange 4 and winsizex 1000 give xrange4 = 4/(1000*1001) ≈ 4.0e-6. With
+                // center 5, log10(5) = 0.70 and -log10(4.0e-6) = 5.40, so aprec = (int)6.10 + 3 = 9.
+                aprec = (int)(Math.Log10(Math.Max(Math.Max(Math.Abs(xcenterd), Math.Abs(ycenterd)), xrange)) - Math.Log10(xrange4)) + 3;
                 globals.aprec = aprec;
 
                 xcentera = BigRat.StringToBigRat(textX.Text, aprec);
@@ -122,7 +122,7 @@ namespace Fractal
                 double xrange2 = (double)xrange / winsizex;  // difference between screen pixels
                 double xrange3 = (double)xrange / (winsizex + 1); //difference between fractal pixels
                 double xrange4 = xrange2 - xrange3; //pixel smallest difference in decimal value
-                aprec = (int)(Math.Log10(Math.Max(Math.Abs(xcenterd), Math.Abs(ycenterd))) - Math.Log10(xrange4)) + 3;
+                aprec = (int)(Math.Log10(Math.Max(Math.Max(Math.Abs(xcenterd), Math.Abs(ycenterd)), xrange)) - Math.Log10(xrange4)) + 3;
                 globals.aprec = aprec;
 
                 // Step between samples: eight screen pixels (scl * 8), held as a BigRat at aprec

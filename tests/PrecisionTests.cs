@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Fractal.Tests
@@ -58,6 +59,23 @@ namespace Fractal.Tests
                     // Level 4 lets the points of the real axis escape, AP keeps them in the set.
                     Assert.True(Differ(level4, ap) < 48 * 36 / 20, "AP matches level 4 at " + centre[0] + ", " + centre[1]);
                 }
+            }
+        }
+
+        [Fact]
+        public void ForcedApDrawsAViewCentredNearTheOriginAsLevel4()
+        {
+            using (var t = TestForm.Small())
+            {
+                // Formula 1 at its Init view, and just off it: the centre is far smaller than R.
+                t.Get<ComboBox>("comboEquation").SelectedIndex = 1;
+                foreach (string x in new[] { "0.0", "0.0000001" })
+                {
+                    Bitmap level4 = PlotAt(t, 4, x, "0.0", "3.5", "300");
+                    Bitmap ap = PlotAt(t, 5, x, "0.0", "3.5", "300");
+                    Assert.True(Differ(level4, ap) < 48 * 36 / 50, "AP matches level 4 at X " + x);
+                }
+                t.Get<ComboBox>("comboEquation").SelectedIndex = 0;
             }
         }
 
