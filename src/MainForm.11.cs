@@ -57,7 +57,8 @@ public partial class MainForm : System.Windows.Forms.Form{
         public static BigRat DoubleToBigRat(double J1,int aprec){
             // About 10/3 bits per decimal digit. 0.5 with aprec 30 gives dp 101 and n = 2^100.
             int delta = aprec*10/3 ;
-            int delta2=-(int)(Math.Log10(Math.Abs(J1))/Math.Log10(2))+delta;
+            // Zero has no logarithm and gets the dp of a number near 1.
+            int delta2 = J1 == 0 ? delta : -(int)(Math.Log10(Math.Abs(J1))/Math.Log10(2))+delta;
             BigInteger N = (BigInteger)(J1 * Math.Pow(2, delta2));
             return new BigRat(N, delta2);
             }
@@ -92,9 +93,10 @@ public partial class MainForm : System.Windows.Forms.Form{
             if (sum !=0L) {
                 int dp2 = (int)BigInteger.Log10(sum);
                 // Brings sum to aprec+1 significant digits and moves radix by the same power of
-                // ten, so only digits beyond that are lost.
+                // ten, so only digits beyond that are lost. Digits before the point are kept, so
+                // radix stays at zero or above.
                 if (dp2 > aprec) {
-                    int trim2 = dp2 - aprec;
+                    int trim2 = Math.Min(dp2 - aprec, radix);
                     sum = BigInteger.Divide(sum, BigInteger.Pow(10, trim2));
                     radix += -trim2;
                 } else if (dp2 < (aprec)) {
@@ -132,6 +134,8 @@ public partial class MainForm : System.Windows.Forms.Form{
                 }
             }
             radix += -e;
+            // As in StringToBigRat, a negative radix becomes trailing zeros of sum.
+            if (radix < 0) { sum *= BigInteger.Pow(10, -radix); radix = 0; }
             if (sum !=0L) {
                 var dp2 = BigInteger.Log10(sum);
                 // As in StringToBigRat, a short sum is brought to 20 digits (about 66 bits) and
@@ -153,8 +157,9 @@ public partial class MainForm : System.Windows.Forms.Form{
                     sum = BigInteger.Divide(BigInteger.Multiply(sum, BigInteger.Pow(10, -radix)), pow);
                 }
                 // Keeps sum near 62 significant bits, lowering pow and dp3 by the same shift so
-                // that sum / pow keeps its value.
-                int shift = (int)(BigInteger.Log(sum)*rlogof2)-62;
+                // that sum / pow keeps its value. pow stays at 1 or above, so a value of 2^62 or
+                // more keeps all its bits.
+                int shift = Math.Min((int)(BigInteger.Log(sum)*rlogof2)-62, dp3);
                 if (shift > 0) {
                     sum = BigInteger.Divide(sum, BigInteger.Pow(2, shift));
                     pow = BigInteger.Divide(pow, BigInteger.Pow(2, shift));
@@ -250,7 +255,7 @@ public partial class MainForm : System.Windows.Forms.Form{
                 n3 = BigInteger.Divide(n3, BigInteger.Pow(2, dd));
                 d2 += -dd;
                 m = new BigRat(n3, d2);
-            } else { m = new BigRat(0, m1.dp + m2.dp / 2); }
+            } else { m = new BigRat(0, (m1.dp + m2.dp) / 2); }
             return m;
         }
         public static BigRat MultiplyByInt(BigRat m1,int m2) {

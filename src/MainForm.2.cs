@@ -939,6 +939,7 @@ namespace Fractal
             double dxnext = Convert.ToDouble(xrange) / (winsizex + 1);
             double Delta_test = (ddx - dxnext);
             aprec = (int)(Math.Log10(Math.Abs(xcenterd)) - Math.Log10(Delta_test)) + 1;
+            prec = 0;
 
             if (aprec > 9)
             {

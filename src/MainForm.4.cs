@@ -462,7 +462,19 @@ namespace Fractal
                     
                 i = i + 1;
             }
-            t = t * 2500 + ((uint)(ix));
+            if (ix > 0)
+            {
+                t = t * 2500 + ((uint)(ix));
+            }
+            else
+            {
+                t = t * 2500;
+                if (t > -ix) { t = t - (uint)(-ix); }
+                else
+                {
+                    if (t != 0) { t = 1; }
+                }
+            }
             return t;
         }
 
@@ -497,7 +509,19 @@ namespace Fractal
                     
                 i = i + 1;
             }
-            t = t * 2500 + ((uint)(ix));
+            if (ix > 0)
+            {
+                t = t * 2500 + ((uint)(ix));
+            }
+            else
+            {
+                t = t * 2500;
+                if (t > -ix) { t = t - (uint)(-ix); }
+                else
+                {
+                    if (t != 0) { t = 1; }
+                }
+            }
             return t;
         }
 
@@ -555,7 +579,19 @@ namespace Fractal
                     
                 i = i + 1;
             }
-            interval = interval * 2500 + ((uint)(ix));
+            if (ix > 0)
+            {
+                interval = interval * 2500 + ((uint)(ix));
+            }
+            else
+            {
+                interval = interval * 2500;
+                if (interval > -ix) { interval = interval - (uint)(-ix); }
+                else
+                {
+                    if (interval != 0) { interval = 1; }
+                }
+            }
             return interval;
         }
 

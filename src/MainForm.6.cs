@@ -523,7 +523,7 @@ namespace Fractal
             else if (equation == 6)
             {
                 float fn = variables[0];
-                uint k = 0;
+                uint k = 2;
                 System.Quadruple zx = 1, zy = 0;
                 System.Quadruple znx, zny;
                 double rlnk = 1 / Math.Log(fn);
@@ -730,8 +730,16 @@ namespace Fractal
                 rlnks = (float)rlnk;
             }
             // The value is parsed as 64-bit and then narrowed, so anything above uint.MaxValue
-            // keeps only its low 32 bits.
-            escape_iter = (uint)Convert.ToUInt64(textIter.Text);
+            // keeps only its low 32 bits. Text that does not parse keeps the previous count and
+            // is written back, as for the view below.
+            try
+            {
+                escape_iter = (uint)Convert.ToUInt64(textIter.Text);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+            {
+                textIter.Text = Convert.ToString(escape_iter);
+            }
             // 4 pixels are left for the picture box border.
             winsizex = (ushort)(pictureBox1.Width - 4);
             winsizey = (ushort)(pictureBox1.Height - 4);

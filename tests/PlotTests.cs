@@ -19,6 +19,21 @@ namespace Fractal.Tests
         }
 
         [Fact]
+        public void IterationTextThatDoesNotParseKeepsTheCount()
+        {
+            using (var t = TestForm.Small())
+            {
+                foreach (string text in new[] { "", "many" })
+                {
+                    t.Type("textIter", text);
+                    t.Click("PlotMe");
+                    t.Wait(20);
+                    Assert.Equal("300", t.Text("textIter"));
+                }
+            }
+        }
+
+        [Fact]
         public void EveryPixelOfTheRenderIsComputed()
         {
             using (var t = new TestForm())

@@ -80,6 +80,14 @@ namespace Fractal.Tests
         }
 
         [Fact]
+        public void CentresWithAnExponentPastTheirDigitsAreRead()
+        {
+            // Level 3 reads X through StringToTriple; Load reads it at as many digits as its text.
+            Assert.Equal(1.5, (double)MainForm.BigRat.StringToTriple("1.5E21") / 1e21, 12);
+            Assert.Equal(1.5, MainForm.BigRat.ToDouble(MainForm.BigRat.StringToBigRat("1.5E+21", 7)) / 1e21, 12);
+        }
+
+        [Fact]
         public void LevelIsPickedFromTheNewCentre()
         {
             using (var t = TestForm.Small())
