@@ -108,13 +108,12 @@ namespace Fractal
                         rgbi2 = n2;
                     }
                 }
-                // The last run ends at 7669. Setting rgbi2 inside the loop has no effect past the
-                // first pass.
+                // The last run ends at 7669, and every index in it starts at rgbi2.
                 for (int n3 = rgbi2; n3 < 7669; n3++) {
                     colarrhi2c[n3, b] = 7669;
                     colarrlo2c[n3, b] = rgbi2;
-                    rgbi2 = 7669;
                 }
+                rgbi2 = 7669;
             }
 
             for (int b = 0; b < 3; b++) {
@@ -131,8 +130,8 @@ namespace Fractal
                 for (int n3 = rgbi3; n3 < 7669; n3++) {
                     colarrhi3c[n3, b] = 7669;
                     colarrlo3c[n3, b] = rgbi3;
-                    rgbi3 = 7669;
                 }
+                rgbi3 = 7669;
             }
             pictureBox1.Image = null;
 			pictureBox1.BackgroundImage = null;

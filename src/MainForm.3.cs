@@ -219,6 +219,7 @@ namespace Fractal
 				for (s = 0; s < 2560; s++) { 
 					c = ((255 * (s-960) /1590));
 					if (c <0) {c=0;}
+					if (c > 255) {c = 255;}
 					e = (157 *s /2559) + 35;
 					colarr2[s, 0] = (byte) c;
 					colarr2[s, 1] = 0;

@@ -667,7 +667,7 @@ namespace Fractal
                 // Restoring the bitmap erases the previous rectangle before the new one is drawn.
                 pictureBox1.Image = bmarr;
                 pictureBox1.Update();
-                g = pictureBox1.CreateGraphics();
+                g?.Dispose(); g = pictureBox1.CreateGraphics();
                 xp2 = Convert.ToInt16(e.X); yp2 = Convert.ToInt16(e.Y);
                 xp3 = xp; yp3 = yp;
                 // Swap so that (xp3,yp3) is top-left and (xp2,yp2) is bottom-right, whatever the
@@ -714,7 +714,7 @@ namespace Fractal
             {
                 pictureBox1.Image = bmarr;
                 pictureBox1.Update();
-                g = pictureBox1.CreateGraphics();
+                g?.Dispose(); g = pictureBox1.CreateGraphics();
                 temp2 = xp2 - xp3;
                 // xp,yp hold the click offset inside the box, so the box keeps its size and
                 // follows the cursor.
@@ -752,7 +752,7 @@ namespace Fractal
                         xp3 = xp;
                         pictureBox1.Image = bmarr;
                         pictureBox1.Update();
-                        g = pictureBox1.CreateGraphics();
+                        g?.Dispose(); g = pictureBox1.CreateGraphics();
                         g.DrawRectangle(myPen, xp3, yp3, xp2 - xp3, yp2 - yp3);
                         temp2 = xp2 - xp3;
                         // The fraction of the view width times xrange gives the range the box
@@ -876,7 +876,7 @@ namespace Fractal
                     xp3 = xp;
                     pictureBox1.Image = bmarr;
                     pictureBox1.Update();
-                    g = pictureBox1.CreateGraphics();
+                    g?.Dispose(); g = pictureBox1.CreateGraphics();
                     g.DrawRectangle(myPen, xp3, yp3, xp2 - xp3, yp2 - yp3);
                     temp2 = xp2 - xp3;
                     temp = Convert.ToSingle(temp2) / (Convert.ToSingle(pictureBox1.Width - 4));
@@ -908,8 +908,8 @@ namespace Fractal
                     prec = 0;
                     aspectratio = Convert.ToSingle(winsizex) / Convert.ToSingle(winsizey);
                     double k, l, m;
-                    k = (double)xrange * (double)(temp) / winsizex;
-                    l = (double)xrange * (double)(temp) / (winsizex +1);
+                    k = (double)xrange / winsizex;
+                    l = (double)xrange / (winsizex +1);
                     m = k - l;
                     aprec = (int)(Math.Log10(Math.Abs(xcenterd)) - Math.Log10(m)) + 1;
                     if (aprec > (float) 9) { prec = 1; }

@@ -53,9 +53,9 @@ namespace Fractal
                             // smax - 1.
                             if (a < smax - 1)
                             {
-                                // b stops at smay - 2, so the bottom block row gets no horizontal
-                                // link in this loop.
-                                for (b = 0; b < smay - 1; b++)
+                                // b reaches the bottom block row too: its links are the bottom
+                                // edges that the next pass reads for row smay - 2.
+                                for (b = 0; b < smay; b++)
                                 {
                                     // A link can only exist where both blocks carry the same
                                     // entry. Two -1 blocks also pass this test, but then chkval
@@ -106,9 +106,9 @@ namespace Fractal
                             b = (ushort)(i2 * threads + j);
                             if (b < smay - 1)
                             {
-                                // a stops at smax - 2, so the right block column gets no vertical
-                                // link in this loop.
-                                for (a = 0; a < smax - 1; a++)
+                                // a reaches the right block column too: its links are the right
+                                // edges that the next pass reads for column smax - 2.
+                                for (a = 0; a < smax; a++)
                                 {
                                     if (smarr[a, b] == smarr[a, b + 1])
                                     {

@@ -376,6 +376,7 @@ namespace Fractal
                 // render replaces the earlier file. Execution then continues into the display pass
                 // below.
                 image.Save("deepcolor.png");
+                image.Dispose();
                 pictureBox1.Image = null;
             }
             if (!globals.cmyk)
@@ -839,6 +840,10 @@ namespace Fractal
                                             {
                                                 channel2 = 7670;
                                             }
+                                            if (channel3 > 7670)
+                                            {
+                                                channel3 = 7670;
+                                            }
                                             if (channel0 < 1)
                                             {
                                                 channel0 = 1;
@@ -850,6 +855,10 @@ namespace Fractal
                                             if (channel2 < 1)
                                             {
                                                 channel2 = 1;
+                                            }
+                                            if (channel3 < 1)
+                                            {
+                                                channel3 = 1;
                                             }
                                         }
                                         else

@@ -128,6 +128,14 @@ namespace Fractal.Tests
                 Bitmap rgb = t.Plot(X, Y, R, Iter);
                 Settings(t, d => TestForm.Private<CheckBox>(d, "checkCmyk").Checked = true);
                 Bitmap cmyk = t.Plot(X, Y, R, Iter);
+                // Stripes at a brightness past the palette's end draw as well.
+                string bright = t.Text("textBright");
+                t.Get<CheckBox>("checkBoxStripes").Checked = true;
+                t.Type("textBright", "5000");
+                t.Click("buttonC1");
+                Assert.False(TestForm.Black(t.Picture.GetPixel(0, 0)));
+                t.Get<CheckBox>("checkBoxStripes").Checked = false;
+                t.Type("textBright", bright);
                 Settings(t, d => TestForm.Private<CheckBox>(d, "checkCmyk").Checked = false);
                 Bitmap back = t.Plot(X, Y, R, Iter);
 

@@ -68,6 +68,18 @@ namespace Fractal.Tests
         }
 
         [Fact]
+        public void WheelThatClosesTheBoxShowsTheWholeView()
+        {
+            using (var t = TestForm.Small())
+            {
+                t.Plot("-0.7", "0.0", "1e-8", "300");
+                DragBox(t);
+                for (int i = 0; i < 80; i++) { Wheel(t, 120); }
+                Assert.Equal("2", t.Text("labelPrec"));
+            }
+        }
+
+        [Fact]
         public void InitBringsBackTheDefaultView()
         {
             using (var t = TestForm.Small())
