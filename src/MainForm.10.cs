@@ -113,7 +113,6 @@ namespace Fractal
                     colarrhi2c[n3, b] = 7669;
                     colarrlo2c[n3, b] = rgbi2;
                 }
-                rgbi2 = 7669;
             }
 
             for (int b = 0; b < 3; b++) {
@@ -131,7 +130,6 @@ namespace Fractal
                     colarrhi3c[n3, b] = 7669;
                     colarrlo3c[n3, b] = rgbi3;
                 }
-                rgbi3 = 7669;
             }
             pictureBox1.Image = null;
 			pictureBox1.BackgroundImage = null;
