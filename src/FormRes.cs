@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace Fractal
 {
     /// <summary>
-    /// Render settings, opened modally by MainForm.button1_Click. OK stores the choices in
+    /// Render settings, opened modally by MainForm.buttonSettings_Click. OK stores the choices in
     /// globals; any other close keeps the old ones.
     /// </summary>
     public class FormRes : Form
@@ -98,10 +98,10 @@ namespace Fractal
                 globals.perturb = checkPerturb.Checked;
             }
 
-            // button1_Click copies globals.xres and yres into MainForm's xres and yres, which
+            // buttonSettings_Click copies globals.xres and yres into MainForm's xres and yres, which
             // PlotMe_Click reads as 0 for the live picture box size, 1 for half of it, and
             // above 2 for a fixed custom size. Box and half mode therefore store their code
-            // here, replacing the box size button1_Click or LoadFile put there.
+            // here, replacing the box size buttonSettings_Click or LoadFile put there.
             if (globals.resmode == 0)
             {
                 globals.xres = 0;

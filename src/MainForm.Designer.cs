@@ -27,10 +27,10 @@ namespace Fractal
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            timer1 = new System.Windows.Forms.Timer(components);
-            timer2 = new System.Windows.Forms.Timer(components);
-            timer1.Tick += timer1_Tick;
-            timer2.Tick += timer2_Tick;
+            timerBrightness = new System.Windows.Forms.Timer(components);
+            timerPlot = new System.Windows.Forms.Timer(components);
+            timerBrightness.Tick += timerBrightness_Tick;
+            timerPlot.Tick += timerPlot_Tick;
             SuspendLayout();
 
             pictureBox1 = new PictureBox { Location = new Point(0, 0), Size = new Size(804, 604), BorderStyle = BorderStyle.Fixed3D, BackColor = Color.Black };
@@ -48,7 +48,7 @@ namespace Fractal
             buttonCancel = AddButton("Cancel", x0, 4, 80, buttonCancel_Click);
             buttonCancel.Visible = false;
             buttonInit = AddButton("Init", x1, 4, 80, buttonInit_Click);
-            button1 = AddButton("Settings", x0, 32, 80, button1_Click);
+            buttonSettings = AddButton("Settings", x0, 32, 80, buttonSettings_Click);
             buttonLoad = AddButton("Load", x1, 32, 38, buttonLoad_Click);
             buttonSave = AddButton("Save", x1 + 42, 32, 38, buttonSave_Click);
 
@@ -110,11 +110,11 @@ namespace Fractal
                 images[i].BackgroundImage = new Bitmap(7671, 1, PixelFormat.Format24bppRgb);
                 images[i].BackgroundImageLayout = ImageLayout.Stretch;
             }
-            button12 = images[0]; button13 = images[1]; button14 = images[2]; button15 = images[3];
-            button16 = images[4]; button17 = images[5]; button18 = images[6]; button19 = images[7];
-            button20 = images[8]; button3 = images[9]; button6 = images[10]; button2 = images[11];
-            button8 = images[12]; button5 = images[13]; button21 = images[14]; button22 = images[15];
-            button23 = images[16]; button24 = images[17]; button25 = images[18];
+            buttonPalette14 = images[0]; buttonPalette15 = images[1]; buttonPalette16 = images[2]; buttonPalette17 = images[3];
+            buttonPalette18 = images[4]; buttonPalette19 = images[5]; buttonPalette20 = images[6]; buttonPalette21 = images[7];
+            buttonPalette22 = images[8]; buttonPalette23 = images[9]; buttonPalette24 = images[10]; buttonPalette25 = images[11];
+            buttonPalette26 = images[12]; buttonPalette27 = images[13]; buttonPalette28 = images[14]; buttonPalette29 = images[15];
+            buttonPalette30 = images[16]; buttonPalette31 = images[17]; buttonPalette32 = images[18];
 
             comboEquation.SelectedIndexChanged += comboEquation_SelectedIndexChanged;
             comboEquation.SelectedIndex = 0;
@@ -165,10 +165,11 @@ namespace Fractal
         }
         #endregion
 
-        private System.Windows.Forms.Timer timer1, timer2;
-        private Button PlotMe, buttonCancel, buttonInit, button1, buttonLoad, buttonSave, buttonC1, buttonC2, buttonC3;
-        private Button button12, button13, button14, button15, button16, button17, button18, button19, button20;
-        private Button button3, button6, button2, button8, button5, button21, button22, button23, button24, button25;
+        private System.Windows.Forms.Timer timerBrightness, timerPlot;
+        private Button PlotMe, buttonCancel, buttonInit, buttonSettings, buttonLoad, buttonSave, buttonC1, buttonC2, buttonC3;
+        private Button buttonPalette14, buttonPalette15, buttonPalette16, buttonPalette17, buttonPalette18, buttonPalette19, buttonPalette20;
+        private Button buttonPalette21, buttonPalette22, buttonPalette23, buttonPalette24, buttonPalette25, buttonPalette26, buttonPalette27;
+        private Button buttonPalette28, buttonPalette29, buttonPalette30, buttonPalette31, buttonPalette32;
         private ComboBox comboEquation;
         private TextBox textX, textY, textR, textIter, textN, textBright;
         private Label labelN, labelPrec, labelOverline, labelOverline2;

@@ -908,8 +908,8 @@ namespace Fractal
             plotting = 1;
 
            
-            timer2.Interval = 10;
-            timer2.Start();
+            timerPlot.Interval = 10;
+            timerPlot.Start();
             PlotMe_part1();
         }
     }

@@ -131,7 +131,7 @@ namespace Fractal
                 }
 
                 // Only the picture box is sized. It is 4 pixels larger than the render area, and
-                // button1_Click takes those pixels off again.
+                // buttonSettings_Click takes those pixels off again.
                 pictureBox1.Height = yheight - 63 + 4;
                 pictureBox1.Width = xwidth - 196 + 4;
               }
@@ -676,14 +676,14 @@ namespace Fractal
         {
             if (globals.stitchme == 0 & globals.loading == 0)
             {
-                // A brightness edit does not redraw at once. timer1_Tick redraws after one second,
+                // A brightness edit does not redraw at once. timerBrightness_Tick redraws after one second,
                 // and only when the box is not empty and no plot is running.
-                timer1.Interval = 1000;
-                timer1.Start();
+                timerBrightness.Interval = 1000;
+                timerBrightness.Start();
             }
         }
 
-        private void timer2_Tick(object sender, EventArgs e)
+        private void timerPlot_Tick(object sender, EventArgs e)
         {
             // Plotting runs as stage 1, 2, 3, then 0 for idle. A tick advances only once every
             // worker thread has reported, and threadfinish is set back to 0 before the next stage
@@ -753,7 +753,7 @@ namespace Fractal
                 else if (plotting == 3)
                 {
                     cancel_all = 0;
-                    timer2.Stop();
+                    timerPlot.Stop();
                     plotting = 0;
                     finalplot();
                     // If we are stitching graphics produced by N processes, we stitch them now:
@@ -798,9 +798,9 @@ namespace Fractal
             }
         }
 
-        private void timer1_Tick(object sender, EventArgs e)
+        private void timerBrightness_Tick(object sender, EventArgs e)
         {
-            timer1.Stop();
+            timerBrightness.Stop();
             if ((textBright.Text != "") & plotting == 0)
             {
                 replot();
@@ -878,7 +878,7 @@ namespace Fractal
             temp = (float)(1585 * Math.Pow(xrange, -0.27397738)) * itermodifier;
             textIter.Text = Convert.ToString(Convert.ToUInt64(temp));
         }
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonSettings_Click(object sender, EventArgs e)
         {
             // In resmode 0 the render resolution follows the picture box, less its 4-pixel margin.
             if (globals.resmode == 0)

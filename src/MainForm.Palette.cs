@@ -430,25 +430,25 @@ namespace Fractal
 			{
 				byte[] rgbValues;
 				Bitmap colimage = new Bitmap(7671,1);
-				if (colpal==14){colimage = (Bitmap)button12.BackgroundImage;}
-				if (colpal==15){colimage = (Bitmap)button13.BackgroundImage;}
-				if (colpal==16){colimage = (Bitmap)button14.BackgroundImage;}
-				if (colpal==17){colimage = (Bitmap)button15.BackgroundImage;}
-				if (colpal==18){colimage = (Bitmap)button16.BackgroundImage;}
-				if (colpal==19){colimage = (Bitmap)button17.BackgroundImage;}
-				if (colpal==20){colimage = (Bitmap)button18.BackgroundImage;}
-				if (colpal==21){colimage = (Bitmap)button19.BackgroundImage;}
-				if (colpal==22){colimage = (Bitmap)button20.BackgroundImage;}
-				if (colpal==23){colimage = (Bitmap)button3.BackgroundImage;}
-				if (colpal==24){colimage = (Bitmap)button6.BackgroundImage;}
-				if (colpal==25){colimage = (Bitmap)button2.BackgroundImage;}
-				if (colpal==26){colimage = (Bitmap)button8.BackgroundImage;}
-				if (colpal==27){colimage = (Bitmap)button5.BackgroundImage;}
-				if (colpal==28){colimage = (Bitmap)button21.BackgroundImage;}
-				if (colpal==29){colimage = (Bitmap)button22.BackgroundImage;}
-				if (colpal==30){colimage = (Bitmap)button23.BackgroundImage;}
-				if (colpal==31){colimage = (Bitmap)button24.BackgroundImage;}
-				if (colpal==32){colimage = (Bitmap)button25.BackgroundImage;}
+				if (colpal==14){colimage = (Bitmap)buttonPalette14.BackgroundImage;}
+				if (colpal==15){colimage = (Bitmap)buttonPalette15.BackgroundImage;}
+				if (colpal==16){colimage = (Bitmap)buttonPalette16.BackgroundImage;}
+				if (colpal==17){colimage = (Bitmap)buttonPalette17.BackgroundImage;}
+				if (colpal==18){colimage = (Bitmap)buttonPalette18.BackgroundImage;}
+				if (colpal==19){colimage = (Bitmap)buttonPalette19.BackgroundImage;}
+				if (colpal==20){colimage = (Bitmap)buttonPalette20.BackgroundImage;}
+				if (colpal==21){colimage = (Bitmap)buttonPalette21.BackgroundImage;}
+				if (colpal==22){colimage = (Bitmap)buttonPalette22.BackgroundImage;}
+				if (colpal==23){colimage = (Bitmap)buttonPalette23.BackgroundImage;}
+				if (colpal==24){colimage = (Bitmap)buttonPalette24.BackgroundImage;}
+				if (colpal==25){colimage = (Bitmap)buttonPalette25.BackgroundImage;}
+				if (colpal==26){colimage = (Bitmap)buttonPalette26.BackgroundImage;}
+				if (colpal==27){colimage = (Bitmap)buttonPalette27.BackgroundImage;}
+				if (colpal==28){colimage = (Bitmap)buttonPalette28.BackgroundImage;}
+				if (colpal==29){colimage = (Bitmap)buttonPalette29.BackgroundImage;}
+				if (colpal==30){colimage = (Bitmap)buttonPalette30.BackgroundImage;}
+				if (colpal==31){colimage = (Bitmap)buttonPalette31.BackgroundImage;}
+				if (colpal==32){colimage = (Bitmap)buttonPalette32.BackgroundImage;}
 				
 				// The palette image must be at least 7671 by 1 pixels, or LockBits throws.
 				System.Drawing.Imaging.BitmapData bmpData = colimage.LockBits(new Rectangle(0, 0, 7671,1),System.Drawing.Imaging.ImageLockMode.ReadOnly, colimage.PixelFormat);

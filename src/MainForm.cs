@@ -1257,11 +1257,11 @@ namespace Fractal
                 else
                 {
                     // Instead of a full plot, threadfinish is set to threads, plotting is set to
-                    // 3, and timer2 takes over after 10 ms.
+                    // 3, and timerPlot takes over after 10 ms.
                     threadfinish = threads;
                     plotting = 3;
-                    timer2.Interval = 10;
-                    timer2.Start();
+                    timerPlot.Interval = 10;
+                    timerPlot.Start();
                 }
                 // The next call saves the image under this frame's index.
                 pframe = frame;

@@ -67,9 +67,9 @@ namespace Fractal.Tests
         {
             using (var t = TestForm.Small())
             {
-                t.Click("button5");
+                t.Click("buttonPalette27");
                 Assert.Equal(27, t.Get<int>("colpal"));
-                t.Click("button25");
+                t.Click("buttonPalette32");
                 Assert.Equal(32, t.Get<int>("colpal"));
                 // The art is blank, so every escaped pixel is black too.
                 Bitmap picture = t.Picture;

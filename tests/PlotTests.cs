@@ -55,7 +55,7 @@ namespace Fractal.Tests
             Bitmap[] pictures = new Bitmap[3];
             using (var t = new TestForm())
             {
-                // A custom 48 x 36 render, as FormRes leaves it through button1_Click. Trip keeps
+                // A custom 48 x 36 render, as FormRes leaves it through buttonSettings_Click. Trip keeps
                 // 62 bits of the centre (StringToTriple), well under a pixel at R 1e-15.
                 t.Set("xres", 48);
                 t.Set("yres", 36);

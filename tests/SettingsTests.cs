@@ -5,16 +5,16 @@ using Xunit;
 
 namespace Fractal.Tests
 {
-    /// <summary>The Settings dialog (FormRes behind button1) and each setting's effect on the next plot.</summary>
+    /// <summary>The Settings dialog (FormRes behind buttonSettings) and each setting's effect on the next plot.</summary>
     public class SettingsTests : IDisposable
     {
         const string X = "-0.7", Y = "0.0", R = "3.0", Iter = "300";
 
-        /// <summary>Opens Settings (button1), lets set change FormRes's controls, then presses OK
+        /// <summary>Opens Settings (buttonSettings), lets set change FormRes's controls, then presses OK
         /// or Cancel.</summary>
         static void Settings(TestForm t, Action<Form> set, string button = "buttonOK")
         {
-            TestForm.Answer("FormRes", f => { set(f); TestForm.Private<Button>(f, button).PerformClick(); }, () => t.Click("button1"));
+            TestForm.Answer("FormRes", f => { set(f); TestForm.Private<Button>(f, button).PerformClick(); }, () => t.Click("buttonSettings"));
         }
 
         [Fact]
