@@ -364,12 +364,12 @@ public partial class MainForm : System.Windows.Forms.Form{
 
     #region global variables
     internal class globals{
-    public static int aprec = 0, formratio = 0, xwindowsize = 0, ywindowsize = 0, equate = 0, island = 0, loading = 0, ci = 0, outputformat = 0;
+    public static int aprec = 0, formratio = 0, xwindowsize = 0, ywindowsize = 0, equate = 0, island = 0, loading = 0, lastkeyframe = 0, outputformat = 0;
     public static uint escape;
     public static string stitcherfile = null, outputfilename = null, outputfolder = null;
     public static float fps = 0f, cx = 0f, cy = 0f;
-    public static Trip xcentert, ycentert, xcent, ycent, pit, pit2;
-    public static System.Quadruple mixing, mixing2, mixing3, mixinglog, xcenterq, ycenterq, xcenq, ycenq, pxcenterq, pycenterq;
+    public static Trip xcentert, ycentert, xleftt, ytopt, pit, pit2;
+    public static System.Quadruple mixing, mixing2, mixing3, mixinglog, xcenterq, ycenterq, xleftq, ytopq, pxcenterq, pycenterq;
 
     // Settings
     public static int xres = 640, yres = 480, outputindex = 10000, stitchme = 0, imageformat = 0, precision = 0;

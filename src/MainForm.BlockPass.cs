@@ -19,7 +19,7 @@ namespace Fractal
         /// and the last block row and column are always -1. Finally, threads compute the pixels of
         /// -1 blocks and copy the colour into blocks above 0. The two link passes are joined, so
         /// the caller waits for them. The pixel threads are not joined; they report completion
-        /// through threadfinish2 and threadfinish.
+        /// through thread_done and threadfinish.
         /// </summary>
         private async void PlotMe_part3()
         {
@@ -280,8 +280,8 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             // Cleared before work begins and set to 1 as the thread's last step,
-                            // so threadfinish2[j] = 0 means slice j is still running.
-                            threadfinish2[j] = 0;
+                            // so thread_done[j] = 0 means slice j is still running.
+                            thread_done[j] = 0;
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
@@ -301,8 +301,8 @@ namespace Fractal
                                     // Block column holding pixel column tempw, at 8 pixels per
                                     // block; tempw = 21 falls in block 2.
                                     iymod8 = (ushort)(tempw / 8);
-                                    // Each pixel column adds one scl step to xcen.
-                                    tempx = tempw * scl + xcen;
+                                    // Each pixel column adds one scl step to xleft.
+                                    tempx = tempw * scl + xleft;
 
                                     // Covers a partial last block. winsizey = 600 gives iy from 0
                                     // to 75 and rows up to 607; the row check below drops rows 600
@@ -323,8 +323,8 @@ namespace Fractal
                                                 if (iymod8mul <= winsizey - 1)
                                                 {
                                                     // y falls as the row number grows: with scl = 0.01
-                                                    // and ycen = 1.5, row 10 maps to 1.4.
-                                                    tempy = -iymod8mul * scl + ycen;
+                                                    // and ytop = 1.5, row 10 maps to 1.4.
+                                                    tempy = -iymod8mul * scl + ytop;
                                                     curr_valx = checkpoint(tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -369,7 +369,7 @@ namespace Fractal
                             // Interlocked.Increment is a full fence. A reader that sees
                             // threadfinish reach threads therefore finds every flag at 1.
                             // Cancelled threads also reach these lines.
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -383,15 +383,15 @@ namespace Fractal
                 }
                 else if (prec == 1)
                 {
-                    // Same layout as the float branch, with double coordinates built on xcend and
-                    // ycend, and checkpointdouble.
+                    // Same layout as the float branch, with double coordinates built on xleftd and
+                    // ytopd, and checkpointdouble.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
@@ -404,7 +404,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + xcend;
+                                    tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -415,7 +415,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + ycend;
+                                                    tempy = -iymod8mul * scl + ytopd;
                                                     curr_valx = checkpointdouble(tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -444,7 +444,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -457,15 +457,15 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Same layout, with Triple.Trip coordinates built on globals.xcent and
-                    // globals.ycent.
+                    // Same layout, with Triple.Trip coordinates built on globals.xleftt and
+                    // globals.ytopt.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
@@ -478,7 +478,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcent;
+                                    tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -490,7 +490,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycent;
+                                                    tempy = -iymod8mul * scl + globals.ytopt;
                                                     curr_valx = checkpointTrip(
                                                         tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
@@ -521,7 +521,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -534,15 +534,15 @@ namespace Fractal
                 }
                 else if (prec == 3)
                 {
-                    // Same layout, with System.Quadruple coordinates built on globals.xcenq and
-                    // globals.ycenq.
+                    // Same layout, with System.Quadruple coordinates built on globals.xleftq and
+                    // globals.ytopq.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
@@ -555,7 +555,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcenq;
+                                    tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -567,7 +567,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycenq;
+                                                    tempy = -iymod8mul * scl + globals.ytopq;
                                                     curr_valx = checkpointQuadruple(
                                                         tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
@@ -598,7 +598,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -618,30 +618,30 @@ namespace Fractal
                     // The left edge is the centre minus half the window width: scl = 0.004 and
                     // winsizex = 800 give -1.6, so a centre x of -0.5 puts the left edge at -2.1.
                     tempa = BigRat.DoubleToBigRat(-scl * Convert.ToDouble(winsizex) / 2d, aprec);
-                    xcena = BigRat.Add(tempa, xcentera);
+                    xlefta = BigRat.Add(tempa, xcentera);
                     // The top edge is the centre plus half the height, since y falls as rows go
                     // down: scl = 0.004 and winsizey = 600 give +1.2.
                     tempa = BigRat.DoubleToBigRat(scl * Convert.ToDouble(winsizey) / 2d, aprec);
-                    ycena = BigRat.Add(tempa, ycentera);
+                    ytopa = BigRat.Add(tempa, ycentera);
 
                     // Brings both corners to the same dp. Raising dp by k while multiplying n by
                     // 2^k leaves n / 2^dp unchanged: n = 3, dp = 2 becomes n = 12, dp = 4.
-                    if (xcena.dp != ycena.dp)
+                    if (xlefta.dp != ytopa.dp)
                     {
-                        if (xcena.dp > ycena.dp)
+                        if (xlefta.dp > ytopa.dp)
                         {
-                            ycena.n = BigInteger.Multiply(ycena.n, BigInteger.Pow(2, xcena.dp - ycena.dp));
-                            ycena.dp = xcena.dp;
+                            ytopa.n = BigInteger.Multiply(ytopa.n, BigInteger.Pow(2, xlefta.dp - ytopa.dp));
+                            ytopa.dp = xlefta.dp;
                         }
                         else
                         {
-                            xcena.n = BigInteger.Multiply(xcena.n, BigInteger.Pow(2, ycena.dp - xcena.dp));
-                            xcena.dp = ycena.dp;
+                            xlefta.n = BigInteger.Multiply(xlefta.n, BigInteger.Pow(2, ytopa.dp - xlefta.dp));
+                            xlefta.dp = ytopa.dp;
                         }
                     }
                     // Moves scla to the same dp, so per-pixel coordinates come from plain
                     // BigInteger multiply and add on the numerators.
-                    int tempdp = xcena.dp, temp2dp = scla.dp;
+                    int tempdp = xlefta.dp, temp2dp = scla.dp;
                     scla.dp = tempdp;
 
                     if (tempdp > temp2dp)
@@ -663,7 +663,7 @@ namespace Fractal
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             BigInteger tempx, tempy;
                             ushort tempw;
@@ -678,7 +678,7 @@ namespace Fractal
                                     iymod8 = (ushort)(tempw / 8);
                                     // Numerator of tempw·scl + left edge at the common dp, with no
                                     // BigRat arithmetic per pixel.
-                                    tempx = BigInteger.Multiply(tempw, scla.n) + xcena.n;
+                                    tempx = BigInteger.Multiply(tempw, scla.n) + xlefta.n;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -692,11 +692,11 @@ namespace Fractal
                                                 {
                                                     // The same for y, with the row negated so y falls
                                                     // downward.
-                                                    tempy = BigInteger.Multiply(-iymod8mul, scla.n) + ycena.n;
-                                                    // xcena.dp, ycena.dp and scla.dp all equal tempdp
+                                                    tempy = BigInteger.Multiply(-iymod8mul, scla.n) + ytopa.n;
+                                                    // xlefta.dp, ytopa.dp and scla.dp all equal tempdp
                                                     // here, so any of them can tag the coordinates.
-                                                    curr_valx = checkpointBigRat(new BigRat(tempx, xcena.dp),
-                                                        new BigRat(tempy, ycena.dp), escape_iter, escape_value_sq);
+                                                    curr_valx = checkpointBigRat(new BigRat(tempx, xlefta.dp),
+                                                        new BigRat(tempy, ytopa.dp), escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
                                             }
@@ -725,7 +725,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -749,7 +749,7 @@ namespace Fractal
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
@@ -761,7 +761,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + xcen;
+                                    tempx = tempw * scl + xleft;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -772,7 +772,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + ycen;
+                                                    tempy = -iymod8mul * scl + ytop;
                                                     curr_valx = checkpoint2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -801,7 +801,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -814,14 +814,14 @@ namespace Fractal
                 }
                 else if (prec == 1)
                 {
-                    // Formula 1 in double, built on xcend and ycend.
+                    // Formula 1 in double, built on xleftd and ytopd.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
@@ -834,7 +834,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + xcend;
+                                    tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -845,7 +845,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + ycend;
+                                                    tempy = -iymod8mul * scl + ytopd;
                                                     curr_valx = checkpointdouble2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -874,7 +874,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -887,14 +887,14 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Formula 1 in Triple.Trip, built on globals.xcent and globals.ycent.
+                    // Formula 1 in Triple.Trip, built on globals.xleftt and globals.ytopt.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
@@ -907,7 +907,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcent;
+                                    tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -918,7 +918,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycent;
+                                                    tempy = -iymod8mul * scl + globals.ytopt;
                                                     curr_valx = checkpointTrip2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -947,7 +947,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -960,14 +960,14 @@ namespace Fractal
                 }
                 else if (prec == 3)
                 {
-                    // Formula 1 in System.Quadruple, built on globals.xcenq and globals.ycenq.
+                    // Formula 1 in System.Quadruple, built on globals.xleftq and globals.ytopq.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
@@ -980,7 +980,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcenq;
+                                    tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -991,7 +991,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycenq;
+                                                    tempy = -iymod8mul * scl + globals.ytopq;
                                                     curr_valx = checkpointQuadruple2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1020,7 +1020,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1038,24 +1038,24 @@ namespace Fractal
                     aprec = globals.aprec;
                     BigRat scla = BigRat.DoubleToBigRat(scl, aprec);
                     tempa = BigRat.DoubleToBigRat(-scl * Convert.ToDouble(winsizex) / 2d, aprec);
-                    xcena = BigRat.Add(tempa, xcentera);
+                    xlefta = BigRat.Add(tempa, xcentera);
                     tempa = BigRat.DoubleToBigRat(scl * Convert.ToDouble(winsizey) / 2d, aprec);
-                    ycena = BigRat.Add(tempa, ycentera);
+                    ytopa = BigRat.Add(tempa, ycentera);
 
-                    if (xcena.dp != ycena.dp)
+                    if (xlefta.dp != ytopa.dp)
                     {
-                        if (xcena.dp > ycena.dp)
+                        if (xlefta.dp > ytopa.dp)
                         {
-                            ycena.n = BigInteger.Multiply(ycena.n, BigInteger.Pow(2, xcena.dp - ycena.dp));
-                            ycena.dp = xcena.dp;
+                            ytopa.n = BigInteger.Multiply(ytopa.n, BigInteger.Pow(2, xlefta.dp - ytopa.dp));
+                            ytopa.dp = xlefta.dp;
                         }
                         else
                         {
-                            xcena.n = BigInteger.Multiply(xcena.n, BigInteger.Pow(2, ycena.dp - xcena.dp));
-                            xcena.dp = ycena.dp;
+                            xlefta.n = BigInteger.Multiply(xlefta.n, BigInteger.Pow(2, ytopa.dp - xlefta.dp));
+                            xlefta.dp = ytopa.dp;
                         }
                     }
-                    int tempdp = xcena.dp, temp2dp = scla.dp;
+                    int tempdp = xlefta.dp, temp2dp = scla.dp;
                     scla.dp = tempdp;
 
                     if (tempdp > temp2dp)
@@ -1073,7 +1073,7 @@ namespace Fractal
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx = 0;
                             BigInteger tempx, tempy;
                             ushort tempw;
@@ -1086,7 +1086,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = BigInteger.Multiply(tempw, scla.n) + xcena.n;
+                                    tempx = BigInteger.Multiply(tempw, scla.n) + xlefta.n;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1098,8 +1098,8 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = BigInteger.Multiply(-iymod8mul, scla.n) + ycena.n;
-                                                    // scla.dp equals xcena.dp and ycena.dp here, so it
+                                                    tempy = BigInteger.Multiply(-iymod8mul, scla.n) + ytopa.n;
+                                                    // scla.dp equals xlefta.dp and ytopa.dp here, so it
                                                     // tags both coordinates.
                                                     curr_valx = checkpointBigRat2(new BigRat(tempx, scla.dp), new BigRat(tempy, scla.dp), escape_iter, escape_value_sq, power);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
@@ -1131,7 +1131,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1154,7 +1154,7 @@ namespace Fractal
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
@@ -1167,7 +1167,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + xcen;
+                                    tempx = tempw * scl + xleft;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1178,7 +1178,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + ycen;
+                                                    tempy = -iymod8mul * scl + ytop;
                                                     curr_valx = checkpoint3(tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1207,7 +1207,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1220,14 +1220,14 @@ namespace Fractal
                 }
                 else if (prec == 1)
                 {
-                    // Formula 2 in double, built on xcend and ycend.
+                    // Formula 2 in double, built on xleftd and ytopd.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
@@ -1240,7 +1240,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + xcend;
+                                    tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1251,7 +1251,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + ycend;
+                                                    tempy = -iymod8mul * scl + ytopd;
                                                     curr_valx = checkpointdouble3(tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1280,7 +1280,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1293,14 +1293,14 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Formula 2 in Triple.Trip, built on globals.xcent and globals.ycent.
+                    // Formula 2 in Triple.Trip, built on globals.xleftt and globals.ytopt.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
@@ -1313,7 +1313,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcent;
+                                    tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1324,7 +1324,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycent;
+                                                    tempy = -iymod8mul * scl + globals.ytopt;
                                                     curr_valx = checkpointTrip3(tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1354,7 +1354,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1375,7 +1375,7 @@ namespace Fractal
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
@@ -1388,7 +1388,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcenq;
+                                    tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1399,7 +1399,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycenq;
+                                                    tempy = -iymod8mul * scl + globals.ytopq;
                                                     curr_valx = checkpointQuadruple3(tempx, tempy, escape_iter, escape_value_sq);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1429,7 +1429,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1505,7 +1505,7 @@ namespace Fractal
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
@@ -1518,7 +1518,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + xcen;
+                                    tempx = tempw * scl + xleft;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1529,7 +1529,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + ycen;
+                                                    tempy = -iymod8mul * scl + ytop;
                                                     curr_valx = checkpointmulti(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1559,7 +1559,7 @@ namespace Fractal
                                     }
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1572,14 +1572,14 @@ namespace Fractal
                 }
                 else if (prec == 1)
                 {
-                    // Double branch for formulas above 2, built on xcend and ycend.
+                    // Double branch for formulas above 2, built on xleftd and ytopd.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
@@ -1592,7 +1592,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + xcend;
+                                    tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1603,7 +1603,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + ycend;
+                                                    tempy = -iymod8mul * scl + ytopd;
                                                     curr_valx = checkpointmultid(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1633,7 +1633,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1646,15 +1646,15 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Triple.Trip branch for formulas above 2, built on globals.xcent and
-                    // globals.ycent.
+                    // Triple.Trip branch for formulas above 2, built on globals.xleftt and
+                    // globals.ytopt.
                     List<Thread> l9 = new List<Thread>(threads);
                     for (int i = 0; i < threads; i++)
                     {
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
@@ -1667,7 +1667,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcent;
+                                    tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1678,7 +1678,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycent;
+                                                    tempy = -iymod8mul * scl + globals.ytopt;
                                                     curr_valx = checkpointmultit(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1707,7 +1707,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1728,7 +1728,7 @@ namespace Fractal
                         int j = i;
                         l9.Add(new Thread(unused =>
                         {
-                            threadfinish2[j] = 0;
+                            thread_done[j] = 0;
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
@@ -1741,7 +1741,7 @@ namespace Fractal
                                 if (tempw < winsizex)
                                 {
                                     iymod8 = (ushort)(tempw / 8);
-                                    tempx = tempw * scl + globals.xcenq;
+                                    tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
@@ -1752,7 +1752,7 @@ namespace Fractal
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    tempy = -iymod8mul * scl + globals.ycenq;
+                                                    tempy = -iymod8mul * scl + globals.ytopq;
                                                     curr_valx = checkpointmultiq(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                     bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
@@ -1782,7 +1782,7 @@ namespace Fractal
                                     i2 = (ushort)(gridxl / threads + 1);
                                 }
                             }
-                            threadfinish2[j] = 1;
+                            thread_done[j] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }

@@ -668,66 +668,66 @@ namespace Fractal
                 pictureBox1.Image = bmarr;
                 pictureBox1.Update();
                 g?.Dispose(); g = pictureBox1.CreateGraphics();
-                xp2 = Convert.ToInt16(e.X); yp2 = Convert.ToInt16(e.Y);
-                xp3 = xp; yp3 = yp;
-                // Swap so that (xp3,yp3) is top-left and (xp2,yp2) is bottom-right, whatever the
+                box_right = Convert.ToInt16(e.X); box_bottom = Convert.ToInt16(e.Y);
+                box_left = xp; box_top = yp;
+                // Swap so that (box_left,box_top) is top-left and (box_right,box_bottom) is bottom-right, whatever the
                 // drag direction.
-                if (xp2 < xp){xp3 = xp2; xp2 = xp;}
-                if (yp2 < yp) { yp3 = yp2; yp2 = yp; }
-                if (yp2 != yp3) { aspectratio2 = Convert.ToSingle(xp2 - xp3) / Convert.ToSingle(yp2 - yp3); }
+                if (box_right < xp){box_left = box_right; box_right = xp;}
+                if (box_bottom < yp) { box_top = box_bottom; box_bottom = yp; }
+                if (box_bottom != box_top) { aspectratio2 = Convert.ToSingle(box_right - box_left) / Convert.ToSingle(box_bottom - box_top); }
                 else { aspectratio2 = aspectratio; }
                 // The box is forced to the view aspect. If it is too wide, the height is derived
                 // from the width; for example, aspect 1.5 and width 300 give height 200.
                 if (aspectratio2 > aspectratio)
                 {
-                    temp2 = xp2 - xp3;
-                    // After the swap, yp differs from yp2 only when the anchor is the top edge. In
+                    temp2 = box_right - box_left;
+                    // After the swap, yp differs from box_bottom only when the anchor is the top edge. In
                     // that case the box grows down; otherwise it grows up from the bottom.
-                    if (yp != yp2)
+                    if (yp != box_bottom)
                     {
                         temp = yp + temp2 / aspectratio;
-                        yp2 = (short)temp;
+                        box_bottom = (short)temp;
                     }
                     else
                     {
                         temp = yp - temp2 / aspectratio;
-                        yp3 = (short)temp;
+                        box_top = (short)temp;
                     }
                 }
                 else
                 {
-                    temp2 = yp2 - yp3;
-                    if (xp != xp2)
+                    temp2 = box_bottom - box_top;
+                    if (xp != box_right)
                     {
                         temp = xp + temp2 * aspectratio;
-                        xp2 = (short)temp;
+                        box_right = (short)temp;
                     }
                     else
                     {
                         temp = xp - temp2 * aspectratio;
-                        xp3 = (short)temp;
+                        box_left = (short)temp;
                     }
                 }
-                g.DrawRectangle(myPen, xp3, yp3, xp2 - xp3, yp2 - yp3);
+                g.DrawRectangle(myPen, box_left, box_top, box_right - box_left, box_bottom - box_top);
             }
          else if (mousedraw == 2)
             {
                 pictureBox1.Image = bmarr;
                 pictureBox1.Update();
                 g?.Dispose(); g = pictureBox1.CreateGraphics();
-                temp2 = xp2 - xp3;
+                temp2 = box_right - box_left;
                 // xp,yp hold the click offset inside the box, so the box keeps its size and
                 // follows the cursor.
                 temp4 = (short)e.X - xp;
-                xp3 = (short)temp4;
-                temp4 = xp3 + temp2;
-                xp2 = (short)temp4;
-                temp2 = yp2 - yp3;
+                box_left = (short)temp4;
+                temp4 = box_left + temp2;
+                box_right = (short)temp4;
+                temp2 = box_bottom - box_top;
                 temp4 = (e.Y - yp);
-                yp3 = (short)temp4;
-                temp4 = yp3 + temp2;
-                yp2 = (short)temp4;
-                g.DrawRectangle(myPen, xp3, yp3, xp2 - xp3, yp2 - yp3);
+                box_top = (short)temp4;
+                temp4 = box_top + temp2;
+                box_bottom = (short)temp4;
+                g.DrawRectangle(myPen, box_left, box_top, box_right - box_left, box_bottom - box_top);
             }
             else if (mousedraw == 3)
             {
@@ -736,25 +736,25 @@ namespace Fractal
                 sgn = Convert.ToInt16(yp - e.Y);
                 if (sgn != 0)
                 {
-                    yp3 = (short)(yp3 - sgn);
-                    yp2 = (short)(yp2 + sgn);
+                    box_top = (short)(box_top - sgn);
+                    box_bottom = (short)(box_bottom + sgn);
                     // Re-anchoring yp makes the next event measure only the new movement.
                     yp = (short)e.Y;
-                    temp2 = yp2 - yp3;
+                    temp2 = box_bottom - box_top;
                     if (temp2 > 0)
                     {
                         // The width is rebuilt from the height and aspectratio around the old
                         // horizontal center. aspectratio is reset only after this use.
-                        temp = (Convert.ToSingle(xp2 + xp3)) / 2;
+                        temp = (Convert.ToSingle(box_right + box_left)) / 2;
                         temp3 = Convert.ToSingle(temp2) * aspectratio / 2;
                         xp = Convert.ToInt16(temp - temp3);
-                        xp2 = Convert.ToInt16(temp + temp3);
-                        xp3 = xp;
+                        box_right = Convert.ToInt16(temp + temp3);
+                        box_left = xp;
                         pictureBox1.Image = bmarr;
                         pictureBox1.Update();
                         g?.Dispose(); g = pictureBox1.CreateGraphics();
-                        g.DrawRectangle(myPen, xp3, yp3, xp2 - xp3, yp2 - yp3);
-                        temp2 = xp2 - xp3;
+                        g.DrawRectangle(myPen, box_left, box_top, box_right - box_left, box_bottom - box_top);
+                        temp2 = box_right - box_left;
                         // The fraction of the view width times xrange gives the range the box
                         // would show.
                         temp = Convert.ToSingle(temp2) / (Convert.ToSingle (pictureBox1.Width - 4));
@@ -788,7 +788,7 @@ namespace Fractal
                         // A collapsed box clears the selection and shows the values for the
                         // current full view.
                         mousedraw = 0;
-                        xp = 0; yp = 0; xp2 = 0; yp2 = 0; xp3 = 0; yp3 = 0;
+                        xp = 0; yp = 0; box_right = 0; box_bottom = 0; box_left = 0; box_top = 0;
                         pictureBox1.Image = bmarr;
                         pictureBox1.Update();
                         textR.Text = Convert.ToString(xrange);
@@ -826,11 +826,11 @@ namespace Fractal
                 {
                     // A click inside the existing box starts a move; a click outside starts a new
                     // box at that point.
-                    if (e.X > xp3 & e.X < xp2 & e.Y > yp3 & e.Y < yp2)
+                    if (e.X > box_left & e.X < box_right & e.Y > box_top & e.Y < box_bottom)
                     {
-                        temp2 = e.X - xp3;
+                        temp2 = e.X - box_left;
                         xp = (short)temp2;
-                        temp2 = e.Y - yp3;
+                        temp2 = e.Y - box_top;
                         yp = (short)temp2;
                         mousedraw = 2;
                         pointclick = 1;
@@ -846,7 +846,7 @@ namespace Fractal
                 else if (e.Button == System.Windows.Forms.MouseButtons.Right)
                 {
                     // A resize needs an existing box.
-                    if (xp2 > 0 & yp2 > 0)
+                    if (box_right > 0 & box_bottom > 0)
                     {
                         mousedraw = 3; xp = (short)e.X; yp = (short)e.Y;
                     }
@@ -857,28 +857,28 @@ namespace Fractal
         private void pictureBox1_MouseWheel(object sender, MouseEventArgs e)
         {//does the zooming, plus the like on the screen to allow for the buttons to be loaded with the appropriate values
             // The wheel works only on a valid box and never during a right-drag resize.
-            if ((xp2 > xp3) & (yp2 > yp3) & (!(mousedraw == 3)))
+            if ((box_right > box_left) & (box_bottom > box_top) & (!(mousedraw == 3)))
             {
                 sgn = 1;
                 // Wheel forward shrinks the box by one pixel at the top and bottom, zooming
                 // further in. Each event moves the edges by one pixel, whatever the size of Delta.
                 if (e.Delta > 0) { sgn = -1; }
-                yp3 = (short)(yp3 - sgn);
-                yp2 = (short)(yp2 + sgn);
-                yp = yp3;
-                temp2 = yp2 - yp3;
+                box_top = (short)(box_top - sgn);
+                box_bottom = (short)(box_bottom + sgn);
+                yp = box_top;
+                temp2 = box_bottom - box_top;
                 if (temp2 > 0)
                 {
-                    temp = (Convert.ToSingle(xp2 + xp3)) / 2;
+                    temp = (Convert.ToSingle(box_right + box_left)) / 2;
                     temp3 = Convert.ToSingle(temp2) * aspectratio / 2;
                     xp = Convert.ToInt16(temp - temp3);
-                    xp2 = Convert.ToInt16(temp + temp3);
-                    xp3 = xp;
+                    box_right = Convert.ToInt16(temp + temp3);
+                    box_left = xp;
                     pictureBox1.Image = bmarr;
                     pictureBox1.Update();
                     g?.Dispose(); g = pictureBox1.CreateGraphics();
-                    g.DrawRectangle(myPen, xp3, yp3, xp2 - xp3, yp2 - yp3);
-                    temp2 = xp2 - xp3;
+                    g.DrawRectangle(myPen, box_left, box_top, box_right - box_left, box_bottom - box_top);
+                    temp2 = box_right - box_left;
                     temp = Convert.ToSingle(temp2) / (Convert.ToSingle(pictureBox1.Width - 4));
                     textR.Text = Convert.ToString(temp * xrange);
                     double k, l, m;
@@ -901,7 +901,7 @@ namespace Fractal
                 else
                 {
                     mousedraw = 0;
-                    xp = 0; yp = 0; xp2 = 0; yp2 = 0; xp3 = 0; yp3 = 0;
+                    xp = 0; yp = 0; box_right = 0; box_bottom = 0; box_left = 0; box_top = 0;
                     pictureBox1.Image = bmarr;
                     pictureBox1.Update();
                     textR.Text = Convert.ToString(xrange);

@@ -28,7 +28,7 @@ namespace Fractal
 		private System.Windows.Forms.PictureBox pictureBox1;
 		private byte[,] colarr2, colarr3, colarr2C, colarr3C;
 		//BACKGROUND STORAGE AREAS : large and small background arrays
-		private UInt16[] threadfinish2;
+		private UInt16[] thread_done;
 		private int[,] smarr;
 		private volatile UInt32[,] bgarr;
 		private float[] brightness_override;
@@ -39,13 +39,13 @@ namespace Fractal
 		private const int xres_max = 3840, yres_max = 2160;
 		/// <summary>1 / ln 2, for the smoothing term of the power-2 formulas.</summary>
 		private static readonly double rln2 = 1 / Math.Log(2);
-		private float scl, xrange, xcenter, ycenter, xcen, ycen, aspectratio, aspectratio2, power, temp3, binsize2, pxrange, itermodifier, rlnks;
-		private double xcenterd, ycenterd, xcend, ycend, rlnk;
+		private float scl, xrange, xcenter, ycenter, xleft, ytop, aspectratio, aspectratio2, power, temp3, binsize2, pxrange, itermodifier, rlnks;
+		private double xcenterd, ycenterd, xleftd, ytopd, rlnk;
 		private int prec, aprec, cancel_all, frame, totalframes, subframe, subframeint, keyframe, lastkeyframe, pframe, mousedraw, pointclick, xres, yres, temp4;
 		private UInt16 escape_value_sq, equation, gridxl, gridyl, smaxt, winsizex8;
 		private UInt32 escape_iter;
-		private Int16 xp2, yp2, xp3, yp3, sgn, ofsx, ofsy;
-		private BigRat xcentera, ycentera, xcena, ycena, tempa;
+		private Int16 box_right, box_bottom, box_left, box_top, sgn, ofsx, ofsy;
+		private BigRat xcentera, ycentera, xlefta, ytopa, tempa;
 		private UInt16[] grid;
 		private UInt32[] medarr;
 		private int[,] colarrlo, colarrhi, colarrlo3, colarrhi3;
@@ -150,7 +150,7 @@ namespace Fractal
                     // Copy the loop index so each lambda captures its own thread number rather
                     // than the shared loop variable.
                     int proc2 = keys;
-                    threadfinish2[proc2] = 0;
+                    thread_done[proc2] = 0;
                    thread_list.Add(new Thread(() => {
                        var temppix = 0U;
                        // A fixed seed per thread makes the dither pattern repeat on every redraw
@@ -282,7 +282,7 @@ namespace Fractal
                        }
                        // The wait loop below reads these flags. The threadfinish counter is not
                        // read in this method.
-                       threadfinish2[proc2] = 1;
+                       thread_done[proc2] = 1;
                        Interlocked.Increment(ref threadfinish);
                        return;
                    }));//added here so threads launch, changing proc2 later
@@ -298,7 +298,7 @@ namespace Fractal
                 List<Thread> thread_list2 = new List<Thread>(threads);
                 for (int keys = 0; keys < threads; keys++) {
                     int proc2 = keys;
-                    threadfinish2[proc2] = 0;
+                    thread_done[proc2] = 0;
                     thread_list2.Add(new Thread(() => {
                         UInt32 temppix = 0;
                         System.Random RndGen = new System.Random(1000 + proc2);
@@ -373,7 +373,7 @@ namespace Fractal
                         // In this branch the counter is incremented before the flag is set. The
                         // wait below relies only on the flag.
                         Interlocked.Increment(ref threadfinish);
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         return;
                     }));//added here so threads launch, changing proc2
                 }        
@@ -388,7 +388,7 @@ namespace Fractal
             while (isdone2 < threads)
             {
                 isdone2 = 0;
-                for (temp2 = 0; temp2 < threads; temp2++) { isdone2 += threadfinish2[temp2]; }
+                for (temp2 = 0; temp2 < threads; temp2++) { isdone2 += thread_done[temp2]; }
             }
             // Copy back before UnlockBits, while Scan0 is still valid.
             Marshal.Copy(pixels, 0, ptrFirstPixel, pixels.Length);

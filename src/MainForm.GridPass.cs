@@ -14,7 +14,7 @@ namespace Fractal
         /// Starts the grid pass for the current equation and prec. It shows a new bitmap, builds
         /// the list of off-grid coordinates, then creates and starts threads workers. Nothing is
         /// awaited, so the method returns as soon as the last Start call is made. Workers report
-        /// completion only through threadfinish2 and threadfinish.
+        /// completion only through thread_done and threadfinish.
         /// </summary>
         private async void PlotMe_part2()
         {
@@ -56,10 +56,11 @@ namespace Fractal
 
             #region mandelbrot
             // equation selects the formula, and prec selects the number type: 0 float, 1 double, 2
-            // Trip, 3 Quadruple, 4 BigRat. Each number type reads its own center fields
-            // (xcen/ycen, xcend/ycend, globals.xcent/ycent, globals.xcenq/ycenq,
-            // xcentera/ycentera), so only the pair for the current prec must be up to date. For
-            // this equation and for Burning Ship, any prec outside 0 to 4 starts no worker.
+            // Trip, 3 Quadruple, 4 BigRat. Each number type reads its own top-left corner fields
+            // (xleft/ytop, xleftd/ytopd, globals.xleftt/ytopt, globals.xleftq/ytopq; the BigRat
+            // branches build xlefta/ytopa from xcentera/ycentera), so only the pair for the
+            // current prec must be up to date. For this equation and for z^N + c, any prec
+            // outside 0 to 4 starts no worker.
             if (equation == 0)
             {
                 if (prec == 0)
@@ -77,9 +78,9 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            // Each worker writes only its own threadfinish2 slot: 0 while running,
+                            // Each worker writes only its own thread_done slot: 0 while running,
                             // 1 once both passes are done or cancelled.
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp3; float cr, ci;
                             ushort i, j;
                             // The second pass starts from the opposite offset, so worker 0 takes
@@ -99,8 +100,8 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    // Column 0 maps to xcen, and x rises by scl per pixel.
-                                    cr = scl * j + xcen;
+                                    // Column 0 maps to xleft, and x rises by scl per pixel.
+                                    cr = scl * j + xleft;
 
                                     // Worker proc2 takes grid entries proc2, proc2 + threads,
                                     // proc2 + 2*threads, and so on. With 4 threads, worker 1 reads
@@ -115,7 +116,7 @@ namespace Fractal
                                         {
                                             // Pixel rows grow downward while ci grows upward,
                                             // which is why scl is negated here.
-                                            ci = -scl * j + ycen;
+                                            ci = -scl * j + ytop;
                                             // Nothing in the worker catches exceptions. If this
                                             // call throws, .NET ends the process, and threadfinish
                                             // is never raised for this worker.
@@ -139,7 +140,7 @@ namespace Fractal
                                 i = (ushort)(j * 8);
                                 if (i < winsizey)
                                 {
-                                    ci = -scl * i + ycen;
+                                    ci = -scl * i + ytop;
 
 
                                     for (int w = 0; w <= (gridxl / threads); w++)
@@ -147,7 +148,7 @@ namespace Fractal
                                         int k = grid[(w * threads) + threadproc];
                                         if (k < winsizex)
                                         {
-                                            cr = scl * k + xcen;
+                                            cr = scl * k + xleft;
 
                                             temp3 = checkpoint(cr, ci, escape_iter, escape_value_sq);
 
@@ -159,7 +160,7 @@ namespace Fractal
                                 // loop ends.
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             // Every worker, finished or cancelled, adds exactly one. Several
                             // workers can add at the same moment, hence Interlocked.
                             Interlocked.Increment(ref threadfinish);
@@ -175,7 +176,7 @@ namespace Fractal
                 else if (prec == 1)
                 {
 
-                    // Same two passes in double, reading xcend and ycend. Here j keeps the column
+                    // Same two passes in double, reading xleftd and ytopd. Here j keeps the column
                     // and k the row, so the store uses j directly.
                     List<Thread> testos0 = new List<Thread>(threads);
 
@@ -184,7 +185,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp4; double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -195,7 +196,7 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + xcend;
+                                    cr = scl * j + xleftd;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
@@ -203,7 +204,7 @@ namespace Fractal
                                         k = grid[(w * threads) + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + ycend;
+                                            ci = -scl * k + ytopd;
                                             temp4 = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
 
                                             bgarr[j, k] = temp4;
@@ -224,7 +225,7 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + ycend;
+                                    ci = -scl * k + ytopd;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
@@ -232,7 +233,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
 
-                                            cr = scl * i + xcend;
+                                            cr = scl * i + xleftd;
 
                                             temp4 = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
 
@@ -246,7 +247,7 @@ namespace Fractal
 
 
 
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -258,7 +259,7 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Same layout using Trip values, with globals.xcent and globals.ycent as the
+                    // Same layout using Trip values, with globals.xleftt and globals.ytopt as the
                     // coordinates of pixel (0, 0).
                     List<Thread> testos0 = new List<Thread>(threads);
 
@@ -267,7 +268,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp5; Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -277,14 +278,14 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcent;
+                                    cr = scl * j + globals.xleftt;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycent;
+                                            ci = -scl * k + globals.ytopt;
                                             temp5 = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
 
                                             bgarr[j, k] = temp5;
@@ -302,7 +303,7 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycent;
+                                    ci = -scl * k + globals.ytopt;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
@@ -310,7 +311,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
 
-                                            cr = scl * i + globals.xcent;
+                                            cr = scl * i + globals.xleftt;
 
                                             temp5 = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
 
@@ -321,7 +322,7 @@ namespace Fractal
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
 
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -333,7 +334,7 @@ namespace Fractal
                 }
                 else if (prec == 3)
                 {
-                    // Same layout using Quadruple values, with globals.xcenq and globals.ycenq as
+                    // Same layout using Quadruple values, with globals.xleftq and globals.ytopq as
                     // the coordinates of pixel (0, 0).
                     List<Thread> threads1 = new List<Thread>(threads);
                     for (int yo = 0; yo < threads; yo++)
@@ -341,7 +342,7 @@ namespace Fractal
                         var proc2 = yo;
                         threads1.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp11;
                             Quadruple cr, ci;
                             ushort i, j, k;
@@ -351,13 +352,13 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcenq;
+                                    cr = scl * j + globals.xleftq;
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycenq;
+                                            ci = -scl * k + globals.ytopq;
                                             temp11 = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
                                             bgarr[j, k] = temp11;
                                         }
@@ -370,13 +371,13 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycenq;
+                                    ci = -scl * k + globals.ytopq;
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[w * threads + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + globals.xcenq;
+                                            cr = scl * i + globals.xleftq;
                                             temp11 = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
                                             bgarr[i, k] = temp11;
                                         }
@@ -384,7 +385,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -403,40 +404,40 @@ namespace Fractal
                     BigRat tempm = BigRat.DoubleToBigRat(scl, aprec);
                     // Moves from the view center to pixel (0, 0): left by half the width, and up
                     // by half the height, which adds to y because ci runs opposite to screen rows.
-                    // With scl 0.005 and an 800 by 600 window, xcena is xcentera - 2.0 and ycena
+                    // With scl 0.005 and an 800 by 600 window, xlefta is xcentera - 2.0 and ytopa
                     // is ycentera + 1.5.
                     tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec);
-                    // xcena and ycena are fields that workers read at every point. Reassigning
+                    // xlefta and ytopa are fields that workers read at every point. Reassigning
                     // them while workers run would shift the points that have not been computed
                     // yet.
-                    xcena = BigRat.Add(tempa, xcentera);
+                    xlefta = BigRat.Add(tempa, xcentera);
                     tempa = BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec);
-                    ycena = BigRat.Add(tempa, ycentera);
+                    ytopa = BigRat.Add(tempa, ycentera);
                     //  alignment
-                    if (xcena.dp != ycena.dp)
+                    if (xlefta.dp != ytopa.dp)
                     {
                         // Treats a BigRat as n / 2^dp. The value with fewer fraction bits is
                         // multiplied up to the larger dp without changing its value: 5 at dp 2
                         // (1.25) becomes 20 at dp 4 (20/16). Only multiplication is used, so this
                         // step is exact.
-                        if (xcena.dp > ycena.dp)
+                        if (xlefta.dp > ytopa.dp)
                         {
-                            ycena.n = BigInteger.Multiply(ycena.n, BigInteger.Pow(2, xcena.dp - ycena.dp));
-                            ycena.dp = xcena.dp;
+                            ytopa.n = BigInteger.Multiply(ytopa.n, BigInteger.Pow(2, xlefta.dp - ytopa.dp));
+                            ytopa.dp = xlefta.dp;
                         }
                         else
                         {
-                            xcena.n = BigInteger.Multiply(xcena.n, BigInteger.Pow(2, ycena.dp - xcena.dp));
-                            xcena.dp = ycena.dp;
+                            xlefta.n = BigInteger.Multiply(xlefta.n, BigInteger.Pow(2, ytopa.dp - xlefta.dp));
+                            xlefta.dp = ytopa.dp;
                         }
                     }
                     //  end alignment
-                    int tempi = xcena.dp;
+                    int tempi = xlefta.dp;
                     // Moves the step to the same dp, so that cr and ci below are plain integers on
                     // one scale. Raising dp multiplies, which is exact. Lowering it divides, and
                     // BigInteger.Divide truncates toward zero, dropping step bits finer than the
                     // corner's precision: 3 at dp 4 (3/16) becomes 12 at dp 6, but 0 at dp 2.
-                    // After this step, xcena.dp, ycena.dp and tempm.dp are all equal.
+                    // After this step, xlefta.dp, ytopa.dp and tempm.dp are all equal.
                     int tempa5 = tempm.dp;
                     tempm.dp = tempi;
                     if (tempi > tempa5)
@@ -454,7 +455,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos1.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 tempab;
                             BigInteger cr, ci;
                             ushort i, j, k;
@@ -467,7 +468,7 @@ namespace Fractal
                                     // Computes column × step + left edge, all on the shared dp.
                                     // The ushort column is widened to BigInteger before the
                                     // multiply.
-                                    cr = BigInteger.Add(BigInteger.Multiply((BigInteger)j, tempm.n), xcena.n);
+                                    cr = BigInteger.Add(BigInteger.Multiply((BigInteger)j, tempm.n), xlefta.n);
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
@@ -476,10 +477,10 @@ namespace Fractal
                                             // -k is an int, so the negation stays signed rather
                                             // than wrapping as a ushort. ci falls as the row moves
                                             // down.
-                                            ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                            ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ytopa.n);
                                             // Each point gets new BigRat values built from the
                                             // integer and the shared dp.
-                                            tempab = checkpointBigRat(new BigRat(cr, xcena.dp), new BigRat(ci, ycena.dp), escape_iter, escape_value_sq);
+                                            tempab = checkpointBigRat(new BigRat(cr, xlefta.dp), new BigRat(ci, ytopa.dp), escape_iter, escape_value_sq);
                                             bgarr[j, k] = tempab;
                                         }
                                     }
@@ -493,21 +494,21 @@ namespace Fractal
                                 {
                                     // The row value is computed once per row and reused for every
                                     // column in this worker's share.
-                                    ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                    ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ytopa.n);
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[w * threads + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xcena.n);
-                                            tempab = checkpointBigRat(new BigRat(cr, xcena.dp), new BigRat(ci, ycena.dp), escape_iter, escape_value_sq);
+                                            cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xlefta.n);
+                                            tempab = checkpointBigRat(new BigRat(cr, xlefta.dp), new BigRat(ci, ytopa.dp), escape_iter, escape_value_sq);
                                             bgarr[i, k] = tempab;
                                         }
                                     }
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -520,10 +521,10 @@ namespace Fractal
             }
             #endregion
 
-            #region burningship
+            #region power
             else if (equation == 1)
             {
-                // Burning Ship follows the same structure, using the checkpoint*2 functions with
+                // z^N + c follows the same structure, using the checkpoint*2 functions with
                 // power. power is a field read at every call, so a change while workers run
                 // applies to the points computed after it.
                 if (prec == 0)
@@ -536,7 +537,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp3; float cr, ci;
                             ushort i, j;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -546,7 +547,7 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + xcen;
+                                    cr = scl * j + xleft;
 
                                     for (ushort k = 0; k <= (gridyl / threads); k++)
                                     {
@@ -556,7 +557,7 @@ namespace Fractal
                                         j = grid[(k * threads) + proc2];
                                         if (j < winsizey)
                                         {
-                                            ci = -scl * j + ycen;
+                                            ci = -scl * j + ytop;
 
                                             temp3 = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
 
@@ -575,7 +576,7 @@ namespace Fractal
                                 i = (ushort)(j * 8);
                                 if (i < winsizey)
                                 {
-                                    ci = -scl * i + ycen;
+                                    ci = -scl * i + ytop;
 
 
                                     for (int w = 0; w <= (gridxl / threads); w++)
@@ -584,7 +585,7 @@ namespace Fractal
                                         int k = grid[(w * threads) + threadproc];
                                         if (k < winsizex)
                                         {
-                                            cr = scl * k + xcen;
+                                            cr = scl * k + xleft;
 
                                             temp3 = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
 
@@ -594,7 +595,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -617,7 +618,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp4; double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -627,14 +628,14 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + xcend;
+                                    cr = scl * j + xleftd;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[(w * threads) + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + ycend;
+                                            ci = -scl * k + ytopd;
 
                                             temp4 = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
 
@@ -651,14 +652,14 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + ycend;
+                                    ci = -scl * k + ytopd;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[(w * threads) + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + xcend;
+                                            cr = scl * i + xleftd;
 
                                             temp4 = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
 
@@ -668,7 +669,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -680,7 +681,7 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Trip version, using globals.xcent and globals.ycent.
+                    // Trip version, using globals.xleftt and globals.ytopt.
                     List<Thread> testos0 = new List<Thread>(threads);
 
                     for (int yo = 0; yo < threads; yo++)
@@ -688,7 +689,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp5; Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -698,14 +699,14 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcent;
+                                    cr = scl * j + globals.xleftt;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycent;
+                                            ci = -scl * k + globals.ytopt;
                                             temp5 = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
 
                                             bgarr[j, k] = temp5;
@@ -723,14 +724,14 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycent;
+                                    ci = -scl * k + globals.ytopt;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[w * threads + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + globals.xcent;
+                                            cr = scl * i + globals.xleftt;
 
                                             temp5 = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
 
@@ -740,7 +741,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -752,14 +753,14 @@ namespace Fractal
                 }
                 else if (prec == 3)
                 {
-                    // Quadruple version, using globals.xcenq and globals.ycenq.
+                    // Quadruple version, using globals.xleftq and globals.ytopq.
                     List<Thread> threads1 = new List<Thread>(threads);
                     for (int yo = 0; yo < threads; yo++)
                     {
                         var proc2 = yo;
                         threads1.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp5;
                             Quadruple cr, ci;
                             ushort i, j, k;
@@ -769,13 +770,13 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcenq;
+                                    cr = scl * j + globals.xleftq;
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycenq;
+                                            ci = -scl * k + globals.ytopq;
                                             temp5 = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
                                             bgarr[j, k] = temp5;
                                         }
@@ -788,13 +789,13 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycenq;
+                                    ci = -scl * k + globals.ytopq;
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[w * threads + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + globals.xcenq;
+                                            cr = scl * i + globals.xleftq;
                                             temp5 = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
                                             bgarr[i, k] = temp5;
                                         }
@@ -803,7 +804,7 @@ namespace Fractal
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
                             Interlocked.Increment(ref threadfinish);
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                         }));
                     }
                     foreach (var runit in threads1)
@@ -819,25 +820,25 @@ namespace Fractal
                     aprec = globals.aprec;
                     BigRat tempm = BigRat.DoubleToBigRat(scl, aprec);
                     tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec);
-                    xcena = BigRat.Add(tempa, xcentera);
+                    xlefta = BigRat.Add(tempa, xcentera);
                     tempa = BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec);
-                    ycena = BigRat.Add(tempa, ycentera);
+                    ytopa = BigRat.Add(tempa, ycentera);
                     //  alignment
-                    if (xcena.dp != ycena.dp)
+                    if (xlefta.dp != ytopa.dp)
                     {
-                        if (xcena.dp > ycena.dp)
+                        if (xlefta.dp > ytopa.dp)
                         {
-                            ycena.n = BigInteger.Multiply(ycena.n, BigInteger.Pow(2, xcena.dp - ycena.dp));
-                            ycena.dp = xcena.dp;
+                            ytopa.n = BigInteger.Multiply(ytopa.n, BigInteger.Pow(2, xlefta.dp - ytopa.dp));
+                            ytopa.dp = xlefta.dp;
                         }
                         else
                         {
-                            xcena.n = BigInteger.Multiply(xcena.n, BigInteger.Pow(2, ycena.dp - xcena.dp));
-                            xcena.dp = ycena.dp;
+                            xlefta.n = BigInteger.Multiply(xlefta.n, BigInteger.Pow(2, ytopa.dp - xlefta.dp));
+                            xlefta.dp = ytopa.dp;
                         }
                     }
                     //  end alignment
-                    int tempi = xcena.dp;
+                    int tempi = xlefta.dp;
                     int tempa5 = tempm.dp;
                     tempm.dp = tempi;
                     if (tempi > tempa5)
@@ -854,7 +855,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos1.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 tempab = 0;
                             BigInteger cr, ci;
                             ushort i, j, k;
@@ -864,15 +865,15 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = BigInteger.Add(BigInteger.Multiply((BigInteger)j, tempm.n), xcena.n);
+                                    cr = BigInteger.Add(BigInteger.Multiply((BigInteger)j, tempm.n), xlefta.n);
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                            ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ytopa.n);
                                             // tempm.dp is passed for both parts. After the
-                                            // alignment above it equals xcena.dp and ycena.dp.
+                                            // alignment above it equals xlefta.dp and ytopa.dp.
                                             tempab = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
                                             bgarr[j, k] = tempab;
                                         }
@@ -885,13 +886,13 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ycena.n);
+                                    ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ytopa.n);
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[w * threads + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xcena.n);
+                                            cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xlefta.n);
                                             tempab = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
                                             bgarr[i, k] = tempab;
                                         }
@@ -899,7 +900,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -911,10 +912,10 @@ namespace Fractal
             }
             #endregion
 
-            #region newton
+            #region sine
             else if (equation == 2)
             {
-                // Newton uses the checkpoint*3 functions, which take no power argument.
+                // sin(z) + c uses the checkpoint*3 functions, which take no power argument.
                 if (prec == 0)
                 {
                     List<Thread> testos0 = new List<Thread>(threads);
@@ -924,7 +925,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp3; float cr, ci;
                             ushort i, j;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -934,7 +935,7 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + xcen;
+                                    cr = scl * j + xleft;
 
                                     for (ushort k = 0; k <= (gridyl / threads); k++)
                                     {
@@ -943,7 +944,7 @@ namespace Fractal
                                         j = grid[(k * threads) + proc2];
                                         if (j < winsizey)
                                         {
-                                            ci = -scl * j + ycen;
+                                            ci = -scl * j + ytop;
 
                                             temp3 = checkpoint3(cr, ci, escape_iter, escape_value_sq);
 
@@ -959,7 +960,7 @@ namespace Fractal
                                 i = (ushort)(j * 8);
                                 if (i < winsizey)
                                 {
-                                    ci = -scl * i + ycen;
+                                    ci = -scl * i + ytop;
 
 
                                     for (int w = 0; w <= (gridxl / threads); w++)
@@ -967,7 +968,7 @@ namespace Fractal
                                         int k = grid[(w * threads) + threadproc];
                                         if (k < winsizex)
                                         {
-                                            cr = scl * k + xcen;
+                                            cr = scl * k + xleft;
 
                                             temp3 = checkpoint3(cr, ci, escape_iter, escape_value_sq);
 
@@ -977,7 +978,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -999,7 +1000,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp4; double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -1009,14 +1010,14 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + xcend;
+                                    cr = scl * j + xleftd;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[(w * threads) + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + ycend;
+                                            ci = -scl * k + ytopd;
 
                                             temp4 = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
 
@@ -1033,14 +1034,14 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + ycend;
+                                    ci = -scl * k + ytopd;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[(w * threads) + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + xcend;
+                                            cr = scl * i + xleftd;
 
                                             temp4 = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
 
@@ -1050,7 +1051,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1062,7 +1063,7 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Trip version, using globals.xcent and globals.ycent.
+                    // Trip version, using globals.xleftt and globals.ytopt.
                     List<Thread> testos0 = new List<Thread>(threads);
 
                     for (int yo = 0; yo < threads; yo++)
@@ -1070,7 +1071,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp5; Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -1080,14 +1081,14 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcent;
+                                    cr = scl * j + globals.xleftt;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycent;
+                                            ci = -scl * k + globals.ytopt;
                                             temp5 = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
 
                                             bgarr[j, k] = temp5;
@@ -1105,7 +1106,7 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycent;
+                                    ci = -scl * k + globals.ytopt;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
@@ -1113,7 +1114,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
 
-                                            cr = scl * i + globals.xcent;
+                                            cr = scl * i + globals.xleftt;
 
                                             temp5 = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
 
@@ -1123,7 +1124,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1143,7 +1144,7 @@ namespace Fractal
                         var proc2 = yo;
                         threads1.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp11;
                             Quadruple cr, ci;
                             ushort i, j, k;
@@ -1153,13 +1154,13 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcenq;
+                                    cr = scl * j + globals.xleftq;
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycenq;
+                                            ci = -scl * k + globals.ytopq;
                                             temp11 = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
                                             bgarr[j, k] = temp11;
                                         }
@@ -1172,13 +1173,13 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycenq;
+                                    ci = -scl * k + globals.ytopq;
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[w * threads + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + globals.xcenq;
+                                            cr = scl * i + globals.xleftq;
                                             temp11 = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
                                             bgarr[i, k] = temp11;
                                         }
@@ -1186,7 +1187,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1212,7 +1213,7 @@ namespace Fractal
                 float[] variables = new float[multis];
                 if (equation == 4)
                 {
-                    // power is copied once here, so unlike Burning Ship, a change during the run
+                    // power is copied once here, so unlike z^N + c, a change during the run
                     // does not reach the workers.
                     variables[0] = power;
                 }
@@ -1249,7 +1250,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp3; float cr, ci;
                             ushort i, j;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -1259,7 +1260,7 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + xcen;
+                                    cr = scl * j + xleft;
 
                                     for (ushort k = 0; k <= (gridyl / threads); k++)
                                     {
@@ -1268,7 +1269,7 @@ namespace Fractal
                                         j = grid[(k * threads) + proc2];
                                         if (j < winsizey)
                                         {
-                                            ci = -scl * j + ycen;
+                                            ci = -scl * j + ytop;
 
                                             temp3 = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
 
@@ -1284,7 +1285,7 @@ namespace Fractal
                                 i = (ushort)(j * 8);
                                 if (i < winsizey)
                                 {
-                                    ci = -scl * i + ycen;
+                                    ci = -scl * i + ytop;
 
 
                                     for (int w = 0; w <= (gridxl / threads); w++)
@@ -1292,7 +1293,7 @@ namespace Fractal
                                         int k = grid[(w * threads) + threadproc];
                                         if (k < winsizex)
                                         {
-                                            cr = scl * k + xcen;
+                                            cr = scl * k + xleft;
 
                                             temp3 = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
 
@@ -1302,7 +1303,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1323,7 +1324,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp4; double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -1333,14 +1334,14 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + xcend;
+                                    cr = scl * j + xleftd;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[(w * threads) + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + ycend;
+                                            ci = -scl * k + ytopd;
 
                                             temp4 = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
 
@@ -1357,14 +1358,14 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + ycend;
+                                    ci = -scl * k + ytopd;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[(w * threads) + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + xcend;
+                                            cr = scl * i + xleftd;
 
                                             temp4 = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
 
@@ -1374,7 +1375,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1386,7 +1387,7 @@ namespace Fractal
                 }
                 else if (prec == 2)
                 {
-                    // Trip version, using globals.xcent and globals.ycent.
+                    // Trip version, using globals.xleftt and globals.ytopt.
                     List<Thread> testos0 = new List<Thread>(threads);
 
                     for (int yo = 0; yo < threads; yo++)
@@ -1394,7 +1395,7 @@ namespace Fractal
                         var proc2 = yo;
                         testos0.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp5; Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -1404,14 +1405,14 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcent;
+                                    cr = scl * j + globals.xleftt;
 
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycent;
+                                            ci = -scl * k + globals.ytopt;
                                             temp5 = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
 
                                             bgarr[j, k] = temp5;
@@ -1429,7 +1430,7 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycent;
+                                    ci = -scl * k + globals.ytopt;
 
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
@@ -1437,7 +1438,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
 
-                                            cr = scl * i + globals.xcent;
+                                            cr = scl * i + globals.xleftt;
 
                                             temp5 = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
 
@@ -1447,7 +1448,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -1467,7 +1468,7 @@ namespace Fractal
                         var proc2 = yo;
                         threads1.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             UInt32 temp11;
                             Quadruple cr, ci;
                             ushort i, j, k;
@@ -1477,13 +1478,13 @@ namespace Fractal
                                 j = (ushort)(i * 8);
                                 if (j < winsizex)
                                 {
-                                    cr = scl * j + globals.xcenq;
+                                    cr = scl * j + globals.xleftq;
                                     for (ushort w = 0; w <= (gridyl / threads); w++)
                                     {
                                         k = grid[w * threads + proc2];
                                         if (k < winsizey)
                                         {
-                                            ci = -scl * k + globals.ycenq;
+                                            ci = -scl * k + globals.ytopq;
                                             temp11 = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                             bgarr[j, k] = temp11;
                                         }
@@ -1496,13 +1497,13 @@ namespace Fractal
                                 k = (ushort)(j * 8);
                                 if (k < winsizey)
                                 {
-                                    ci = -scl * k + globals.ycenq;
+                                    ci = -scl * k + globals.ytopq;
                                     for (ushort w = 0; w <= (gridxl / threads); w++)
                                     {
                                         i = grid[w * threads + threadproc];
                                         if (i < winsizex)
                                         {
-                                            cr = scl * i + globals.xcenq;
+                                            cr = scl * i + globals.xleftq;
                                             temp11 = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                             bgarr[i, k] = temp11;
                                         }
@@ -1510,7 +1511,7 @@ namespace Fractal
                                 }
                                 if (cancel_all == 1) j = (ushort)(winsizey / 8 + 1);
                             }
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }

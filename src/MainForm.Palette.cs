@@ -614,7 +614,7 @@ namespace Fractal
 				if (mousedraw != 0)
 				{
 					mousedraw = 0;
-					temp2 = xp2 - xp3;
+					temp2 = box_right - box_left;
 					if (Math.Abs(temp2) > 0)
 					{
 						// Box width as a fraction of the usable width. For example, 200 px in an
@@ -655,45 +655,45 @@ namespace Fractal
 						{
 							// Offset of the box midpoint from the picture centre in pixels, scaled
 							// by xrange per Width - 4 pixels.
-							temp = Convert.ToSingle((xp2+xp3) - pictureBox1.Width + 6) *xrange/Convert.ToSingle(pictureBox1.Width-4) / 2.0f + xcenter;
+							temp = Convert.ToSingle((box_right+box_left) - pictureBox1.Width + 6) *xrange/Convert.ToSingle(pictureBox1.Width-4) / 2.0f + xcenter;
 							textX.Text = Convert.ToString(temp);
 							// Y is scaled by the width too, so both axes use the same units per
 							// pixel. The sign is flipped because screen y grows downward.
-							temp = Convert.ToSingle((0-yp2-yp3)+pictureBox1.Height -6) *xrange/Convert.ToSingle(pictureBox1.Width-4)/2.0f + ycenter;
+							temp = Convert.ToSingle((0-box_bottom-box_top)+pictureBox1.Height -6) *xrange/Convert.ToSingle(pictureBox1.Width-4)/2.0f + ycenter;
 							textY.Text = Convert.ToString(temp);
 						}
 						if (prec==1)
 						{
 							double dp;
-							dp = Convert.ToSingle((xp2+xp3) - pictureBox1.Width + 6) *xrange/Convert.ToSingle(pictureBox1.Width-4) / 2.0f + xcenterd;
+							dp = Convert.ToSingle((box_right+box_left) - pictureBox1.Width + 6) *xrange/Convert.ToSingle(pictureBox1.Width-4) / 2.0f + xcenterd;
 							textX.Text = Convert.ToString(dp);
-							dp = Convert.ToSingle((0-yp2-yp3)+pictureBox1.Height -6) *xrange/Convert.ToSingle(pictureBox1.Width-4)/2.0f + ycenterd;
+							dp = Convert.ToSingle((0-box_bottom-box_top)+pictureBox1.Height -6) *xrange/Convert.ToSingle(pictureBox1.Width-4)/2.0f + ycenterd;
 							textY.Text = Convert.ToString(dp);
 						}
 						if (prec==3)
 						{
 							Quadruple qx;
-							qx = (Quadruple) ((xp2+xp3) - pictureBox1.Width + 6) / (Quadruple) 2 * (Quadruple) xrange /(Quadruple)(pictureBox1.Width-4) + globals.xcenterq;
+							qx = (Quadruple) ((box_right+box_left) - pictureBox1.Width + 6) / (Quadruple) 2 * (Quadruple) xrange /(Quadruple)(pictureBox1.Width-4) + globals.xcenterq;
 							textX.Text = qx.ToString();
-							qx = (Quadruple) ((0-yp2-yp3)+ pictureBox1.Height - 6) / (Quadruple) 2 * (Quadruple) xrange /(Quadruple)(pictureBox1.Width-4) + globals.ycenterq;
+							qx = (Quadruple) ((0-box_bottom-box_top)+ pictureBox1.Height - 6) / (Quadruple) 2 * (Quadruple) xrange /(Quadruple)(pictureBox1.Width-4) + globals.ycenterq;
 							textY.Text = qx.ToString();
 						}
 						if (prec==2)
 						{
 							Trip tx;
-							tx = (Trip) ((xp2+xp3) - pictureBox1.Width + 6) / (Trip) 2 * (Trip) xrange /(Trip)(pictureBox1.Width-4) + globals.xcentert;
+							tx = (Trip) ((box_right+box_left) - pictureBox1.Width + 6) / (Trip) 2 * (Trip) xrange /(Trip)(pictureBox1.Width-4) + globals.xcentert;
 							textX.Text = tx.ToString(TripleStringFormat.ScientificExact);
-							tx = (Trip) ((0-yp2-yp3)+ pictureBox1.Height - 6) / (Trip) 2 * (Trip) xrange /(Trip)(pictureBox1.Width-4) + globals.ycentert;
+							tx = (Trip) ((0-box_bottom-box_top)+ pictureBox1.Height - 6) / (Trip) 2 * (Trip) xrange /(Trip)(pictureBox1.Width-4) + globals.ycentert;
 							textY.Text = tx.ToString(TripleStringFormat.ScientificExact);
 						}
 						if (prec==4)
 						{
 							BigRat tttt;
 							tttt = BigRat.Add ( BigRat.DoubleToBigRat(
-							Convert.ToSingle((xp2+xp3) - pictureBox1.Width + 6) *xrange/Convert.ToSingle(pictureBox1.Width-4) / 2.0f , 20) , xcentera);
+							Convert.ToSingle((box_right+box_left) - pictureBox1.Width + 6) *xrange/Convert.ToSingle(pictureBox1.Width-4) / 2.0f , 20) , xcentera);
 							textX.Text = BigRat.ToString(tttt);
 							tttt = BigRat.Add ( BigRat.DoubleToBigRat(
-							Convert.ToSingle((0-yp2-yp3)+pictureBox1.Height -6) *xrange/Convert.ToSingle(pictureBox1.Width-4)/2.0f , 20) , ycentera);
+							Convert.ToSingle((0-box_bottom-box_top)+pictureBox1.Height -6) *xrange/Convert.ToSingle(pictureBox1.Width-4)/2.0f , 20) , ycentera);
 							textY.Text = BigRat.ToString(tttt);
 						}
 						
@@ -707,10 +707,10 @@ namespace Fractal
 					// In C#, | binds tighter than &&, so each test reads "box drawn this way and
 					// release outside its span". g becomes 1, and the plot is skipped, unless the
 					// mouse is released inside the dragged box.
-					if (xp2 > xp && e.X < xp | e.X > xp2) {g=1;}
-					if (xp2 < xp && e.X < xp2 | e.X > xp) {g=1;}
-					if (yp2 > yp && e.Y < yp | e.Y > yp2) {g=1;}
-					if (yp2 < yp && e.Y < yp2 | e.Y > yp) {g=1;}
+					if (box_right > xp && e.X < xp | e.X > box_right) {g=1;}
+					if (box_right < xp && e.X < box_right | e.X > xp) {g=1;}
+					if (box_bottom > yp && e.Y < yp | e.Y > box_bottom) {g=1;}
+					if (box_bottom < yp && e.Y < box_bottom | e.Y > yp) {g=1;}
 					if ( g==0)
 					{
 						PlotMe_Click(Form.ActiveForm, null);

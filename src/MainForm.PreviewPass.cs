@@ -13,7 +13,7 @@ namespace Fractal
         /// Starts a coarse preview render. It clears the previous results, derives the top-left
         /// corner of the view in the arithmetic chosen by prec, then launches `threads` worker
         /// threads and returns without waiting. Each worker samples one point per 8x8 block of
-        /// screen pixels and signals completion through threadfinish2 and threadfinish.
+        /// screen pixels and signals completion through thread_done and threadfinish.
         /// </summary>
         private async void PlotMe_part1()
         {
@@ -40,10 +40,10 @@ namespace Fractal
                 globals.ycenterq = (Quadruple)ycenterd;
                 // Left edge is the center minus half the window width in units of scl; for
                 // example, center 0, scl 0.004 and winsizex 1000 give -2.
-                xcen = -scl * (Convert.ToSingle(winsizex) / 2) + xcenter; //screen edge min
+                xleft = -scl * (Convert.ToSingle(winsizex) / 2) + xcenter; //screen edge min
                 // The top edge uses + because y grows upward in the plane while row index b grows
                 // downward; each sample subtracts b*scl*8 from this edge.
-                ycen = +scl * (Convert.ToSingle(winsizey) / 2) + ycenter; //screen edge max             
+                ytop = +scl * (Convert.ToSingle(winsizey) / 2) + ycenter; //screen edge max             
             }
             else if (prec == 1) //double precision
             {
@@ -55,8 +55,8 @@ namespace Fractal
                 globals.ycentert = BigRat.StringToTriple(textY.Text);
                 globals.xcenterq = (Quadruple)xcenterd;
                 globals.ycenterq = (Quadruple)ycenterd;
-                xcend = -scl * (Convert.ToSingle(winsizex) / 2) + xcenterd; //screen edge min
-                ycend = +scl * (Convert.ToSingle(winsizey) / 2) + ycenterd; //screen edge max     
+                xleftd = -scl * (Convert.ToSingle(winsizex) / 2) + xcenterd; //screen edge min
+                ytopd = +scl * (Convert.ToSingle(winsizey) / 2) + ycenterd; //screen edge max     
             }
             else if (prec == 2 )//triple softfloat
             {
@@ -71,8 +71,8 @@ namespace Fractal
                 globals.ycenterq = Quadruple.FromString(textY.Text);
                 // The half-width is formed in double and only then converted to Triple before
                 // adding it to the full-precision center.
-                globals.xcent = (Triple.Trip)(-scl*(winsizex/2.0)) + globals.xcentert; //screen edge min
-                globals.ycent = (Triple.Trip)(+scl*(winsizey/2.0)) + globals.ycentert; //screen edge max     
+                globals.xleftt = (Triple.Trip)(-scl*(winsizex/2.0)) + globals.xcentert; //screen edge min
+                globals.ytopt = (Triple.Trip)(+scl*(winsizey/2.0)) + globals.ycentert; //screen edge max     
 
             }
             else if (prec == 3 || (prec == 4 && equation >= 2)) //quadruple softfloat
@@ -86,8 +86,8 @@ namespace Fractal
                 globals.ycentert = BigRat.StringToTriple(textY.Text);
                 globals.xcenterq = Quadruple.FromString(textX.Text);
                 globals.ycenterq = Quadruple.FromString(textY.Text);
-                globals.xcenq = (Quadruple)(-scl*(Convert.ToDouble(winsizex)/2)) + globals.xcenterq ; //screen edge min
-                globals.ycenq = (Quadruple)(+scl*(Convert.ToDouble(winsizey)/2)) + globals.ycenterq ; //screen edge max     
+                globals.xleftq = (Quadruple)(-scl*(Convert.ToDouble(winsizex)/2)) + globals.xcenterq ; //screen edge min
+                globals.ytopq = (Quadruple)(+scl*(Convert.ToDouble(winsizey)/2)) + globals.ycenterq ; //screen edge max     
 
                 double xrange2 = (double)xrange / winsizex;  // difference between screen pixels
                 double xrange3 = (double)xrange / (winsizex + 1); //difference between fractal pixels
@@ -108,11 +108,11 @@ namespace Fractal
 
                 tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2), aprec);
 
-                xcena = BigRat.Add(tempa, xcentera); //screen edge min
+                xlefta = BigRat.Add(tempa, xcentera); //screen edge min
 
                 tempa = BigRat.DoubleToBigRat(+scl * (Convert.ToDouble(winsizey) / 2), aprec);
 
-                ycena = BigRat.Add(tempa, ycentera); //screen edge max     
+                ytopa = BigRat.Add(tempa, ycentera); //screen edge max     
             
             }
             else if (prec == 4 && equation < 2)//BIGRATIONAL
@@ -137,34 +137,34 @@ namespace Fractal
 
                 tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2), aprec);
 
-                xcena = BigRat.Add(tempa, xcentera); //screen edge min
+                xlefta = BigRat.Add(tempa, xcentera); //screen edge min
 
                 tempa = BigRat.DoubleToBigRat(+scl * (Convert.ToDouble(winsizey) / 2), aprec);
 
-                ycena = BigRat.Add(tempa, ycentera); //screen edge max     
+                ytopa = BigRat.Add(tempa, ycentera); //screen edge max     
 
                 // The workers build BigRat values from raw numerators with one shared dp, so both
                 // corners must carry the same dp. The corner with the smaller dp has n multiplied
                 // by 2 to the difference and dp raised to match. For example, dp 10 and dp 7
                 // multiply the second n by 8.
-                if (xcena.dp != ycena.dp)
+                if (xlefta.dp != ytopa.dp)
                 {
-                    if (xcena.dp > ycena.dp)
+                    if (xlefta.dp > ytopa.dp)
                     {
-                        ycena.n = ycena.n * BigInteger.Pow(2, xcena.dp - ycena.dp);
-                        ycena.dp = xcena.dp;
+                        ytopa.n = ytopa.n * BigInteger.Pow(2, xlefta.dp - ytopa.dp);
+                        ytopa.dp = xlefta.dp;
                     }
                     else
                     {
-                        xcena.n = xcena.n * BigInteger.Pow(2, ycena.dp - xcena.dp);
-                        xcena.dp = ycena.dp;
+                        xlefta.n = xlefta.n * BigInteger.Pow(2, ytopa.dp - xlefta.dp);
+                        xlefta.dp = ytopa.dp;
                     }
                 }
 
                     // The step is brought to the same dp as the corners. Raising dp multiplies n
                     // by a power of two. Lowering it uses BigInteger division, which truncates
                     // toward zero and drops the low bits of the step.
-                    int temp1 = xcena.dp;
+                    int temp1 = xlefta.dp;
                     int temp2 = tempd.dp;
                     tempd.dp = temp1;
                     if (temp1 > temp2)
@@ -228,7 +228,7 @@ namespace Fractal
                         {
                             // Each worker clears its own flag when it starts and sets it to 1 when
                             // it finishes.
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             uint it2;
 
                             // Columns are dealt round-robin: worker proc2 takes a3 = a*threads +
@@ -245,11 +245,11 @@ namespace Fractal
                                 {
                                     // ci carries the real (x) coordinate and cr the imaginary (y)
                                     // one. Samples are scl * 8 apart, one per 8x8 pixel block.
-                                    float ci = a3 * scl * 8 + xcen;
+                                    float ci = a3 * scl * 8 + xleft;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        float cr = -b * scl * 8 + ycen;
+                                        float cr = -b * scl * 8 + ytop;
                                         it2 = checkpointmulti(equation, ci, cr, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         // smarr is indexed [column, row]. medarr stores the same
@@ -272,7 +272,7 @@ namespace Fractal
                                 }
                             }
 
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             // Interlocked because every worker increments the same counter; it
                             // reaches threads once all workers are done.
                             Interlocked.Increment(ref threadfinish);
@@ -296,7 +296,7 @@ namespace Fractal
 
                         threadList3.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             uint it2;
 
                             for (short a = 0; a <= smaxt; a++)
@@ -305,11 +305,11 @@ namespace Fractal
 
                                 if (a3 < smax)
                                 {
-                                    double ci = a3 * scl * 8 + xcend;
+                                    double ci = a3 * scl * 8 + xleftd;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        double cr = -b * scl * 8 + ycend;
+                                        double cr = -b * scl * 8 + ytopd;
                                         it2 = checkpointmultid(equation, ci, cr, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         medarr[a3 * smay + b] = it2;
@@ -324,7 +324,7 @@ namespace Fractal
                                 }
                             }
 
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -344,7 +344,7 @@ namespace Fractal
 
                         threadList3.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             uint it2;
 
                             for (short a = 0; a <= smaxt; a++)
@@ -356,11 +356,11 @@ namespace Fractal
                                     // Only the edge carries full precision; the offset a3*scl*8 is
                                     // computed at scl's precision, then widened to double and
                                     // Triple for the add.
-                                    Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xcent;
+                                    Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ycent;
+                                        Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
                                         it2 = checkpointmultit(equation, ci, cr, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         medarr[a3 * smay + b] = it2;
@@ -375,7 +375,7 @@ namespace Fractal
                                 }
                             }
 
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -396,7 +396,7 @@ namespace Fractal
 
                         threadList3.Add(new Thread(() =>
                         {
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             uint it2;
 
                             for (short a = 0; a <= smaxt; a++)
@@ -405,11 +405,11 @@ namespace Fractal
 
                                 if (a3 < smax)
                                 {
-                                    Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xcenq;
+                                    Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ycenq;
+                                        Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
                                         it2 = checkpointmultiq(equation, ci, cr, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         medarr[a3 * smay + b] = it2;
@@ -424,7 +424,7 @@ namespace Fractal
                                 }
                             }
 
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                             Interlocked.Increment(ref threadfinish);
                         }));
                     }
@@ -448,7 +448,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -457,11 +457,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                float ci = a3 * scl * 8 + xcen;
+                                float ci = a3 * scl * 8 + xleft;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    float cr = -b * scl * 8 + ycen;
+                                    float cr = -b * scl * 8 + ytop;
                                     it2 = checkpoint(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -476,7 +476,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -496,7 +496,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -505,11 +505,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                double ci = a3 * scl * 8 + xcend;
+                                double ci = a3 * scl * 8 + xleftd;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    double cr = -b * scl * 8 + ycend;
+                                    double cr = -b * scl * 8 + ytopd;
                                     it2 = checkpointdouble(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -523,7 +523,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -543,7 +543,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -552,11 +552,11 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xcent;
+                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ycent;
+                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
                                     it2 = checkpointTrip(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -570,7 +570,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -590,7 +590,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -599,11 +599,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xcenq;
+                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ycenq;
+                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
                                     it2 = checkpointQuadruple(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -617,7 +617,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -638,7 +638,7 @@ namespace Fractal
                     int proc2 = thread;
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
 
                         // n = -3 puts offset index 3 on the reference point, so shiftx runs from
                         // -3*scl to +4*scl and covers the eight screen pixels of this 8x8 block on
@@ -660,11 +660,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xcenq;
+                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ycenq;
+                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
 
                                     // Fresh buffers per block; xs must start at 0 because zero
                                     // means "not yet escaped".
@@ -842,7 +842,7 @@ namespace Fractal
                                 a = (short)(smaxt + 1);
                             }
                         }
-                        threadfinish2[proc2] = 1; Interlocked.Increment(ref threadfinish);
+                        thread_done[proc2] = 1; Interlocked.Increment(ref threadfinish);
                     }));
                    
                 }
@@ -860,7 +860,7 @@ namespace Fractal
                     int proc2 = thread;
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -870,13 +870,13 @@ namespace Fractal
                             if (a3 < smax)
                             {
                                 // ci and cr are numerators only. They are paired with tempd.dp
-                                // when the BigRat is built, which relies on xcena, ycena and tempd
+                                // when the BigRat is built, which relies on xlefta, ytopa and tempd
                                 // sharing one dp.
-                                BigInteger ci = BigInteger.Multiply(tempd.n, a3) + xcena.n;
+                                BigInteger ci = BigInteger.Multiply(tempd.n, a3) + xlefta.n;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    BigInteger cr = BigInteger.Multiply(tempd.n, -b) + ycena.n;
+                                    BigInteger cr = BigInteger.Multiply(tempd.n, -b) + ytopa.n;
                                     // Each sample builds two new BigRat values from the shared dp
                                     // and its own numerators.
                                     it2 = checkpointBigRat(new BigRat(ci, tempd.dp), new BigRat(cr, tempd.dp), escape_iter, escape_value_sq);
@@ -892,7 +892,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -907,7 +907,7 @@ namespace Fractal
             }
 
 
-            else if (equation == 1 && prec == 0) //Burningship float
+            else if (equation == 1 && prec == 0) //z^N + c float
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -916,7 +916,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -925,11 +925,11 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                float ci = a3 * scl * 8 + xcen;
+                                float ci = a3 * scl * 8 + xleft;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    float cr = -b * scl * 8 + ycen;
+                                    float cr = -b * scl * 8 + ytop;
                                     it2 = checkpoint2(ci, cr, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -944,7 +944,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -954,7 +954,7 @@ namespace Fractal
                 }
             }
 
-            else if (equation == 1 && prec == 1) //Burningship double
+            else if (equation == 1 && prec == 1) //z^N + c double
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -962,7 +962,7 @@ namespace Fractal
                     int proc2 = thread;
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -971,11 +971,11 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                double ci = a3 * scl * 8 + xcend;
+                                double ci = a3 * scl * 8 + xleftd;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    double cr = -b * scl * 8 + ycend;
+                                    double cr = -b * scl * 8 + ytopd;
                                     it2 = checkpointdouble2(ci, cr, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -988,7 +988,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -998,7 +998,7 @@ namespace Fractal
                 }
             }
 
-            else if (equation == 1 && prec == 2) //Burningship TRIPLE
+            else if (equation == 1 && prec == 2) //z^N + c TRIPLE
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -1007,7 +1007,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
 
@@ -1017,11 +1017,11 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xcent;
+                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ycent;
+                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
                                     it2 = checkpointTrip2(ci, cr, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -1034,7 +1034,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -1044,7 +1044,7 @@ namespace Fractal
                 }
             }
 
-            else if (equation == 1 && prec == 3) //Burningship QUADRUPLE
+            else if (equation == 1 && prec == 3) //z^N + c QUADRUPLE
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -1053,7 +1053,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
 
@@ -1063,11 +1063,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xcenq;
+                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ycenq;
+                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
                                     it2 = checkpointQuadruple2(ci, cr, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -1080,7 +1080,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -1089,7 +1089,7 @@ namespace Fractal
                     thread.Start();
                 }
             }
-            else if (equation == 1 && prec == 4 ) //burningship BIGRATIONAL
+            else if (equation == 1 && prec == 4 ) //z^N + c BIGRATIONAL
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -1099,7 +1099,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
                         for (short a = 0; a <= smaxt; a++)
                         {
@@ -1107,11 +1107,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                BigInteger ci = BigInteger.Multiply(tempd.n, a3) + xcena.n;
+                                BigInteger ci = BigInteger.Multiply(tempd.n, a3) + xlefta.n;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    BigInteger cr = BigInteger.Multiply(tempd.n, -b) + ycena.n;
+                                    BigInteger cr = BigInteger.Multiply(tempd.n, -b) + ytopa.n;
                                     it2 = checkpointBigRat2(new BigRat(ci, tempd.dp), new BigRat(cr, tempd.dp), escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -1125,7 +1125,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -1134,7 +1134,7 @@ namespace Fractal
                     thread.Start();
                 }
             }
-            else if (equation == 2 && prec == 0) //tricorn float
+            else if (equation == 2 && prec == 0) //sin(z) + c float
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -1143,7 +1143,7 @@ namespace Fractal
                     
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
                         for (short a = 0; a <= smaxt; a++)
@@ -1152,11 +1152,11 @@ namespace Fractal
  
                             if (a3 < smax)
                             {
-                                float ci = a3 * scl * 8 + xcen;
+                                float ci = a3 * scl * 8 + xleft;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    float cr = -b * scl * 8 + ycen;
+                                    float cr = -b * scl * 8 + ytop;
                                     it2 = checkpoint3(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -1170,7 +1170,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -1180,7 +1180,7 @@ namespace Fractal
                 }
             }
 
-            else if (equation == 2 && prec == 1) //tricorn double
+            else if (equation == 2 && prec == 1) //sin(z) + c double
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -1188,7 +1188,7 @@ namespace Fractal
                     int proc2 = thread;
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
 
@@ -1199,11 +1199,11 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                double ci = a3 * scl * 8 + xcend;
+                                double ci = a3 * scl * 8 + xleftd;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    double cr = -b * scl * 8 + ycend;
+                                    double cr = -b * scl * 8 + ytopd;
                                     it2 = checkpointdouble3(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -1218,7 +1218,7 @@ namespace Fractal
                             }
                         }
 
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -1228,7 +1228,7 @@ namespace Fractal
                 }
             }
 
-            else if (equation == 2 && prec == 2) //tricorn triple
+            else if (equation == 2 && prec == 2) //sin(z) + c triple
             {
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -1238,7 +1238,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
 
@@ -1249,11 +1249,11 @@ namespace Fractal
  
                             if (a3 < smax)
                             {
-                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xcent;
+                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ycent;
+                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
                                     it2 = checkpointTrip3(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -1265,7 +1265,7 @@ namespace Fractal
                                 a = (short)(smaxt + 1);
                             }
                     }
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }
@@ -1275,9 +1275,9 @@ namespace Fractal
                 }
             }
 
-            else if (equation == 2 && (prec == 3 || prec == 4)) //tricorn QUAD
+            else if (equation == 2 && (prec == 3 || prec == 4)) //sin(z) + c QUAD
             {
-                // Precision 4 also uses the Quadruple kernel for the tricorn, matching the
+                // Precision 4 also uses the Quadruple kernel for sin(z) + c, matching the
                 // Quadruple setup chosen for equation 2 above.
                 List<Thread> threadList3 = new List<Thread>(threads);
                 for (int thread = 0; thread < threads; ++thread)
@@ -1287,7 +1287,7 @@ namespace Fractal
 
                     threadList3.Add(new Thread(() =>
                     {
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         uint it2 = 50;
 
 
@@ -1298,11 +1298,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xcenq;
+                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ycenq;
+                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
                                     it2 = checkpointQuadruple3(ci, cr, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
@@ -1314,7 +1314,7 @@ namespace Fractal
                                 a = (short)(smaxt + 1);
                             }
                         }
-                        threadfinish2[proc2] = 1;
+                        thread_done[proc2] = 1;
                         Interlocked.Increment(ref threadfinish);
                     }));
                 }

@@ -53,10 +53,10 @@ namespace Fractal
             PlotMe.Enabled = true;
             xp = 0;
             yp = 0;
-            xp2 = 0;
-            yp2 = 0;
-            xp3 = 0;
-            yp3 = 0;
+            box_right = 0;
+            box_bottom = 0;
+            box_left = 0;
+            box_top = 0;
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Fractal
                 // around that point. Example: contrast 0.5 gives coef ≈ 74.16, so level 100
                 // becomes 74.16 * 10 ≈ 741.6 while 5500 stays 5500.
                 float coef = (float)Math.Pow(5500.0, 1.0 - contrast);
-                threadfinish2[0] = 0;
+                thread_done[0] = 0;
                 // Both image slots are cleared before the new bitmap is built; the finished
                 // picture goes into BackgroundImage, not Image.
                 pictureBox1.Image = null;
@@ -109,7 +109,7 @@ namespace Fractal
                         int proc2 = proc;
                         // Each flag is cleared before any thread starts, so the polling loop below
                         // cannot count a 1 left over from the previous render.
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         procs.Add(new Thread(delegate ()
                         {
                             byte[] low = new byte[3];
@@ -253,7 +253,7 @@ namespace Fractal
                                 }
                             }
                             Interlocked.Increment(ref threadfinish);
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                         }));
                     }
                     foreach (Thread thread in procs)
@@ -267,7 +267,7 @@ namespace Fractal
                     for (int proc = 0; proc < (int)threads; proc++)
                     {
                         int proc2 = proc;
-                        threadfinish2[proc2] = 0;
+                        thread_done[proc2] = 0;
                         procs.Add(new Thread(delegate ()
                         {
                             byte[] low = new byte[3];
@@ -347,7 +347,7 @@ namespace Fractal
                                 }
                             }
                             Interlocked.Increment(ref threadfinish);
-                            threadfinish2[proc2] = 1;
+                            thread_done[proc2] = 1;
                         }));
                     }
                     foreach (Thread thread in procs)
@@ -355,10 +355,10 @@ namespace Fractal
                         thread.Start();
                     }
                 }
-                // Blocks the calling thread until every worker has set its threadfinish2 slot to
+                // Blocks the calling thread until every worker has set its thread_done slot to
                 // 1. Only those slots are polled here, not the threadfinish counter. The buffer is
                 // copied into the bitmap only after this, so no band is copied half-written.
-                // threadfinish2 needs at least threads entries.
+                // thread_done needs at least threads entries.
                 int finished = 0;
                 while (finished < (int)threads)
                 {
@@ -366,7 +366,7 @@ namespace Fractal
                     temp2 = 0;
                     while (temp2 < (int)threads)
                     {
-                        finished += (int)threadfinish2[temp2];
+                        finished += (int)thread_done[temp2];
                         temp2++;
                     }
                 }
@@ -384,7 +384,7 @@ namespace Fractal
                 if ((int)threads == (int)threads)
                 {
                     plotting = 1;
-                    threadfinish2[0] = 0;
+                    thread_done[0] = 0;
                     brighten = Convert.ToSingle(textBright.Text) * 4.5f;
                     bscl = brighten * bscl2 * 10f;
                     bool dither = globals.dither;
@@ -408,7 +408,7 @@ namespace Fractal
                         for (int proc = 0; proc < (int)threads; proc++)
                         {
                             int proc2 = proc;
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             procs.Add(new Thread(delegate ()
                             {
                                 uint count = 0u;
@@ -555,7 +555,7 @@ namespace Fractal
                                         }
                                     }
                                 }
-                                threadfinish2[proc2] = 1;
+                                thread_done[proc2] = 1;
                                 Interlocked.Increment(ref threadfinish);
                             }));
                         }
@@ -570,7 +570,7 @@ namespace Fractal
                         for (int i = 0; i < (int)threads; i++)
                         {
                             int proc2 = i;
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             list.Add(new Thread(delegate ()
                             {
                                 uint count = 0u;
@@ -669,7 +669,7 @@ namespace Fractal
                                     }
                                 }
                                 Interlocked.Increment(ref threadfinish);
-                                threadfinish2[proc2] = 1;
+                                thread_done[proc2] = 1;
                             }));
                         }
                         foreach (Thread thread in list)
@@ -684,7 +684,7 @@ namespace Fractal
                         temp2 = 0;
                         while (temp2 < (int)threads)
                         {
-                            finished += (int)threadfinish2[temp2];
+                            finished += (int)thread_done[temp2];
                             temp2++;
                         }
                     }
@@ -700,12 +700,12 @@ namespace Fractal
             }
             if (globals.cmyk)
             {
-                // The four-channel pass runs only if every threadfinish2 slot reads 1. Otherwise
+                // The four-channel pass runs only if every thread_done slot reads 1. Otherwise
                 // nothing is drawn, and plotting is still cleared below.
                 int ready = 0;
                 for (int i = 0; i < (int)threads; i++)
                 {
-                    ready += (int)threadfinish2[i];
+                    ready += (int)thread_done[i];
                 }
                 if (ready == (int)threads)
                 {
@@ -734,7 +734,7 @@ namespace Fractal
                         for (int proc = 0; proc < (int)threads; proc++)
                         {
                             int proc2 = proc;
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             procs.Add(new Thread(delegate ()
                             {
                                 uint count = 0u;
@@ -886,7 +886,7 @@ namespace Fractal
                                         }
                                     }
                                 }
-                                threadfinish2[proc2] = 1;
+                                thread_done[proc2] = 1;
                                 Interlocked.Increment(ref threadfinish);
                             }));
                         }
@@ -901,7 +901,7 @@ namespace Fractal
                         for (int proc = 0; proc < (int)threads; proc++)
                         {
                             int proc2 = proc;
-                            threadfinish2[proc2] = 0;
+                            thread_done[proc2] = 0;
                             list2.Add(new Thread(delegate ()
                             {
                                 uint count = 0u;
@@ -1013,7 +1013,7 @@ namespace Fractal
                                     }
                                 }
                                 Interlocked.Increment(ref threadfinish);
-                                threadfinish2[proc2] = 1;
+                                thread_done[proc2] = 1;
                             }));
                         }
                         foreach (Thread thread in list2)
@@ -1028,7 +1028,7 @@ namespace Fractal
                         temp2 = 0;
                         while (temp2 < (int)threads)
                         {
-                            finished += (int)threadfinish2[temp2];
+                            finished += (int)thread_done[temp2];
                             temp2++;
                         }
                     }

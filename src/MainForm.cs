@@ -18,7 +18,7 @@ namespace Fractal
             smarr = new int[xres_max / 8 + 1, yres_max / 8 + 1];
             medarr = new UInt32[(xres_max / 8 + 1) * (yres_max / 8 + 1)];
             grid = new UInt16[2 * 8 * xres_max / 9];
-            threadfinish2 = new UInt16[Environment.ProcessorCount];
+            thread_done = new UInt16[Environment.ProcessorCount];
             colarr2 = new byte[7671, 4]; colarr3 = new byte[7671, 4];
             colarr2A = new byte[7671, 4]; colarr2B = new byte[7671, 4]; colarr2C = new byte[7671, 4];
             colarr3A = new byte[7671, 4]; colarr3B = new byte[7671, 4]; colarr3C = new byte[7671, 4];
@@ -390,7 +390,7 @@ namespace Fractal
                 keyframe = 0;
                 frame = -1;
                 pframe = -1;
-                lastkeyframe = globals.ci;
+                lastkeyframe = globals.lastkeyframe;
                 totalframes = 100;
 
                 pfrm.Show();
