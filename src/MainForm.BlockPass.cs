@@ -285,7 +285,7 @@ namespace Fractal
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             // Thread j takes grid entries j, j + threads, and so on. The index
@@ -300,7 +300,7 @@ namespace Fractal
                                 {
                                     // Block column holding pixel column tempw, at 8 pixels per
                                     // block; tempw = 21 falls in block 2.
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     // Each pixel column adds one scl step to xleft.
                                     tempx = tempw * scl + xleft;
 
@@ -311,7 +311,7 @@ namespace Fractal
                                     {
                                         // -1 means the block is not one colour, so each of its
                                         // pixels in this column is computed.
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             // Starts at row 1 of the block. Row iy·8 is never
                                             // written in this method and must already hold its
@@ -330,7 +330,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             // A block above 0 is one colour, which is copied into
                                             // its pixels of this column without computing them. A
@@ -344,7 +344,7 @@ namespace Fractal
                                                 {
                                                     // Reached only for entries above 0, so the cast
                                                     // keeps the value.
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -395,7 +395,7 @@ namespace Fractal
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -403,12 +403,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -421,14 +421,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -469,7 +469,7 @@ namespace Fractal
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -477,12 +477,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -497,7 +497,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -505,7 +505,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -546,7 +546,7 @@ namespace Fractal
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -554,12 +554,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -574,7 +574,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -582,7 +582,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -667,7 +667,7 @@ namespace Fractal
                             uint curr_valx;
                             BigInteger tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -675,14 +675,14 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     // Numerator of tempw·scl + left edge at the common dp, with no
                                     // BigRat arithmetic per pixel.
                                     tempx = BigInteger.Multiply(tempw, scla.n) + xlefta.n;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -701,14 +701,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -753,19 +753,19 @@ namespace Fractal
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
                             {
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + xleft;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -778,14 +778,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -825,7 +825,7 @@ namespace Fractal
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -833,12 +833,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -851,14 +851,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -898,7 +898,7 @@ namespace Fractal
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -906,12 +906,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -924,14 +924,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -971,7 +971,7 @@ namespace Fractal
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -979,12 +979,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -997,14 +997,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1077,7 +1077,7 @@ namespace Fractal
                             uint curr_valx = 0;
                             BigInteger tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1085,12 +1085,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = BigInteger.Multiply(tempw, scla.n) + xlefta.n;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1106,7 +1106,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1114,7 +1114,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1158,7 +1158,7 @@ namespace Fractal
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1166,12 +1166,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + xleft;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1184,14 +1184,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1231,7 +1231,7 @@ namespace Fractal
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1239,12 +1239,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1257,14 +1257,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1304,7 +1304,7 @@ namespace Fractal
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1312,12 +1312,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1330,7 +1330,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1338,7 +1338,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1379,7 +1379,7 @@ namespace Fractal
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1387,12 +1387,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1405,7 +1405,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1413,7 +1413,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1509,7 +1509,7 @@ namespace Fractal
                             uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1517,12 +1517,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + xleft;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1535,7 +1535,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1543,7 +1543,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1583,7 +1583,7 @@ namespace Fractal
                             uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1591,12 +1591,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + xleftd;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1609,7 +1609,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1617,7 +1617,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1658,7 +1658,7 @@ namespace Fractal
                             uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1666,12 +1666,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftt;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1684,14 +1684,14 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
                                                 iymod8mul = (ushort)(iy * 8 + iysub1mod8);
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }
@@ -1732,7 +1732,7 @@ namespace Fractal
                             uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
-                            ushort iymod8;
+                            ushort ixdiv8;
                             ushort iymod8mul = 0;
 
                             for (ushort i2 = 0; i2 <= gridxl / threads; i2++)
@@ -1740,12 +1740,12 @@ namespace Fractal
                                 tempw = grid[i2 * threads + j];
                                 if (tempw < winsizex)
                                 {
-                                    iymod8 = (ushort)(tempw / 8);
+                                    ixdiv8 = (ushort)(tempw / 8);
                                     tempx = tempw * scl + globals.xleftq;
 
                                     for (ushort iy = 0; iy < winsizey / 8 + 1; iy++)
                                     {
-                                        if (smarr[iymod8, iy] == -1)
+                                        if (smarr[ixdiv8, iy] == -1)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1758,7 +1758,7 @@ namespace Fractal
                                                 }
                                             }
                                         }
-                                        else if (smarr[iymod8, iy] > 0)
+                                        else if (smarr[ixdiv8, iy] > 0)
                                         {
                                             for (ushort iysub1mod8 = 1; iysub1mod8 < 8; iysub1mod8++)
                                             {
@@ -1766,7 +1766,7 @@ namespace Fractal
 
                                                 if (iymod8mul < winsizey)
                                                 {
-                                                    bgarr[tempw, iymod8mul] = (uint)smarr[iymod8, iy];
+                                                    bgarr[tempw, iymod8mul] = (uint)smarr[ixdiv8, iy];
                                                 }
                                             }
                                         }

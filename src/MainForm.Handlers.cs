@@ -270,21 +270,21 @@ namespace Fractal
                 metadata = metadata + "r" + Convert.ToString(xrange);
                 metadata = metadata + "m" + Convert.ToString(escape_iter);
                 metadata = metadata + "i" + Convert.ToString(escape_value_sq);
-                ushort npower;
-                float npowerf = 2.0f;
-                npower = Convert.ToUInt16(comboEquation.SelectedIndex);
+                ushort eqn;
+                float npower = 2.0f;
+                eqn = Convert.ToUInt16(comboEquation.SelectedIndex);
                 // Only equations 1, 4 and 6 read N from textN; every other equation records a
                 // power of 2.
-                if (npower == 1 | npower == 4 | npower == 6)
+                if (eqn == 1 | eqn == 4 | eqn == 6)
                 {
-                    npowerf = Convert.ToSingle(textN.Text);
+                    npower = Convert.ToSingle(textN.Text);
                 }
-                metadata = metadata + "e" + Convert.ToString(npower);
+                metadata = metadata + "e" + Convert.ToString(eqn);
                 // Equation 5 stores its four polynomial coefficients, comma separated, in place of
                 // a single power.
-                if (npower != 5)
+                if (eqn != 5)
                 {
-                    metadata = metadata + "p" + Convert.ToString(npowerf);
+                    metadata = metadata + "p" + Convert.ToString(npower);
                 }
                 else
                 {
@@ -304,7 +304,7 @@ namespace Fractal
                 metadata = metadata + "s" + Convert.ToString(temp2);
 
                 // The Julia constant is stored only for equation 9.
-                if (npower == 9)
+                if (eqn == 9)
                 {
                     metadata = metadata + "j" + Convert.ToString(globals.cx);
                     metadata = metadata + "k" + Convert.ToString(globals.cy);

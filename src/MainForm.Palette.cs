@@ -522,7 +522,7 @@ namespace Fractal
 			{
 				for (int d2=0; d2 < 7669; d2++)
 				{
-					double dR,dG,dB,dK,dmax;
+					double dR,dG,dB,dscale,dmax;
 					dR = colarr2[d2,0];
 					dG = colarr2[d2,1];
 					dB = colarr2[d2,2];
@@ -531,19 +531,19 @@ namespace Fractal
 					if (dB > dmax) {dmax = dB;}
 					dmax = 255d - dmax;
 					colarr2[d2,3] = (byte) dmax;
-					dK = 0d;
-					// For black, dK stays 0 instead of dividing by zero, so C, M and Y come out 0
+					dscale = 0d;
+					// For black, dscale stays 0 instead of dividing by zero, so C, M and Y come out 0
 					// and K 255.
 					if (dmax <255d)
-					{	dK = 255d/ (255d-dmax); }
-					dmax = (255d - dR - dmax) * dK;
+					{	dscale = 255d/ (255d-dmax); }
+					dmax = (255d - dR - dmax) * dscale;
 					if (dmax < 0d) {dmax = 0d;}
 					colarr2[d2,0] = (byte) dmax;
 					// dmax now holds cyan, so K is read back from channel 3.
-					dmax = (255d - dG - colarr2[d2,3]) * dK;
+					dmax = (255d - dG - colarr2[d2,3]) * dscale;
 					if (dmax < 0d) {dmax = 0d;}
 					colarr2[d2,1] = (byte) dmax;
-					dmax = (255d - dB - colarr2[d2,3]) * dK;
+					dmax = (255d - dB - colarr2[d2,3]) * dscale;
 					if (dmax < 0d) {dmax = 0d;}
 					colarr2[d2,2] = (byte) dmax;
 	

@@ -243,14 +243,14 @@ namespace Fractal
 
                                 if (a3 < smax)
                                 {
-                                    // ci carries the real (x) coordinate and cr the imaginary (y)
+                                    // cr carries the real (x) coordinate and ci the imaginary (y)
                                     // one. Samples are scl * 8 apart, one per 8x8 pixel block.
-                                    float ci = a3 * scl * 8 + xleft;
+                                    float cr = a3 * scl * 8 + xleft;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        float cr = -b * scl * 8 + ytop;
-                                        it2 = checkpointmulti(equation, ci, cr, escape_iter, escape_value_sq, variables);
+                                        float ci = -b * scl * 8 + ytop;
+                                        it2 = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         // smarr is indexed [column, row]. medarr stores the same
                                         // value flat, column-major: column 2 with smay = 100
@@ -305,12 +305,12 @@ namespace Fractal
 
                                 if (a3 < smax)
                                 {
-                                    double ci = a3 * scl * 8 + xleftd;
+                                    double cr = a3 * scl * 8 + xleftd;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        double cr = -b * scl * 8 + ytopd;
-                                        it2 = checkpointmultid(equation, ci, cr, escape_iter, escape_value_sq, variables);
+                                        double ci = -b * scl * 8 + ytopd;
+                                        it2 = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         medarr[a3 * smay + b] = it2;
                                         bgarr[a3 * 8, b * 8] = it2;
@@ -356,12 +356,12 @@ namespace Fractal
                                     // Only the edge carries full precision; the offset a3*scl*8 is
                                     // computed at scl's precision, then widened to double and
                                     // Triple for the add.
-                                    Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
+                                    Triple.Trip cr = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
-                                        it2 = checkpointmultit(equation, ci, cr, escape_iter, escape_value_sq, variables);
+                                        Triple.Trip ci = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
+                                        it2 = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         medarr[a3 * smay + b] = it2;
                                         bgarr[a3 * 8, b * 8] = it2;
@@ -405,12 +405,12 @@ namespace Fractal
 
                                 if (a3 < smax)
                                 {
-                                    Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
+                                    Quadruple cr = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                     for (short b = 0; b < smay; ++b)
                                     {
-                                        Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
-                                        it2 = checkpointmultiq(equation, ci, cr, escape_iter, escape_value_sq, variables);
+                                        Quadruple ci = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
+                                        it2 = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         smarr[a3, b] = (int)it2;
                                         medarr[a3 * smay + b] = it2;
                                         bgarr[a3 * 8, b * 8] = it2;
@@ -457,12 +457,12 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                float ci = a3 * scl * 8 + xleft;
+                                float cr = a3 * scl * 8 + xleft;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    float cr = -b * scl * 8 + ytop;
-                                    it2 = checkpoint(ci, cr, escape_iter, escape_value_sq);
+                                    float ci = -b * scl * 8 + ytop;
+                                    it2 = checkpoint(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -505,12 +505,12 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                double ci = a3 * scl * 8 + xleftd;
+                                double cr = a3 * scl * 8 + xleftd;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    double cr = -b * scl * 8 + ytopd;
-                                    it2 = checkpointdouble(ci, cr, escape_iter, escape_value_sq);
+                                    double ci = -b * scl * 8 + ytopd;
+                                    it2 = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -552,12 +552,12 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
+                                Triple.Trip cr = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
-                                    it2 = checkpointTrip(ci, cr, escape_iter, escape_value_sq);
+                                    Triple.Trip ci = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
+                                    it2 = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -599,12 +599,12 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
+                                Quadruple cr = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
-                                    it2 = checkpointQuadruple(ci, cr, escape_iter, escape_value_sq);
+                                    Quadruple ci = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
+                                    it2 = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -660,11 +660,11 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
+                                Quadruple cr = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
+                                    Quadruple ci = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
 
                                     // Fresh buffers per block; xs must start at 0 because zero
                                     // means "not yet escaped".
@@ -704,8 +704,8 @@ namespace Fractal
                                     uint largeIt = 0; //iteration counter of the reference point
                                     // The reference orbit starts at z = c, so the first value
                                     // computed in the loop is already one squaring step past c.
-                                    Quadruple x0 = ci;
-                                    Quadruple y0 = cr;
+                                    Quadruple x0 = cr;
+                                    Quadruple y0 = ci;
                                     // The reference runs for at most escape_iter / 2 steps; for
                                     // example, escape_iter 1000 allows 500. Pixels that never pass
                                     // the radius in that span keep xs = 0.
@@ -713,8 +713,8 @@ namespace Fractal
                                     {
                                         // temp holds the new real part so that y0 is updated from
                                         // the old x0.
-                                        Quadruple temp = x0 * x0 - y0 * y0 + ci;
-                                        y0 = x0 * y0 * (Quadruple)2 + cr;
+                                        Quadruple temp = x0 * x0 - y0 * y0 + cr;
+                                        y0 = x0 * y0 * (Quadruple)2 + ci;
                                         x0 = temp;
                                         // The series and the per-pixel deltas run in double; only
                                         // the reference orbit stays in Quadruple.
@@ -820,7 +820,7 @@ namespace Fractal
                                             {
                                                 // Columns are written in reverse. The imaginary
                                                 // offset shiftx[x] grows upward, but the screen row
-                                                // index grows downward (cr falls as b rises). So x =
+                                                // index grows downward (ci falls as b rises). So x =
                                                 // 7 lands at b*8 - 3 and x = 0 lands at b*8 + 4.
                                                 int guess2 = b * 8 + (8 - x - 1) + n;
                                                 if (guess2 >= 0 && guess2 <= yres_max)
@@ -869,17 +869,17 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                // ci and cr are numerators only. They are paired with tempd.dp
+                                // cr and ci are numerators only. They are paired with tempd.dp
                                 // when the BigRat is built, which relies on xlefta, ytopa and tempd
                                 // sharing one dp.
-                                BigInteger ci = BigInteger.Multiply(tempd.n, a3) + xlefta.n;
+                                BigInteger cr = BigInteger.Multiply(tempd.n, a3) + xlefta.n;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    BigInteger cr = BigInteger.Multiply(tempd.n, -b) + ytopa.n;
+                                    BigInteger ci = BigInteger.Multiply(tempd.n, -b) + ytopa.n;
                                     // Each sample builds two new BigRat values from the shared dp
                                     // and its own numerators.
-                                    it2 = checkpointBigRat(new BigRat(ci, tempd.dp), new BigRat(cr, tempd.dp), escape_iter, escape_value_sq);
+                                    it2 = checkpointBigRat(new BigRat(cr, tempd.dp), new BigRat(ci, tempd.dp), escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -925,12 +925,12 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                float ci = a3 * scl * 8 + xleft;
+                                float cr = a3 * scl * 8 + xleft;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    float cr = -b * scl * 8 + ytop;
-                                    it2 = checkpoint2(ci, cr, escape_iter, escape_value_sq, power);
+                                    float ci = -b * scl * 8 + ytop;
+                                    it2 = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -971,12 +971,12 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                double ci = a3 * scl * 8 + xleftd;
+                                double cr = a3 * scl * 8 + xleftd;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    double cr = -b * scl * 8 + ytopd;
-                                    it2 = checkpointdouble2(ci, cr, escape_iter, escape_value_sq, power);
+                                    double ci = -b * scl * 8 + ytopd;
+                                    it2 = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -1017,12 +1017,12 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
+                                Triple.Trip cr = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
-                                    it2 = checkpointTrip2(ci, cr, escape_iter, escape_value_sq, power);
+                                    Triple.Trip ci = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
+                                    it2 = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -1063,12 +1063,12 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
+                                Quadruple cr = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
-                                    it2 = checkpointQuadruple2(ci, cr, escape_iter, escape_value_sq, power);
+                                    Quadruple ci = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
+                                    it2 = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -1107,12 +1107,12 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                BigInteger ci = BigInteger.Multiply(tempd.n, a3) + xlefta.n;
+                                BigInteger cr = BigInteger.Multiply(tempd.n, a3) + xlefta.n;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    BigInteger cr = BigInteger.Multiply(tempd.n, -b) + ytopa.n;
-                                    it2 = checkpointBigRat2(new BigRat(ci, tempd.dp), new BigRat(cr, tempd.dp), escape_iter, escape_value_sq, power);
+                                    BigInteger ci = BigInteger.Multiply(tempd.n, -b) + ytopa.n;
+                                    it2 = checkpointBigRat2(new BigRat(cr, tempd.dp), new BigRat(ci, tempd.dp), escape_iter, escape_value_sq, power);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -1152,12 +1152,12 @@ namespace Fractal
  
                             if (a3 < smax)
                             {
-                                float ci = a3 * scl * 8 + xleft;
+                                float cr = a3 * scl * 8 + xleft;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    float cr = -b * scl * 8 + ytop;
-                                    it2 = checkpoint3(ci, cr, escape_iter, escape_value_sq);
+                                    float ci = -b * scl * 8 + ytop;
+                                    it2 = checkpoint3(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -1199,12 +1199,12 @@ namespace Fractal
                             
                             if (a3 < smax)
                             {
-                                double ci = a3 * scl * 8 + xleftd;
+                                double cr = a3 * scl * 8 + xleftd;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    double cr = -b * scl * 8 + ytopd;
-                                    it2 = checkpointdouble3(ci, cr, escape_iter, escape_value_sq);
+                                    double ci = -b * scl * 8 + ytopd;
+                                    it2 = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -1249,12 +1249,12 @@ namespace Fractal
  
                             if (a3 < smax)
                             {
-                                Triple.Trip ci = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
+                                Triple.Trip cr = (Triple.Trip)(double)(a3 * scl * 8) + globals.xleftt;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Triple.Trip cr = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
-                                    it2 = checkpointTrip3(ci, cr, escape_iter, escape_value_sq);
+                                    Triple.Trip ci = (Triple.Trip)(double)(-b * scl * 8) + globals.ytopt;
+                                    it2 = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;
@@ -1298,12 +1298,12 @@ namespace Fractal
 
                             if (a3 < smax)
                             {
-                                Quadruple ci = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
+                                Quadruple cr = (Quadruple)(double)(a3 * scl * 8) + globals.xleftq;
 
                                 for (short b = 0; b < smay; ++b)
                                 {
-                                    Quadruple cr = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
-                                    it2 = checkpointQuadruple3(ci, cr, escape_iter, escape_value_sq);
+                                    Quadruple ci = (Quadruple)(double)(-b * scl * 8) + globals.ytopq;
+                                    it2 = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
                                     smarr[a3, b] = (int)it2;
                                     medarr[a3 * smay + b] = it2;
                                     bgarr[a3 * 8, b * 8] = it2;

@@ -87,7 +87,7 @@ namespace Fractal
                     string num = "";
                     int readone = 0;
                     int eqn = 0;
-                    float temp3 = 2;
+                    float npower = 2;
                     short nometa = 0;
                     short usecont = 0;
 
@@ -239,7 +239,7 @@ namespace Fractal
                                     comboEquation.SelectedIndex = eqn;
                                     textR.Text = Convert.ToString(xrange);
                                     textIter.Text = Convert.ToString(escape_iter);
-                                    textN.Text = Convert.ToString(temp3);
+                                    textN.Text = Convert.ToString(npower);
                                     textBright.Text = Convert.ToString(brighten);
                                     colorpalette();
 
@@ -300,7 +300,7 @@ namespace Fractal
                                 // comma goes to polynomial[3].
                                 if (eqn != 5)
                                 {
-                                    temp3 = Convert.ToSingle(num);
+                                    npower = Convert.ToSingle(num);
                                     num = "";
                                 }
                                 else
@@ -638,19 +638,19 @@ namespace Fractal
                 wrt = wrt + "m" + Convert.ToString(escape_iter);
                 wrt = wrt + "i" + Convert.ToString(escape_value_sq);
 
-                float temp3 = 2;
+                float npower = 2;
                 ushort eqn;
 
                 // Power is taken from textN only for equations 1, 4 and 6. Other equations record 2.
                 eqn = Convert.ToUInt16(comboEquation.SelectedIndex);
                 if ((eqn == 1) | (eqn == 4) | (eqn == 6))
                 {
-                    temp3 = Convert.ToSingle(textN.Text);
+                    npower = Convert.ToSingle(textN.Text);
                 }
                 wrt = wrt + "e" + Convert.ToString(eqn);
                 if (eqn != 5)
                 {
-                    wrt = wrt + "p" + Convert.ToString(temp3);
+                    wrt = wrt + "p" + Convert.ToString(npower);
                 }
                 else
                 {
@@ -754,7 +754,7 @@ namespace Fractal
                         Bitmap srcimage = new Bitmap(fln);
                         int readone = 0;
                         int eqn = 0;
-                        float temp3 = 2;
+                        float npower = 2;
                         short nometa = 0;
                         short usecont = 0;
                         switch (ext)
@@ -862,7 +862,7 @@ namespace Fractal
                                         stitch_r[j] = xrange;
                                         stitch_iter[j] = escape_iter;
                                         stitch_equation[j] = eqn;
-                                        stitch_power[j] = temp3;
+                                        stitch_power[j] = npower;
                                         stitch_bright[j] = brighten;
                                         stitch_contrast[j] = contrast;
                                         stitch_color[j] = colpal;
@@ -917,7 +917,7 @@ namespace Fractal
                                 {
                                     if (eqn != 5)
                                     {
-                                        temp3 = Convert.ToSingle(wrt);
+                                        npower = Convert.ToSingle(wrt);
                                         wrt = "";
                                     }
                                     else
