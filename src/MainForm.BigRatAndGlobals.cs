@@ -173,11 +173,11 @@ public partial class MainForm : System.Windows.Forms.Form{
                 // The sum is cut into four disjoint bit ranges at shifta, shiftb and shiftc, so
                 // sumlo + sumlo2 + sumlo3 + sumhi3 equals sum exactly and each cast to Trip takes
                 // a narrower piece. For shift1 = 62 the cuts fall at bits 15, 31 and 46.
-                BigInteger sumhi= BigInteger.Multiply(BigInteger.Divide(sum, BigInteger.Pow(2, (int)(shifta))) , BigInteger.Pow(2, (int)(shifta)));
+                BigInteger sumhi= BigInteger.Multiply(BigInteger.Divide(sum, BigInteger.Pow(2, shifta)) , BigInteger.Pow(2, shifta));
                 BigInteger sumlo = BigInteger.Subtract(sum, sumhi);
-                BigInteger sumhi2 = BigInteger.Multiply(BigInteger.Divide(sumhi, BigInteger.Pow(2, (int)(shiftb))) , BigInteger.Pow(2, (int)(shiftb)));
+                BigInteger sumhi2 = BigInteger.Multiply(BigInteger.Divide(sumhi, BigInteger.Pow(2, shiftb)) , BigInteger.Pow(2, shiftb));
                 BigInteger sumlo2 = BigInteger.Subtract(sumhi, sumhi2);
-                BigInteger sumhi3 = BigInteger.Multiply(BigInteger.Divide(sumhi2, BigInteger.Pow(2, (int)(shiftc))) , BigInteger.Pow(2, (int)(shiftc)));
+                BigInteger sumhi3 = BigInteger.Multiply(BigInteger.Divide(sumhi2, BigInteger.Pow(2, shiftc)) , BigInteger.Pow(2, shiftc));
                 BigInteger sumlo3 = BigInteger.Subtract(sumhi2, sumhi3);
 	            w = (Trip)sumlo2 + (Trip)sumlo;
 	            Trip w2=(Trip)sumlo3 + (Trip)sumhi3;

@@ -156,8 +156,8 @@ namespace Fractal
                         pows = Trip.Pow(norm2, n12);
                         pows2 = Trip.Pow(norm2, n32);
                         // Sums two polar power terms, r0|z|^nr and r1|z|^rn1, plus the pixel.
-                        zx = r0 * (Triple.Trip)pows * Math.Cos((double)ztheta * nr) + (Triple.Trip)r1 * (Triple.Trip)pows2 * qcos(ztheta * rn1) + x;
-                        zy = r0 * (Triple.Trip)pows * Math.Sin((double)ztheta * nr) + (Triple.Trip)r1 * (Triple.Trip)pows2 * qsin(ztheta * rn1) + y;
+                        zx = r0 * pows * Math.Cos((double)ztheta * nr) + (Triple.Trip)r1 * pows2 * qcos(ztheta * rn1) + x;
+                        zy = r0 * pows * Math.Sin((double)ztheta * nr) + (Triple.Trip)r1 * pows2 * qsin(ztheta * rn1) + y;
                         norm2 = zx * zx + zy * zy;
 
                         if (norm2 > escape_value_sq)
@@ -237,7 +237,7 @@ namespace Fractal
                 Triple.Trip znx, zny;
                 uint k = 2;
                 // The start point comes from variables[3] and [4], not from the pixel.
-                Triple.Trip zx = (float)variables[3], zy = (float)variables[4];
+                Triple.Trip zx = variables[3], zy = variables[4];
                 Triple.Trip norm2;
                 double ztheta;
                 var p1 = fd / 2;
@@ -559,7 +559,7 @@ namespace Fractal
                 float fn = variables[2];
                 float et1 = variables[1];
                 uint k = 2;
-                System.Quadruple zx = (float)variables[3], zy = (float)variables[4];
+                System.Quadruple zx = variables[3], zy = variables[4];
                 System.Quadruple znx, zny;
                 System.Quadruple norm2;
                 double ztheta;
@@ -632,8 +632,8 @@ namespace Fractal
                 uint k = 1;
                 System.Quadruple zx = x;
                 System.Quadruple zy = y;
-                System.Quadruple nx = (float)variables[0];
-                System.Quadruple ny = (float)variables[1];
+                System.Quadruple nx = variables[0];
+                System.Quadruple ny = variables[1];
                 var itmax2 = escape_iter / 2;
                 System.Quadruple zxold = 0;
                 System.Quadruple zyold = 0;
@@ -792,7 +792,7 @@ namespace Fractal
             // supersampling, or each clear runs into the next row.
             for (var i = 0; i < winsizex + 1; i++)
             {
-                Array.Clear(bgarr, 2161 * i, (int)(winsizey + 1));
+                Array.Clear(bgarr, 2161 * i, winsizey + 1);
             }
 
             prec = 0;

@@ -221,12 +221,12 @@ namespace Fractal
                     c = System.Quadruple.Sqrt(x2 * x2 + y2 * y2);
                     b = Math.Sqrt(escape_value_sq);
                     s = (System.Quadruple)b / c;
-                    xt = (System.Quadruple)System.Quadruple.Cos(x2 * s);
-                    yt = (System.Quadruple)System.Quadruple.Sin(x2 * s);
+                    xt = System.Quadruple.Cos(x2 * s);
+                    yt = System.Quadruple.Sin(x2 * s);
                     // s is the scale b/c until the next line replaces it, so this line must stay
                     // first.
-                    r =  (System.Quadruple)System.Quadruple.Exp(-y2 * s);
-                    s =  (System.Quadruple)System.Quadruple.Exp(y2 * s);
+                    r =  System.Quadruple.Exp(-y2 * s);
+                    s =  System.Quadruple.Exp(y2 * s);
                     y = (System.Quadruple)(-0.5) * (r * xt - s * xt) + yf;
                     x = (System.Quadruple)0.5 * (r * yt + s * yt) + xf;
                     c = (System.Quadruple)Math.Sqrt((double)x * (double)x + (double)y * (double)y);
@@ -540,7 +540,7 @@ namespace Fractal
             BigInteger xm = x.n;
             BigInteger ym = y.n;
             // bim is applied to y.n as well, so y must have the same dp as x.
-            BigInteger bim = BigInteger.Pow(2, (int)x.dp);
+            BigInteger bim = BigInteger.Pow(2, x.dp);
             double freebim = 1 / (double)bim;
             uint interval = 0;
             // Dividing by bim keeps the square at the same scale. Example: dp = 2, bim = 4, x =

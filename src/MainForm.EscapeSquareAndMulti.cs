@@ -25,7 +25,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
         var a = x.n;
         var b = y.n;
         uint iter = 0;
-        var giveup = (uint)(escape_iter / 2);
+        var giveup = escape_iter / 2;
         var a2 = (BigInteger)0;
         var b2 = (BigInteger)0;
         BigInteger cxy;
@@ -116,7 +116,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
         var b = yd;
         uint threshold = 0;
 
-        var giveup = (uint)(escape_iter / 2);
+        var giveup = escape_iter / 2;
         Triple.Trip a2 = (Triple.Trip)0L;
         Triple.Trip b2 = (Triple.Trip)0L;
 
@@ -181,14 +181,14 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
     {
         uint i = 0;
         int temp = 0;
-        System.Quadruple res = (double)0.0;
+        System.Quadruple res = 0.0;
         var a = xd;
         var b = yd;
         uint threshold = 0;
 
-        var giveup = (uint)(escape_iter / 2);
-        System.Quadruple a2 = (double)0.0;
-        System.Quadruple b2 = (double)0.0;
+        var giveup = escape_iter / 2;
+        System.Quadruple a2 = 0.0;
+        System.Quadruple b2 = 0.0;
         System.Quadruple temp1, temp2;
 
         for (; i < giveup; ++i)
@@ -202,14 +202,14 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
             System.Quadruple.Sub(ref temp1, ref temp2, out temp1);
             System.Quadruple.Add(ref temp1, ref xd, out temp1);
             System.Quadruple.Mul(ref a, ref b, out temp2);
-            temp2 *= (double)2.0;
+            temp2 *= 2.0;
             System.Quadruple.Add(ref temp2, ref yd, out b);
             System.Quadruple.Mul(ref temp1, ref temp1, out temp2);
             System.Quadruple.Mul(ref b, ref b, out res);
             System.Quadruple.Sub(ref temp2, ref res, out temp2);
             System.Quadruple.Add(ref temp2, ref xd, out a);
             System.Quadruple.Mul(ref temp1, ref b, out temp2);
-            temp2 *= (double)2.0;
+            temp2 *= 2.0;
             System.Quadruple.Add(ref temp2, ref yd, out b);
 
             // temp1 is reused here to hold |z|² for the escape test.
@@ -274,7 +274,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
             uint i = 2;
             var a = x;
             var b = y;
-            var giveup = (uint)(escape_iter / 2);
+            var giveup = escape_iter / 2;
             var a2 = 0f;
             var b2 = 0f;
 
@@ -540,7 +540,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
             var xy = y;
             var cx = variables[0];
             var cy = variables[1];
-            var giveup = (uint)(escape_iter / 2);
+            var giveup = escape_iter / 2;
             var a2 = 0f;
             var b2 = 0f;
             for (; i < giveup; ++i)
@@ -611,7 +611,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
             uint i = 1;
             var a = x;
             var b = y;
-            var giveup = (uint)(escape_iter / 2);
+            var giveup = escape_iter / 2;
             var a2 = 0d;
             var b2 = 0d;
 
@@ -627,14 +627,14 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
                 if (a * a + b * b > escape_value_sq)
                 {
                     iter = i + 1;
-                    i = (uint)giveup;
+                    i = giveup;
                 }
             }
             if (iter != 0)
             {
                 // Replay from the state saved before the escaping pass. Here the counter began at
                 // 1, and it restarts at 2*iter-2.
-                i = (uint)(iter * 2 - 2);
+                i = iter * 2 - 2;
                 a = a2;
                 b = b2;
                 for (; i < escape_iter; ++i)
@@ -645,7 +645,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
                     if (a * a + b * b > escape_value_sq)
                     {
                         iter = i;
-                        i = (uint)escape_iter;
+                        i = escape_iter;
                     }
                 }
                 temp = (int)((1 - Math.Log(Math.Log(a * a + b * b) * 0.5) * rln2) * 2500);
@@ -865,7 +865,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
             var xy = y;
             var cx = variables[0];
             var cy = variables[1];
-            var giveup = (uint)(escape_iter / 2);
+            var giveup = escape_iter / 2;
             var a2 = 0d;
             var b2 = 0d;
             for (; i < giveup; ++i)
@@ -880,14 +880,14 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
                 if (xx * xx + xy * xy > escape_value_sq)
                 {
                     iter = i + 1;
-                    i = (uint)giveup;
+                    i = giveup;
                     temp = (int)((1 - Math.Log(Math.Log(xx * xx + xy * xy) * 0.5) * rln2) * 2500);
                 }
             }
             if (iter != 0)
             {
                 // Replay single steps from the saved state to find the exact escape step.
-                i = (uint)(iter * 2 - 2);
+                i = iter * 2 - 2;
                 xx = a2;
                 xy = b2;
                 for (; i < escape_iter; ++i)
@@ -898,7 +898,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
                     if (xx * xx + xy * xy > escape_value_sq)
                     {
                         iter = i;
-                        i = (uint)escape_iter;
+                        i = escape_iter;
 
                         temp = (int)((1 - Math.Log(Math.Log(xx * xx + xy * xy) * 0.5) * rln2) * 2500);
                     }

@@ -290,7 +290,7 @@ namespace Fractal
                 {
                     metadata = metadata + "p" + Convert.ToString(polynomial[0]) + "," + Convert.ToString(polynomial[1]) + "," + Convert.ToString(polynomial[2]) + "," + Convert.ToString(polynomial[3]);
                 }
-                metadata = metadata + "b" + Convert.ToString(textBright.Text);
+                metadata = metadata + "b" + textBright.Text;
                 metadata = metadata + "n" + Convert.ToString(trackContrast.Value);
                 metadata = metadata + "c" + Convert.ToString(colpal);
                 if (checkBoxStripes.Checked)

@@ -134,7 +134,7 @@ namespace Fractal
                                 {
                                     end = (int)winsizex;
                                 }
-                                for (short col = start; col < (int)end; col = (short)(col + 1))
+                                for (short col = start; col < end; col = (short)(col + 1))
                                 {
                                     int colOffset = (int)col * 6;
                                     count = bgarr[col, row];
@@ -196,30 +196,30 @@ namespace Fractal
                                                 float frac = (level - colarrlo[index, 0]) / (colarrhi[index, 0] - colarrlo[index, 0]);
                                                 int mixed = (int)((1f - frac) * ((int)colarr2[colarrlo[index, 0], 0] * 256) + frac * (float)((int)colarr2[colarrhi[index, 0], 0] * 256));
                                                 high[0] = (byte)(mixed / 256);
-                                                low[0] = (byte)((int)mixed - 256 * (int)high[0]);
+                                                low[0] = (byte)(mixed - 256 * (int)high[0]);
                                                 frac = (level - colarrlo[index, 1]) / (colarrhi[index, 1] - colarrlo[index, 1]);
                                                 mixed = (int)((1f - frac) * ((int)colarr2[colarrlo[index, 1], 1] * 256) + frac * (float)((int)colarr2[colarrhi[index, 1], 1] * 256));
                                                 high[1] = (byte)(mixed / 256);
-                                                low[1] = (byte)((int)mixed - 256 * (int)high[1]);
+                                                low[1] = (byte)(mixed - 256 * (int)high[1]);
                                                 frac = (level - colarrlo[index, 2]) / (colarrhi[index, 2] - colarrlo[index, 2]);
                                                 mixed = (int)((1f - frac) * ((int)colarr2[colarrlo[index, 2], 2] * 256) + frac * (float)((int)colarr2[colarrhi[index, 2], 2] * 256));
                                                 high[2] = (byte)(mixed / 256);
-                                                low[2] = (byte)((int)mixed - 256 * (int)high[2]);
+                                                low[2] = (byte)(mixed - 256 * (int)high[2]);
                                             }
                                             else
                                             {
                                                 float frac = (level - colarrlo3[index, 0]) / (colarrhi3[index, 0] - colarrlo3[index, 0]);
                                                 int mixed = (int)((1f - frac) * ((int)colarr3[colarrlo3[index, 0], 0] * 256) + frac * (float)((int)colarr3[colarrhi3[index, 0], 0] * 256));
                                                 high[0] = (byte)(mixed / 256);
-                                                low[0] = (byte)((int)mixed - 256 * (int)high[0]);
+                                                low[0] = (byte)(mixed - 256 * (int)high[0]);
                                                 frac = (level - colarrlo3[index, 1]) / (colarrhi3[index, 1] - colarrlo3[index, 1]);
                                                 mixed = (int)((1f - frac) * ((int)colarr3[colarrlo3[index, 1], 1] * 256) + frac * (float)((int)colarr3[colarrhi3[index, 1], 1] * 256));
                                                 high[1] = (byte)(mixed / 256);
-                                                low[1] = (byte)((int)mixed - 256 * (int)high[1]);
+                                                low[1] = (byte)(mixed - 256 * (int)high[1]);
                                                 frac = (level - colarrlo3[index, 2]) / (colarrhi3[index, 2] - colarrlo3[index, 2]);
                                                 mixed = (int)((1f - frac) * ((int)colarr3[colarrlo3[index, 2], 2] * 256) + frac * (float)((int)colarr3[colarrhi3[index, 2], 2] * 256));
                                                 high[2] = (byte)(mixed / 256);
-                                                low[2] = (byte)((int)mixed - 256 * (int)high[2]);
+                                                low[2] = (byte)(mixed - 256 * (int)high[2]);
                                             }
                                         }
                                         else
@@ -283,7 +283,7 @@ namespace Fractal
                                 {
                                     end = (int)winsizex;
                                 }
-                                for (short col = start; col < (int)end; col = (short)(col + 1))
+                                for (short col = start; col < end; col = (short)(col + 1))
                                 {
                                     int colOffset = (int)col * 6;
                                     count = bgarr[col, row];
@@ -309,15 +309,15 @@ namespace Fractal
                                             float frac = (level - colarrlo[index, 0]) / (colarrhi[index, 0] - colarrlo[index, 0]);
                                             int mixed = (int)((1f - frac) * ((int)colarr2[colarrlo[index, 0], 0] * 256) + frac * (float)((int)colarr2[colarrhi[index, 0], 0] * 256));
                                             high[0] = (byte)(mixed / 256);
-                                            low[0] = (byte)((int)mixed - 256 * (int)high[0]);
+                                            low[0] = (byte)(mixed - 256 * (int)high[0]);
                                             frac = (level - colarrlo[index, 1]) / (colarrhi[index, 1] - colarrlo[index, 1]);
                                             mixed = (int)((1f - frac) * ((int)colarr2[colarrlo[index, 1], 1] * 256) + frac * (float)((int)colarr2[colarrhi[index, 1], 1] * 256));
                                             high[1] = (byte)(mixed / 256);
-                                            low[1] = (byte)((int)mixed - 256 * (int)high[1]);
+                                            low[1] = (byte)(mixed - 256 * (int)high[1]);
                                             frac = (level - colarrlo[index, 2]) / (colarrhi[index, 2] - colarrlo[index, 2]);
                                             mixed = (int)((1f - frac) * ((int)colarr2[colarrlo[index, 2], 2] * 256) + frac * (float)((int)colarr2[colarrhi[index, 2], 2] * 256));
                                             high[2] = (byte)(mixed / 256);
-                                            low[2] = (byte)((int)mixed - 256 * (int)high[2]);
+                                            low[2] = (byte)(mixed - 256 * (int)high[2]);
                                         }
                                         else
                                         {
@@ -429,7 +429,7 @@ namespace Fractal
                                     {
                                         end = (int)winsizex;
                                     }
-                                    for (short col = start; col < (int)end; col = (short)(col + 1))
+                                    for (short col = start; col < end; col = (short)(col + 1))
                                     {
                                         int colOffset = (int)col * 4;
                                         count = bgarr[(int)col, (int)row];
@@ -588,7 +588,7 @@ namespace Fractal
                                     {
                                         end = (int)winsizex;
                                     }
-                                    for (short col = start; col < (int)end; col = (short)(col + 1))
+                                    for (short col = start; col < end; col = (short)(col + 1))
                                     {
                                         int colOffset = (int)col * 4;
                                         count = bgarr[(int)col, (int)row];
@@ -753,7 +753,7 @@ namespace Fractal
                                     {
                                         end = (int)winsizex;
                                     }
-                                    for (short col = start; col < (int)end; col = (short)(col + 1))
+                                    for (short col = start; col < end; col = (short)(col + 1))
                                     {
                                         int colOffset = (int)col * 4;
                                         count = bgarr[(int)col, (int)row];
@@ -920,7 +920,7 @@ namespace Fractal
                                     {
                                         end = (int)winsizex;
                                     }
-                                    for (short col = start; col < (int)end; col = (short)(col + 1))
+                                    for (short col = start; col < end; col = (short)(col + 1))
                                     {
                                         int colOffset = (int)col * 4;
                                         count = bgarr[(int)col, (int)row];

@@ -656,7 +656,7 @@ namespace Fractal
                 {
                     wrt = wrt + "p" + Convert.ToString(polynomial[0]) + "," + Convert.ToString(polynomial[1]) + "," + Convert.ToString(polynomial[2]) + "," + Convert.ToString(polynomial[3]);
                 }
-                wrt = wrt + "b" + Convert.ToString(textBright.Text);
+                wrt = wrt + "b" + textBright.Text;
                 wrt = wrt + "n" + Convert.ToString(trackContrast.Value);
                 wrt = wrt + "c" + Convert.ToString(colpal);
                 if (checkBoxStripes.Checked == true)
@@ -1027,7 +1027,7 @@ namespace Fractal
 
                 // This is a geometric blend, r0^(1-m) times r1^m, so every frame zooms by the same
                 // factor. Example: r0 4, r1 0.04 and m 0.5 give 4 * 0.2 / 2 = 0.4.
-                xrange = stitch_r[0] * (float)Math.Pow(stitch_r[1], (double)((double)(globals.mixing))) / (float)Math.Pow((double)stitch_r[0], (double)((double)(globals.mixing)));
+                xrange = stitch_r[0] * (float)Math.Pow(stitch_r[1], (double)globals.mixing) / (float)Math.Pow((double)stitch_r[0], (double)globals.mixing);
                 if (frame == 0)
                 {
                     stitch_range_kf[1] = xrange;
@@ -1061,8 +1061,8 @@ namespace Fractal
                     {
                         if (frame != totalframes - 1)
                         {
-                            brightness_override[2] = brightness_override[1] * (float)(double)((double)(globals.mixing)) + brightness_override[0] * (1 - (float)(double)((double)(globals.mixing)));
-                            minvalue_override[2] = minvalue_override[1] * (float)(double)((double)(globals.mixing)) + minvalue_override[0] * (1 - (float)(double)((double)(globals.mixing)));
+                            brightness_override[2] = brightness_override[1] * (float)(double)globals.mixing + brightness_override[0] * (1 - (float)(double)globals.mixing);
+                            minvalue_override[2] = minvalue_override[1] * (float)(double)globals.mixing + minvalue_override[0] * (1 - (float)(double)globals.mixing);
                         }
                     }
                 }
@@ -1087,8 +1087,8 @@ namespace Fractal
 
                             // Index 3 holds the bracket's starting anchor value, index 4 its
                             // ending one, and index 2 the value for this frame.
-                            brightness_override[2] = brightness_override[4] * (float)(double)((double)(globals.mixing3)) + brightness_override[3] * (1 - (float)(double)((double)(globals.mixing3)));
-                            minvalue_override[2] = minvalue_override[4] * (float)(double)((double)(globals.mixing3)) + minvalue_override[3] * (1 - (float)(double)((double)(globals.mixing3)));
+                            brightness_override[2] = brightness_override[4] * (float)(double)globals.mixing3 + brightness_override[3] * (1 - (float)(double)globals.mixing3);
+                            minvalue_override[2] = minvalue_override[4] * (float)(double)globals.mixing3 + minvalue_override[3] * (1 - (float)(double)globals.mixing3);
                         }
                     }
                 }
@@ -1120,11 +1120,11 @@ namespace Fractal
                 ycentera = BigRat.Add(BigRat.MultiplyByInt(stitch_ya[1], (int)(globals.mixinglog * 10000)), BigRat.MultiplyByInt(stitch_ya[0], (int)(((Quadruple)1 - globals.mixinglog) * 10000)));
                 ycentera.n = ycentera.n / 10000;
 
-                escape_iter = Convert.ToUInt32(stitch_iter[1] * (double)((double)(globals.mixing)) + stitch_iter[0] * (1.0 - (double)((double)(globals.mixing))));
-                equation = Convert.ToUInt16(stitch_equation[1] * (double)((double)(globals.mixing)) + stitch_equation[0] * (1.0 - (double)((double)(globals.mixing))));
-                power = stitch_power[1] * (float)(double)((double)(globals.mixing)) + stitch_power[0] * (1.0f - (float)((double)(globals.mixing)));
-                brighten = stitch_bright[1] * (float)(double)((double)(globals.mixing)) + stitch_bright[0] * (1.0f - (float)((double)(globals.mixing)));
-                contrast = stitch_contrast[1] * (float)(double)((double)(globals.mixing)) + stitch_contrast[0] * (1.0f - (float)((double)(globals.mixing)));
+                escape_iter = Convert.ToUInt32(stitch_iter[1] * (double)globals.mixing + stitch_iter[0] * (1.0 - (double)globals.mixing));
+                equation = Convert.ToUInt16(stitch_equation[1] * (double)globals.mixing + stitch_equation[0] * (1.0 - (double)globals.mixing));
+                power = stitch_power[1] * (float)(double)globals.mixing + stitch_power[0] * (1.0f - (float)(double)globals.mixing);
+                brighten = stitch_bright[1] * (float)(double)globals.mixing + stitch_bright[0] * (1.0f - (float)(double)globals.mixing);
+                contrast = stitch_contrast[1] * (float)(double)globals.mixing + stitch_contrast[0] * (1.0f - (float)(double)globals.mixing);
 
                 // Frame 0 builds the start palette into the A tables, and the end frame builds the
                 // target palette into the B tables. In-between frames blend the two into the C
@@ -1183,8 +1183,8 @@ namespace Fractal
                     {
                         for (int j3 = 0; j3 < 7671; j3++)
                         {
-                            colarr2C[j3, i3] = (byte)(colarr2B[j3, i3] * (double)(double)(globals.mixing2) + colarr2A[j3, i3] * (1.0 - (double)(double)(globals.mixing2)));
-                            colarr3C[j3, i3] = (byte)(colarr3B[j3, i3] * (double)(double)(globals.mixing2) + colarr3A[j3, i3] * (1.0 - (double)(double)(globals.mixing2)));
+                            colarr2C[j3, i3] = (byte)(colarr2B[j3, i3] * (double)globals.mixing2 + colarr2A[j3, i3] * (1.0 - (double)globals.mixing2));
+                            colarr3C[j3, i3] = (byte)(colarr3B[j3, i3] * (double)globals.mixing2 + colarr3A[j3, i3] * (1.0 - (double)globals.mixing2));
                         }
                     }
 
@@ -1200,7 +1200,7 @@ namespace Fractal
                             {
                                 for (int j3 = 0; j3 < 7671; j3++)
                                 {
-                                    colarr3C[j3, i3] = (byte)(colarr2C[j3, i3] * (double)(double)(globals.mixing2) + colarr3C[j3, i3] * (1.0 - (double)(double)(globals.mixing2)));
+                                    colarr3C[j3, i3] = (byte)(colarr2C[j3, i3] * (double)globals.mixing2 + colarr3C[j3, i3] * (1.0 - (double)globals.mixing2));
                                 }
                             }
                         }
@@ -1210,14 +1210,14 @@ namespace Fractal
                             {
                                 for (int j3 = 0; j3 < 7671; j3++)
                                 {
-                                    colarr3C[j3, i3] = (byte)(colarr3C[j3, i3] * (double)(double)(globals.mixing2) + colarr2C[j3, i3] * (1.0 - (double)(double)(globals.mixing2)));
+                                    colarr3C[j3, i3] = (byte)(colarr3C[j3, i3] * (double)globals.mixing2 + colarr2C[j3, i3] * (1.0 - (double)globals.mixing2));
                                 }
                             }
                         }
                     }
                 }
 
-                escape_value_sq = Convert.ToUInt16(stitch_escape_vs[1] * (double)((double)(globals.mixing)) + stitch_escape_vs[0] * (1.0 - (double)((double)(globals.mixing))));
+                escape_value_sq = Convert.ToUInt16(stitch_escape_vs[1] * (double)globals.mixing + stitch_escape_vs[0] * (1.0 - (double)globals.mixing));
                 if (prec < 4)
                 {
                     textX.Text = Convert.ToString(globals.xcenterq);
