@@ -37,7 +37,7 @@ namespace Fractal
                     // A fresh copy for each pass of the loop. Otherwise the lambda would capture
                     // the single for-loop variable i, which may already equal threads when a
                     // thread runs, and slices would be skipped or repeated.
-                    ushort j = (ushort)i;
+                    ushort j = i;
                     l2.Add(new Thread(unused =>
                     {
                         int chkval;
@@ -164,7 +164,7 @@ namespace Fractal
                 List<Thread> l2 = new List<Thread>(threads);
                 for (ushort i = 0; i < threads; i++)
                 {
-                    ushort j = (ushort)i;
+                    ushort j = i;
                     l2.Add(new Thread(unused =>
                     {
                         ushort a, b;
@@ -282,7 +282,6 @@ namespace Fractal
                             // Cleared before work begins and set to 1 as the thread's last step,
                             // so thread_done[j] = 0 means slice j is still running.
                             thread_done[j] = 0;
-                            uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -325,8 +324,7 @@ namespace Fractal
                                                     // y falls as the row number grows: with scl = 0.01
                                                     // and ytop = 1.5, row 10 maps to 1.4.
                                                     tempy = -iymod8mul * scl + ytop;
-                                                    curr_valx = checkpoint(tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpoint(tempx, tempy, escape_iter, escape_value_sq);
                                                 }
                                             }
                                         }
@@ -392,7 +390,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -416,8 +413,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + ytopd;
-                                                    curr_valx = checkpointdouble(tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointdouble(tempx, tempy, escape_iter, escape_value_sq);
                                                 }
                                             }
                                         }
@@ -466,7 +462,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -491,9 +486,8 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopt;
-                                                    curr_valx = checkpointTrip(
+                                                    bgarr[tempw, iymod8mul] = checkpointTrip(
                                                         tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
                                             }
                                         }
@@ -543,7 +537,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -568,9 +561,8 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopq;
-                                                    curr_valx = checkpointQuadruple(
+                                                    bgarr[tempw, iymod8mul] = checkpointQuadruple(
                                                         tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
                                             }
                                         }
@@ -617,12 +609,10 @@ namespace Fractal
                     BigRat scla = BigRat.DoubleToBigRat(scl, aprec);
                     // The left edge is the centre minus half the window width: scl = 0.004 and
                     // winsizex = 800 give -1.6, so a centre x of -0.5 puts the left edge at -2.1.
-                    tempa = BigRat.DoubleToBigRat(-scl * Convert.ToDouble(winsizex) / 2d, aprec);
-                    xlefta = BigRat.Add(tempa, xcentera);
+                    xlefta = BigRat.Add(BigRat.DoubleToBigRat(-scl * Convert.ToDouble(winsizex) / 2d, aprec), xcentera);
                     // The top edge is the centre plus half the height, since y falls as rows go
                     // down: scl = 0.004 and winsizey = 600 give +1.2.
-                    tempa = BigRat.DoubleToBigRat(scl * Convert.ToDouble(winsizey) / 2d, aprec);
-                    ytopa = BigRat.Add(tempa, ycentera);
+                    ytopa = BigRat.Add(BigRat.DoubleToBigRat(scl * Convert.ToDouble(winsizey) / 2d, aprec), ycentera);
 
                     // Brings both corners to the same dp. Raising dp by k while multiplying n by
                     // 2^k leaves n / 2^dp unchanged: n = 3, dp = 2 becomes n = 12, dp = 4.
@@ -664,7 +654,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             BigInteger tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -695,9 +684,8 @@ namespace Fractal
                                                     tempy = BigInteger.Multiply(-iymod8mul, scla.n) + ytopa.n;
                                                     // xlefta.dp, ytopa.dp and scla.dp all equal tempdp
                                                     // here, so any of them can tag the coordinates.
-                                                    curr_valx = checkpointBigRat(new BigRat(tempx, xlefta.dp),
+                                                    bgarr[tempw, iymod8mul] = checkpointBigRat(new BigRat(tempx, xlefta.dp),
                                                         new BigRat(tempy, ytopa.dp), escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
                                                 }
                                             }
                                         }
@@ -750,7 +738,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -773,8 +760,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + ytop;
-                                                    curr_valx = checkpoint2(tempx, tempy, escape_iter, escape_value_sq, power);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpoint2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                 }
                                             }
                                         }
@@ -822,7 +808,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -846,8 +831,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + ytopd;
-                                                    curr_valx = checkpointdouble2(tempx, tempy, escape_iter, escape_value_sq, power);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointdouble2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                 }
                                             }
                                         }
@@ -895,7 +879,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -919,8 +902,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopt;
-                                                    curr_valx = checkpointTrip2(tempx, tempy, escape_iter, escape_value_sq, power);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointTrip2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                 }
                                             }
                                         }
@@ -968,7 +950,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -992,8 +973,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopq;
-                                                    curr_valx = checkpointQuadruple2(tempx, tempy, escape_iter, escape_value_sq, power);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointQuadruple2(tempx, tempy, escape_iter, escape_value_sq, power);
                                                 }
                                             }
                                         }
@@ -1037,10 +1017,8 @@ namespace Fractal
                     // one dp.
                     aprec = globals.aprec;
                     BigRat scla = BigRat.DoubleToBigRat(scl, aprec);
-                    tempa = BigRat.DoubleToBigRat(-scl * Convert.ToDouble(winsizex) / 2d, aprec);
-                    xlefta = BigRat.Add(tempa, xcentera);
-                    tempa = BigRat.DoubleToBigRat(scl * Convert.ToDouble(winsizey) / 2d, aprec);
-                    ytopa = BigRat.Add(tempa, ycentera);
+                    xlefta = BigRat.Add(BigRat.DoubleToBigRat(-scl * Convert.ToDouble(winsizex) / 2d, aprec), xcentera);
+                    ytopa = BigRat.Add(BigRat.DoubleToBigRat(scl * Convert.ToDouble(winsizey) / 2d, aprec), ycentera);
 
                     if (xlefta.dp != ytopa.dp)
                     {
@@ -1074,7 +1052,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx = 0;
                             BigInteger tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1101,8 +1078,7 @@ namespace Fractal
                                                     tempy = BigInteger.Multiply(-iymod8mul, scla.n) + ytopa.n;
                                                     // scla.dp equals xlefta.dp and ytopa.dp here, so it
                                                     // tags both coordinates.
-                                                    curr_valx = checkpointBigRat2(new BigRat(tempx, scla.dp), new BigRat(tempy, scla.dp), escape_iter, escape_value_sq, power);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointBigRat2(new BigRat(tempx, scla.dp), new BigRat(tempy, scla.dp), escape_iter, escape_value_sq, power);
                                                 }
                                             }
                                         }
@@ -1155,7 +1131,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1179,8 +1154,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + ytop;
-                                                    curr_valx = checkpoint3(tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpoint3(tempx, tempy, escape_iter, escape_value_sq);
                                                 }
                                             }
                                         }
@@ -1228,7 +1202,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1252,8 +1225,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + ytopd;
-                                                    curr_valx = checkpointdouble3(tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointdouble3(tempx, tempy, escape_iter, escape_value_sq);
                                                 }
                                             }
                                         }
@@ -1301,7 +1273,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1325,8 +1296,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopt;
-                                                    curr_valx = checkpointTrip3(tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointTrip3(tempx, tempy, escape_iter, escape_value_sq);
                                                 }
                                             }
                                         }
@@ -1376,7 +1346,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1400,8 +1369,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopq;
-                                                    curr_valx = checkpointQuadruple3(tempx, tempy, escape_iter, escape_value_sq);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointQuadruple3(tempx, tempy, escape_iter, escape_value_sq);
                                                 }
                                             }
                                         }
@@ -1506,7 +1474,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             float tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1530,8 +1497,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + ytop;
-                                                    curr_valx = checkpointmulti(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointmulti(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                 }
                                             }
                                         }
@@ -1580,7 +1546,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             double tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1604,8 +1569,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + ytopd;
-                                                    curr_valx = checkpointmultid(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointmultid(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                 }
                                             }
                                         }
@@ -1655,7 +1619,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             Triple.Trip tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1679,8 +1642,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopt;
-                                                    curr_valx = checkpointmultit(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointmultit(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                 }
                                             }
                                         }
@@ -1729,7 +1691,6 @@ namespace Fractal
                         l9.Add(new Thread(unused =>
                         {
                             thread_done[j] = 0;
-                            uint curr_valx;
                             System.Quadruple tempx, tempy;
                             ushort tempw;
                             ushort ixdiv8;
@@ -1753,8 +1714,7 @@ namespace Fractal
                                                 if (iymod8mul < winsizey)
                                                 {
                                                     tempy = -iymod8mul * scl + globals.ytopq;
-                                                    curr_valx = checkpointmultiq(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
-                                                    bgarr[tempw, iymod8mul] = curr_valx;
+                                                    bgarr[tempw, iymod8mul] = checkpointmultiq(equation, tempx, tempy, escape_iter, escape_value_sq, FArr);
                                                 }
                                             }
                                         }

@@ -45,7 +45,7 @@ namespace Fractal
 		private UInt16 escape_value_sq, equation, gridxl, gridyl, smaxt, winsizex8;
 		private UInt32 escape_iter;
 		private Int16 box_right, box_bottom, box_left, box_top, sgn, ofsx, ofsy;
-		private BigRat xcentera, ycentera, xlefta, ytopa, tempa;
+		private BigRat xcentera, ycentera, xlefta, ytopa;
 		private UInt16[] grid;
 		private UInt32[] medarr;
 		private int[,] colarrlo, colarrhi, colarrlo3, colarrhi3;

@@ -81,7 +81,7 @@ namespace Fractal
                             // Each worker writes only its own thread_done slot: 0 while running,
                             // 1 once both passes are done or cancelled.
                             thread_done[proc2] = 0;
-                            UInt32 temp3; float cr, ci;
+                            float cr, ci;
                             ushort i, j;
                             // The second pass starts from the opposite offset, so worker 0 takes
                             // offset threads-1. Each offset from 0 to threads-1 still belongs to
@@ -120,10 +120,8 @@ namespace Fractal
                                             // Nothing in the worker catches exceptions. If this
                                             // call throws, .NET ends the process, and threadfinish
                                             // is never raised for this worker.
-                                            temp3 = checkpoint(cr, ci, escape_iter, escape_value_sq);
-
                                             // bgarr is indexed as [x, y].
-                                            bgarr[i * 8, j] = temp3;
+                                            bgarr[i * 8, j] = checkpoint(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -150,9 +148,7 @@ namespace Fractal
                                         {
                                             cr = scl * k + xleft;
 
-                                            temp3 = checkpoint(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[k, i] = temp3;
+                                            bgarr[k, i] = checkpoint(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -186,7 +182,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp4; double cr, ci;
+                            double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -205,9 +201,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + ytopd;
-                                            temp4 = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[j, k] = temp4;
+                                            bgarr[j, k] = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -235,9 +229,7 @@ namespace Fractal
 
                                             cr = scl * i + xleftd;
 
-                                            temp4 = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[i, k] = temp4;
+                                            bgarr[i, k] = checkpointdouble(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -269,7 +261,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp5; Trip cr, ci;
+                            Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -286,9 +278,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopt;
-                                            temp5 = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[j, k] = temp5;
+                                            bgarr[j, k] = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -313,9 +303,7 @@ namespace Fractal
 
                                             cr = scl * i + globals.xleftt;
 
-                                            temp5 = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[i, k] = temp5;
+                                            bgarr[i, k] = checkpointTrip(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -343,7 +331,6 @@ namespace Fractal
                         threads1.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp11;
                             Quadruple cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -359,8 +346,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopq;
-                                            temp11 = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
-                                            bgarr[j, k] = temp11;
+                                            bgarr[j, k] = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -378,8 +364,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
                                             cr = scl * i + globals.xleftq;
-                                            temp11 = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
-                                            bgarr[i, k] = temp11;
+                                            bgarr[i, k] = checkpointQuadruple(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -406,13 +391,11 @@ namespace Fractal
                     // by half the height, which adds to y because ci runs opposite to screen rows.
                     // With scl 0.005 and an 800 by 600 window, xlefta is xcentera - 2.0 and ytopa
                     // is ycentera + 1.5.
-                    tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec);
                     // xlefta and ytopa are fields that workers read at every point. Reassigning
                     // them while workers run would shift the points that have not been computed
                     // yet.
-                    xlefta = BigRat.Add(tempa, xcentera);
-                    tempa = BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec);
-                    ytopa = BigRat.Add(tempa, ycentera);
+                    xlefta = BigRat.Add(BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec), xcentera);
+                    ytopa = BigRat.Add(BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec), ycentera);
                     //  alignment
                     if (xlefta.dp != ytopa.dp)
                     {
@@ -456,7 +439,6 @@ namespace Fractal
                         testos1.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 tempab;
                             BigInteger cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -480,8 +462,7 @@ namespace Fractal
                                             ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ytopa.n);
                                             // Each point gets new BigRat values built from the
                                             // integer and the shared dp.
-                                            tempab = checkpointBigRat(new BigRat(cr, xlefta.dp), new BigRat(ci, ytopa.dp), escape_iter, escape_value_sq);
-                                            bgarr[j, k] = tempab;
+                                            bgarr[j, k] = checkpointBigRat(new BigRat(cr, xlefta.dp), new BigRat(ci, ytopa.dp), escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -501,8 +482,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
                                             cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xlefta.n);
-                                            tempab = checkpointBigRat(new BigRat(cr, xlefta.dp), new BigRat(ci, ytopa.dp), escape_iter, escape_value_sq);
-                                            bgarr[i, k] = tempab;
+                                            bgarr[i, k] = checkpointBigRat(new BigRat(cr, xlefta.dp), new BigRat(ci, ytopa.dp), escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -538,7 +518,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp3; float cr, ci;
+                            float cr, ci;
                             ushort i, j;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -559,11 +539,9 @@ namespace Fractal
                                         {
                                             ci = -scl * j + ytop;
 
-                                            temp3 = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
-
                                             // The column comes from i * 8 because j now holds the
                                             // row.
-                                            bgarr[i * 8, j] = temp3;
+                                            bgarr[i * 8, j] = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -587,9 +565,7 @@ namespace Fractal
                                         {
                                             cr = scl * k + xleft;
 
-                                            temp3 = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
-
-                                            bgarr[k, i] = temp3;
+                                            bgarr[k, i] = checkpoint2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -619,7 +595,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp4; double cr, ci;
+                            double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -637,9 +613,7 @@ namespace Fractal
                                         {
                                             ci = -scl * k + ytopd;
 
-                                            temp4 = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
-
-                                            bgarr[j, k] = temp4;
+                                            bgarr[j, k] = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -661,9 +635,7 @@ namespace Fractal
                                         {
                                             cr = scl * i + xleftd;
 
-                                            temp4 = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
-
-                                            bgarr[i, k] = temp4;
+                                            bgarr[i, k] = checkpointdouble2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -690,7 +662,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp5; Trip cr, ci;
+                            Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -707,9 +679,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopt;
-                                            temp5 = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
-
-                                            bgarr[j, k] = temp5;
+                                            bgarr[j, k] = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -733,9 +703,7 @@ namespace Fractal
                                         {
                                             cr = scl * i + globals.xleftt;
 
-                                            temp5 = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
-
-                                            bgarr[i, k] = temp5;
+                                            bgarr[i, k] = checkpointTrip2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -761,7 +729,6 @@ namespace Fractal
                         threads1.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp5;
                             Quadruple cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -777,8 +744,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopq;
-                                            temp5 = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
-                                            bgarr[j, k] = temp5;
+                                            bgarr[j, k] = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -796,8 +762,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
                                             cr = scl * i + globals.xleftq;
-                                            temp5 = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
-                                            bgarr[i, k] = temp5;
+                                            bgarr[i, k] = checkpointQuadruple2(cr, ci, escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -819,10 +784,8 @@ namespace Fractal
                     // align the dp values, then rescale the step.
                     aprec = globals.aprec;
                     BigRat tempm = BigRat.DoubleToBigRat(scl, aprec);
-                    tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec);
-                    xlefta = BigRat.Add(tempa, xcentera);
-                    tempa = BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec);
-                    ytopa = BigRat.Add(tempa, ycentera);
+                    xlefta = BigRat.Add(BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2.0), aprec), xcentera);
+                    ytopa = BigRat.Add(BigRat.DoubleToBigRat(scl * (Convert.ToDouble(winsizey) / 2.0), aprec), ycentera);
                     //  alignment
                     if (xlefta.dp != ytopa.dp)
                     {
@@ -856,7 +819,6 @@ namespace Fractal
                         testos1.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 tempab = 0;
                             BigInteger cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -874,8 +836,7 @@ namespace Fractal
                                             ci = BigInteger.Add(BigInteger.Multiply((BigInteger)(-k), tempm.n), ytopa.n);
                                             // tempm.dp is passed for both parts. After the
                                             // alignment above it equals xlefta.dp and ytopa.dp.
-                                            tempab = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
-                                            bgarr[j, k] = tempab;
+                                            bgarr[j, k] = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -893,8 +854,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
                                             cr = BigInteger.Add(BigInteger.Multiply((BigInteger)i, tempm.n), xlefta.n);
-                                            tempab = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
-                                            bgarr[i, k] = tempab;
+                                            bgarr[i, k] = checkpointBigRat2(new BigRat(cr, tempm.dp), new BigRat(ci, tempm.dp), escape_iter, escape_value_sq, power);
                                         }
                                     }
                                 }
@@ -926,7 +886,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp3; float cr, ci;
+                            float cr, ci;
                             ushort i, j;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -946,9 +906,7 @@ namespace Fractal
                                         {
                                             ci = -scl * j + ytop;
 
-                                            temp3 = checkpoint3(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[i * 8, j] = temp3;
+                                            bgarr[i * 8, j] = checkpoint3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -970,9 +928,7 @@ namespace Fractal
                                         {
                                             cr = scl * k + xleft;
 
-                                            temp3 = checkpoint3(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[k, i] = temp3;
+                                            bgarr[k, i] = checkpoint3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -1001,7 +957,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp4; double cr, ci;
+                            double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -1019,9 +975,7 @@ namespace Fractal
                                         {
                                             ci = -scl * k + ytopd;
 
-                                            temp4 = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[j, k] = temp4;
+                                            bgarr[j, k] = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -1043,9 +997,7 @@ namespace Fractal
                                         {
                                             cr = scl * i + xleftd;
 
-                                            temp4 = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[i, k] = temp4;
+                                            bgarr[i, k] = checkpointdouble3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -1072,7 +1024,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp5; Trip cr, ci;
+                            Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -1089,9 +1041,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopt;
-                                            temp5 = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[j, k] = temp5;
+                                            bgarr[j, k] = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -1116,9 +1066,7 @@ namespace Fractal
 
                                             cr = scl * i + globals.xleftt;
 
-                                            temp5 = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
-
-                                            bgarr[i, k] = temp5;
+                                            bgarr[i, k] = checkpointTrip3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -1145,7 +1093,6 @@ namespace Fractal
                         threads1.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp11;
                             Quadruple cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -1161,8 +1108,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopq;
-                                            temp11 = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
-                                            bgarr[j, k] = temp11;
+                                            bgarr[j, k] = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -1180,8 +1126,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
                                             cr = scl * i + globals.xleftq;
-                                            temp11 = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
-                                            bgarr[i, k] = temp11;
+                                            bgarr[i, k] = checkpointQuadruple3(cr, ci, escape_iter, escape_value_sq);
                                         }
                                     }
                                 }
@@ -1251,7 +1196,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp3; float cr, ci;
+                            float cr, ci;
                             ushort i, j;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -1271,9 +1216,7 @@ namespace Fractal
                                         {
                                             ci = -scl * j + ytop;
 
-                                            temp3 = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
-
-                                            bgarr[i * 8, j] = temp3;
+                                            bgarr[i * 8, j] = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }
@@ -1295,9 +1238,7 @@ namespace Fractal
                                         {
                                             cr = scl * k + xleft;
 
-                                            temp3 = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
-
-                                            bgarr[k, i] = temp3;
+                                            bgarr[k, i] = checkpointmulti(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }
@@ -1325,7 +1266,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp4; double cr, ci;
+                            double cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -1343,9 +1284,7 @@ namespace Fractal
                                         {
                                             ci = -scl * k + ytopd;
 
-                                            temp4 = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
-
-                                            bgarr[j, k] = temp4;
+                                            bgarr[j, k] = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }
@@ -1367,9 +1306,7 @@ namespace Fractal
                                         {
                                             cr = scl * i + xleftd;
 
-                                            temp4 = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
-
-                                            bgarr[i, k] = temp4;
+                                            bgarr[i, k] = checkpointmultid(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }
@@ -1396,7 +1333,7 @@ namespace Fractal
                         testos0.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp5; Trip cr, ci;
+                            Trip cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
 
@@ -1413,9 +1350,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopt;
-                                            temp5 = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
-
-                                            bgarr[j, k] = temp5;
+                                            bgarr[j, k] = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }
@@ -1440,9 +1375,7 @@ namespace Fractal
 
                                             cr = scl * i + globals.xleftt;
 
-                                            temp5 = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
-
-                                            bgarr[i, k] = temp5;
+                                            bgarr[i, k] = checkpointmultit(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }
@@ -1469,7 +1402,6 @@ namespace Fractal
                         threads1.Add(new Thread(() =>
                         {
                             thread_done[proc2] = 0;
-                            UInt32 temp11;
                             Quadruple cr, ci;
                             ushort i, j, k;
                             ushort threadproc = (ushort)(threads - proc2 - 1);
@@ -1485,8 +1417,7 @@ namespace Fractal
                                         if (k < winsizey)
                                         {
                                             ci = -scl * k + globals.ytopq;
-                                            temp11 = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
-                                            bgarr[j, k] = temp11;
+                                            bgarr[j, k] = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }
@@ -1504,8 +1435,7 @@ namespace Fractal
                                         if (i < winsizex)
                                         {
                                             cr = scl * i + globals.xleftq;
-                                            temp11 = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
-                                            bgarr[i, k] = temp11;
+                                            bgarr[i, k] = checkpointmultiq(equation, cr, ci, escape_iter, escape_value_sq, variables);
                                         }
                                     }
                                 }

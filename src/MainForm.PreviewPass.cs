@@ -106,13 +106,9 @@ namespace Fractal
                 xcenter = (float)xcenterd;
                 ycenter = (float)ycenterd;
 
-                tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2), aprec);
+                xlefta = BigRat.Add(BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2), aprec), xcentera); //screen edge min
 
-                xlefta = BigRat.Add(tempa, xcentera); //screen edge min
-
-                tempa = BigRat.DoubleToBigRat(+scl * (Convert.ToDouble(winsizey) / 2), aprec);
-
-                ytopa = BigRat.Add(tempa, ycentera); //screen edge max     
+                ytopa = BigRat.Add(BigRat.DoubleToBigRat(+scl * (Convert.ToDouble(winsizey) / 2), aprec), ycentera); //screen edge max     
             
             }
             else if (prec == 4 && equation < 2)//BIGRATIONAL
@@ -135,13 +131,9 @@ namespace Fractal
                 xcenter = (float)xcenterd;
                 ycenter = (float)ycenterd;
 
-                tempa = BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2), aprec);
+                xlefta = BigRat.Add(BigRat.DoubleToBigRat(-scl * (Convert.ToDouble(winsizex) / 2), aprec), xcentera); //screen edge min
 
-                xlefta = BigRat.Add(tempa, xcentera); //screen edge min
-
-                tempa = BigRat.DoubleToBigRat(+scl * (Convert.ToDouble(winsizey) / 2), aprec);
-
-                ytopa = BigRat.Add(tempa, ycentera); //screen edge max     
+                ytopa = BigRat.Add(BigRat.DoubleToBigRat(+scl * (Convert.ToDouble(winsizey) / 2), aprec), ycentera); //screen edge max     
 
                 // The workers build BigRat values from raw numerators with one shared dp, so both
                 // corners must carry the same dp. The corner with the smaller dp has n multiplied
