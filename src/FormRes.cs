@@ -60,12 +60,12 @@ namespace Fractal
             checkPerturb.Checked = globals.perturb;
         }
 
-        // bgarr holds 3840 x 2160 after supersampling, which doubles both sides.
+        // bgarr holds xres_max x yres_max after supersampling, which doubles both sides.
         private void SetMaximum()
         {
             int div = checkSupersample.Checked ? 2 : 1;
-            numWidth.Maximum = 3840 / div;
-            numHeight.Maximum = 2160 / div;
+            numWidth.Maximum = MainForm.xres_max / div;
+            numHeight.Maximum = MainForm.yres_max / div;
         }
 
         private void SetSize(int w, int h)

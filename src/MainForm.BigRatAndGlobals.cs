@@ -12,7 +12,7 @@ public partial class MainForm : System.Windows.Forms.Form{
 
     static MainForm() {
         factorial[0] = 1;
-        for (int n = 1; n < 82; n++) { factorial[n] = factorial[n - 1] * n; }
+        for (int n = 1; n < factorial.Length; n++) { factorial[n] = factorial[n - 1] * n; }
     }
 
     /// <summary>
@@ -21,19 +21,19 @@ public partial class MainForm : System.Windows.Forms.Form{
     /// </summary>
     private static Trip qcos(Trip x) {
         Trip x2 = x * x, pow = 1, sum = 1;
-        for (int n = 2; n < 82; n += 2) { pow = -pow * x2; sum = sum + pow / factorial[n]; }
+        for (int n = 2; n < factorial.Length; n += 2) { pow = -pow * x2; sum = sum + pow / factorial[n]; }
         return sum;
     }
     private static Trip qsin(Trip x) {
         Trip x2 = x * x, pow = x, sum = x;
-        for (int n = 3; n < 82; n += 2) { pow = -pow * x2; sum = sum + pow / factorial[n]; }
+        for (int n = 3; n < factorial.Length; n += 2) { pow = -pow * x2; sum = sum + pow / factorial[n]; }
         return sum;
     }
     private static Trip qexp(Trip x) {
         // A negative argument is taken as 1 / e^-x, so the series never cancels.
         if (x < 0) { return (Trip)1 / qexp(-x); }
         Trip pow = 1, sum = 1;
-        for (int n = 1; n < 82; n++) { pow = pow * x; sum = sum + pow / factorial[n]; }
+        for (int n = 1; n < factorial.Length; n++) { pow = pow * x; sum = sum + pow / factorial[n]; }
         return sum;
     }
 

@@ -788,11 +788,11 @@ namespace Fractal
             {
                 winsizex *= 2; winsizey *= 2;
             }
-            // bgarr rows are 2161 apart. winsizey must therefore stay at 2160 or less after
-            // supersampling, or each clear runs into the next row.
+            // bgarr rows are yres_max + 1 apart. winsizey must therefore stay at yres_max or less
+            // after supersampling, or each clear runs into the next row.
             for (var i = 0; i < winsizex + 1; i++)
             {
-                Array.Clear(bgarr, 2161 * i, winsizey + 1);
+                Array.Clear(bgarr, (yres_max + 1) * i, winsizey + 1);
             }
 
             prec = 0;

@@ -36,7 +36,7 @@ namespace Fractal
 		private float minvalf;
 		private double contrast;
 		// The largest render, supersampling included; bgarr rows are yres_max + 1 apart.
-		private const int xres_max = 3840, yres_max = 2160;
+		internal const int xres_max = 3840, yres_max = 2160;
 		/// <summary>1 / ln 2, for the smoothing term of the power-2 formulas.</summary>
 		private static readonly double rln2 = 1 / Math.Log(2);
 		private float scl, xrange, xcenter, ycenter, xleft, ytop, aspectratio, aspectratio2, power, temp3, binsize2, pxrange, itermodifier, rlnks;

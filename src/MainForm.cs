@@ -1133,8 +1133,8 @@ namespace Fractal
                 {
                     colpal = stitch_color[0];
                     colorpalette();
-                    Array.Copy(colarr2, colarr2A, 30684);
-                    Array.Copy(colarr3, colarr3A, 30684);
+                    Array.Copy(colarr2, colarr2A, colarr2.Length);
+                    Array.Copy(colarr3, colarr3A, colarr3.Length);
                     if (stitch_stripes[0] == 1)
                     {
                         checkBoxStripes.Checked = true;
@@ -1148,8 +1148,8 @@ namespace Fractal
                 {
                     colpal = stitch_color[1];
                     colorpalette();
-                    Array.Copy(colarr2, colarr2B, 30684);
-                    Array.Copy(colarr3, colarr3B, 30684);
+                    Array.Copy(colarr2, colarr2B, colarr2.Length);
+                    Array.Copy(colarr3, colarr3B, colarr3.Length);
                     if (stitch_stripes[1] == 1)
                     {
                         checkBoxStripes.Checked = true;
