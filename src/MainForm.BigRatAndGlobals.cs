@@ -49,18 +49,14 @@ public partial class MainForm : System.Windows.Forms.Form{
         const double rlogof2 = 1 / logof2;
 
         public static double ToDouble(BigRat J) {
-            int pow = J.dp;
-            BigInteger N = J.n;
-            double lg2 = Math.Pow(2, pow);
-            return (double)N / lg2;
+            return (double)J.n / Math.Pow(2, J.dp);
             }
         public static BigRat DoubleToBigRat(double J1,int aprec){
             // About 10/3 bits per decimal digit. 0.5 with aprec 30 gives dp 101 and n = 2^100.
             int delta = aprec*10/3 ;
             // Zero has no logarithm and gets the dp of a number near 1.
             int delta2 = J1 == 0 ? delta : -(int)(Math.Log10(Math.Abs(J1))/Math.Log10(2))+delta;
-            BigInteger N = (BigInteger)(J1 * Math.Pow(2, delta2));
-            return new BigRat(N, delta2);
+            return new BigRat((BigInteger)(J1 * Math.Pow(2, delta2)), delta2);
             }
         public static BigRat StringToBigRat(string s,int aprec){
             BigRat w = new BigRat(0, (int)(aprec/Math.Log10(2))+1);

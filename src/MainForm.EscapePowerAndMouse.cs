@@ -718,15 +718,11 @@ namespace Fractal
                 temp2 = box_right - box_left;
                 // xp,yp hold the click offset inside the box, so the box keeps its size and
                 // follows the cursor.
-                temp4 = (short)e.X - xp;
-                box_left = (short)temp4;
-                temp4 = box_left + temp2;
-                box_right = (short)temp4;
+                box_left = (short)((short)e.X - xp);
+                box_right = (short)(box_left + temp2);
                 temp2 = box_bottom - box_top;
-                temp4 = (e.Y - yp);
-                box_top = (short)temp4;
-                temp4 = box_top + temp2;
-                box_bottom = (short)temp4;
+                box_top = (short)(e.Y - yp);
+                box_bottom = (short)(box_top + temp2);
                 g.DrawRectangle(myPen, box_left, box_top, box_right - box_left, box_bottom - box_top);
             }
             else if (mousedraw == 3)

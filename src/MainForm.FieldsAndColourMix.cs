@@ -41,7 +41,7 @@ namespace Fractal
 		private static readonly double rln2 = 1 / Math.Log(2);
 		private float scl, xrange, xcenter, ycenter, xleft, ytop, aspectratio, aspectratio2, power, temp3, binsize2, pxrange, itermodifier, rlnks;
 		private double xcenterd, ycenterd, xleftd, ytopd, rlnk;
-		private int prec, aprec, cancel_all, frame, totalframes, subframe, subframeint, keyframe, lastkeyframe, pframe, mousedraw, pointclick, xres, yres, temp4;
+		private int prec, aprec, cancel_all, frame, totalframes, subframe, subframeint, keyframe, lastkeyframe, pframe, mousedraw, pointclick, xres, yres;
 		private UInt16 escape_value_sq, equation, gridxl, gridyl, smaxt, winsizex8;
 		private UInt32 escape_iter;
 		private Int16 box_right, box_bottom, box_left, box_top, sgn, ofsx, ofsy;
@@ -137,7 +137,6 @@ namespace Fractal
 
             BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, winsizex, winsizey), ImageLockMode.ReadWrite, bmp.PixelFormat);
 
-            int bytesPerPixel = System.Drawing.Image.GetPixelFormatSize(bmp.PixelFormat) / 8;
             int byteCount = bmpData.Stride * winsizey;
             byte[] pixels = new byte[byteCount];
             IntPtr ptrFirstPixel = bmpData.Scan0;
@@ -412,7 +411,6 @@ namespace Fractal
 
             BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, smax, smay), ImageLockMode.ReadWrite, bmp.PixelFormat);
 
-            int bytesPerPixel = System.Drawing.Image.GetPixelFormatSize(bmp.PixelFormat) / 8;
             int byteCount = bmpData.Stride * smay;
             byte[] pixels = new byte[byteCount];
             IntPtr ptrFirstPixel = bmpData.Scan0;

@@ -55,8 +55,6 @@ namespace Fractal
             // Call the ShowDialog method to show the dialog box.
             openFile1.ShowDialog();
 
-            var pitem = (PropertyItem)FormatterServices.GetUninitializedObject(typeof(PropertyItem));
-
             // Load image.
             string fileToLoad = openFile1.FileName;
 
@@ -88,7 +86,7 @@ namespace Fractal
                 // picture area, which is the window less 196 by 63, is fitted to a fixed shape.
                 if (globals.formratio > 0)
                 {
-                    // square version
+                    // 4:3 version
                     if (globals.formratio == 2)
                     {
                         // A 4:3 width-to-height area: a width of 1796 leaves 1600, so the height
@@ -115,7 +113,7 @@ namespace Fractal
                         }
                         else
                         {
-                            // square version
+                            // 4:3 version
                             if (globals.formratio == 2)
                             {
                                 xwidth = (4 * (yheight - 63) / 3) + 196;

@@ -36,8 +36,7 @@ namespace Fractal
                 }
             }
             // A stitchme of 3 or more sends the plot to replot_colmix instead of replot.
-            bool colmix = globals.stitchme >= 3;
-            if (colmix)
+            if (globals.stitchme >= 3)
             {
                 replot_colmix();
             }
@@ -87,7 +86,6 @@ namespace Fractal
                 pictureBox1.BackgroundImage = null;
                 Bitmap image = new Bitmap((int)winsizex, (int)winsizey, PixelFormat.Format48bppRgb);
                 BitmapData bits = image.LockBits(new Rectangle(0, 0, (int)winsizex, (int)winsizey), ImageLockMode.ReadWrite, image.PixelFormat);
-                int pixelate = Image.GetPixelFormatSize(image.PixelFormat) / 8;
                 int length = bits.Stride * (int)winsizey;
                 byte[] pixels = new byte[length];
                 IntPtr scan = bits.Scan0;
@@ -95,9 +93,7 @@ namespace Fractal
                 // from the bitmap so the padding bytes go back unchanged when the buffer is copied
                 // in.
                 Marshal.Copy(scan, pixels, 0, pixels.Length);
-                int width = bits.Width;
-                bool bl = stripes;
-                if (bl)
+                if (stripes)
                 {
                     List<Thread> procs = new List<Thread>((int)threads);
                     for (int proc = 0; proc < (int)threads; proc++)
@@ -395,14 +391,11 @@ namespace Fractal
                     // pixel in blue, green, red, alpha order, with alpha set to 255 below.
                     Bitmap image = new Bitmap((int)winsizex, (int)winsizey);
                     BitmapData bits = image.LockBits(new Rectangle(0, 0, (int)winsizex, (int)winsizey), ImageLockMode.ReadWrite, image.PixelFormat);
-                    int pixelate = Image.GetPixelFormatSize(image.PixelFormat) / 8;
                     int length = bits.Stride * (int)winsizey;
                     byte[] pixels = new byte[length];
                     IntPtr scan = bits.Scan0;
                     Marshal.Copy(scan, pixels, 0, pixels.Length);
-                    int width = bits.Width;
-                    bool bl = stripes;
-                    if (bl)
+                    if (stripes)
                     {
                         List<Thread> procs = new List<Thread>((int)threads);
                         for (int proc = 0; proc < (int)threads; proc++)
@@ -718,17 +711,13 @@ namespace Fractal
                     pictureBox1.BackgroundImage = null;
                     // Format32bppRgb leaves the fourth byte out of display. channel3 is stored
                     // there but does not show on screen.
-                    PixelFormat format = PixelFormat.Format32bppRgb;
-                    Bitmap image = new Bitmap((int)winsizex, (int)winsizey, format);
+                    Bitmap image = new Bitmap((int)winsizex, (int)winsizey, PixelFormat.Format32bppRgb);
                     BitmapData bits = image.LockBits(new Rectangle(0, 0, (int)winsizex, (int)winsizey), ImageLockMode.ReadWrite, image.PixelFormat);
-                    int pixelate = Image.GetPixelFormatSize(image.PixelFormat) / 8;
                     int length = bits.Stride * (int)winsizey;
                     byte[] pixels = new byte[length];
                     IntPtr scan = bits.Scan0;
                     Marshal.Copy(scan, pixels, 0, pixels.Length);
-                    int width = bits.Width;
-                    bool bl = stripes;
-                    if (bl)
+                    if (stripes)
                     {
                         List<Thread> procs = new List<Thread>((int)threads);
                         for (int proc = 0; proc < (int)threads; proc++)

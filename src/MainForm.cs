@@ -53,8 +53,7 @@ namespace Fractal
             // The extension is the last four characters, compared case-sensitively. Only ".stc",
             // ".gif", ".png", ".jpg", ".bmp" and ".tif" do anything, and a name shorter than four
             // characters throws.
-            int x = fln.Length - 4;
-            string ext = fln.Substring(x, 4);
+            string ext = fln.Substring(fln.Length - 4, 4);
 
             if (ext == ".stc")
             {
@@ -413,8 +412,7 @@ namespace Fractal
                 Console.WriteLine(file);
             }
             // Only the first dropped file is loaded, though every name is written to the console.
-            string fln = fileList[0];
-            LoadFile(fln);
+            LoadFile(fileList[0]);
         }
         /// <summary>
         /// Each call first saves the image now shown, under the index of the frame picked last time
@@ -749,8 +747,7 @@ namespace Fractal
                     {
                         wrt = "";
                         string fln = globals.filenames[keyframe + j];
-                        int x = fln.Length - 4;
-                        string ext = fln.Substring(x, 4);
+                        string ext = fln.Substring(fln.Length - 4, 4);
                         Bitmap srcimage = new Bitmap(fln);
                         int readone = 0;
                         int eqn = 0;
@@ -992,12 +989,12 @@ namespace Fractal
                     totalframes = Convert.ToInt32(globals.timebetween[keyframe] * globals.fps) + 1;
                     // Twice the rounded number of decades between the two ranges sets how many
                     // brightness anchors split the pair. A ratio of 1e6 gives 12, and with 101
-                    // frames that makes subframeint 8. Under half a decade rounds to 0, so temp4
+                    // frames that makes subframeint 8. Under half a decade rounds to 0, so anchors
                     // is either 0 or at least 2.
-                    int temp4 = 2 * Convert.ToInt32(Math.Abs(Math.Log10(stitch_r[0] / stitch_r[1])));
-                    if (temp4 > 1)
+                    int anchors = 2 * Convert.ToInt32(Math.Abs(Math.Log10(stitch_r[0] / stitch_r[1])));
+                    if (anchors > 1)
                     {
-                        subframeint = totalframes / temp4;
+                        subframeint = totalframes / anchors;
                     }
                     else
                     {
