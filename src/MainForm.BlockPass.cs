@@ -259,7 +259,6 @@ namespace Fractal
                 }
             }
 
-            winsizex8 = (ushort)(winsizex / threads);
             // Each render thread adds one to threadfinish as it ends, so the count must be zero
             // before any of them start; it then climbs to threads.
             threadfinish = 0;

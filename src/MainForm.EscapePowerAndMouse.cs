@@ -536,7 +536,7 @@ namespace Fractal
             else { rlog = 0; }
             uint i = 0;
             int ix = 0;
-            double tlog = power;
+            double dpower = power;
             BigInteger xm = x.n;
             BigInteger ym = y.n;
             // bim is applied to y.n as well, so y must have the same dp as x.
@@ -559,9 +559,9 @@ namespace Fractal
                 oq = (double)System.Quadruple.ATan2((System.Quadruple)yd, (System.Quadruple)xd);
                 eq = System.Quadruple.Pow(zq, (System.Quadruple)powhalf);
                 // The step offset is scaled by bim and truncated to an integer before c is added.
-                col = Math.Cos(oq * tlog) * (double)bim * (double)eq;
+                col = Math.Cos(oq * dpower) * (double)bim * (double)eq;
                 BigInteger cind = x.n + (BigInteger)col;
-                col = Math.Sin(oq * tlog) * (double)bim * (double)eq;
+                col = Math.Sin(oq * dpower) * (double)bim * (double)eq;
                 ym = y.n + (BigInteger)(col);
                 zd = BigInteger.Divide(cind * cind + ym * ym, bim);
                 xd = (double)cind * freebim;

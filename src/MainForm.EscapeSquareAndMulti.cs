@@ -114,7 +114,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
         Triple.Trip res = (Triple.Trip)0L;
         var a = xd;
         var b = yd;
-        uint threshold = 0;
+        uint iter = 0;
 
         var giveup = escape_iter / 2;
         Triple.Trip a2 = (Triple.Trip)0L;
@@ -131,13 +131,13 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
             // The bound passes through float, which holds integers exactly only up to 16,777,216.
             if ((a * a + b * b) > (Triple.Trip)((float)escape_value_sq))
             {
-                threshold = i + 1;
+                iter = i + 1;
                 i = giveup;
             }
         }
-        if (threshold != 0)
+        if (iter != 0)
         {
-            i = threshold * 2 - 1;
+            i = iter * 2 - 1;
             a = a2;
             b = b2;
             for (; i < escape_iter; ++i)
@@ -147,7 +147,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
                 a = temptrip + xd;
                 if ((a * a + b * b) > (Triple.Trip)((float)escape_value_sq))
                 {
-                    threshold = i;
+                    iter = i;
                     i = escape_iter;
                 }
             }
@@ -156,21 +156,21 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
         }
         if (temp > 0)
         {
-            threshold = threshold * 2500 + (uint)temp;
+            iter = iter * 2500 + (uint)temp;
         }
         else
         {
-            threshold *= 2500;
-            if (threshold > -temp)
+            iter *= 2500;
+            if (iter > -temp)
             {
-                threshold -= (uint)(-temp);
+                iter -= (uint)(-temp);
             }
-            else if (threshold != 0)
+            else if (iter != 0)
             {
-                threshold = 1;
+                iter = 1;
             }
         }
-        return threshold;
+        return iter;
     }
 
     /// <summary>
@@ -184,7 +184,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
         System.Quadruple res = 0.0;
         var a = xd;
         var b = yd;
-        uint threshold = 0;
+        uint iter = 0;
 
         var giveup = escape_iter / 2;
         System.Quadruple a2 = 0.0;
@@ -218,13 +218,13 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
             System.Quadruple.Add(ref temp1, ref temp2, out temp1);
             if (temp1 > (System.Quadruple)((float)escape_value_sq))
             {
-                threshold = i + 1;
+                iter = i + 1;
                 i = giveup;
             }
         }
-        if (threshold != 0)
+        if (iter != 0)
         {
-            i = threshold * 2 - 1;
+            i = iter * 2 - 1;
             a = a2;
             b = b2;
             for (; i < escape_iter; ++i)
@@ -234,7 +234,7 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
                 a = temp3 + xd;
                 if ((a * a + b * b) > (System.Quadruple)((float)escape_value_sq))
                 {
-                    threshold = i;
+                    iter = i;
                     i = escape_iter;
                 }
             }
@@ -243,21 +243,21 @@ public unsafe partial class MainForm : System.Windows.Forms.Form
         }
         if (temp > 0)
         {
-            threshold = threshold * 2500 + (uint)temp;
+            iter = iter * 2500 + (uint)temp;
         }
         else
         {
-            threshold *= 2500;
-            if (threshold > -temp)
+            iter *= 2500;
+            if (iter > -temp)
             {
-                threshold -= (uint)(-temp);
+                iter -= (uint)(-temp);
             }
-            else if (threshold != 0)
+            else if (iter != 0)
             {
-                threshold = 1;
+                iter = 1;
             }
         }
-        return threshold;
+        return iter;
     }
 
     /// <summary>

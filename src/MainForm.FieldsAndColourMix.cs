@@ -42,7 +42,7 @@ namespace Fractal
 		private float scl, xrange, xcenter, ycenter, xleft, ytop, aspectratio, aspectratio2, power, temp3, binsize2, pxrange, itermodifier, rlnks;
 		private double xcenterd, ycenterd, xleftd, ytopd, rlnk;
 		private int prec, aprec, cancel_all, frame, totalframes, subframe, subframeint, keyframe, lastkeyframe, pframe, mousedraw, pointclick, xres, yres;
-		private UInt16 escape_value_sq, equation, gridxl, gridyl, smaxt, winsizex8;
+		private UInt16 escape_value_sq, equation, gridxl, gridyl, smaxt;
 		private UInt32 escape_iter;
 		private Int16 box_right, box_bottom, box_left, box_top, sgn, ofsx, ofsy;
 		private BigRat xcentera, ycentera, xlefta, ytopa;
@@ -64,7 +64,7 @@ namespace Fractal
 		private Bitmap bmarr;
 		private bool doreplot;
 		private FormProgress pfrm;
-		#endregion window handling
+		#endregion
 		/// <summary>
 		/// Renders bgarr into a new bitmap of winsizex by winsizey. Each worker thread fills its
 		/// own band of columns, and the UI thread waits for all of them before copying the pixels
@@ -511,6 +511,6 @@ namespace Fractal
             pictureBox1.Update();
         }
 
-        #endregion pictureboxpaint
+        #endregion
 	}
 }
