@@ -670,8 +670,8 @@ namespace Fractal
                 g?.Dispose(); g = pictureBox1.CreateGraphics();
                 box_right = Convert.ToInt16(e.X); box_bottom = Convert.ToInt16(e.Y);
                 box_left = xp; box_top = yp;
-                // Swap so that (box_left,box_top) is top-left and (box_right,box_bottom) is bottom-right, whatever the
-                // drag direction.
+                // Swap so that (box_left,box_top) is top-left and (box_right,box_bottom) is
+                // bottom-right, whatever the drag direction.
                 if (box_right < xp){box_left = box_right; box_right = xp;}
                 if (box_bottom < yp) { box_top = box_bottom; box_bottom = yp; }
                 if (box_bottom != box_top) { aspectratio2 = Convert.ToSingle(box_right - box_left) / Convert.ToSingle(box_bottom - box_top); }
@@ -681,8 +681,8 @@ namespace Fractal
                 if (aspectratio2 > aspectratio)
                 {
                     temp2 = box_right - box_left;
-                    // After the swap, yp differs from box_bottom only when the anchor is the top edge. In
-                    // that case the box grows down; otherwise it grows up from the bottom.
+                    // After the swap, yp differs from box_bottom only when the anchor is the top
+                    // edge. In that case the box grows down; otherwise it grows up from the bottom.
                     if (yp != box_bottom)
                     {
                         temp = yp + temp2 / aspectratio;
